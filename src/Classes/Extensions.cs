@@ -13,29 +13,6 @@ using Microsoft.Maui.Layouts;
 
 namespace RentaRia.Classes
 {
-    /*
-         * Enum pentru display actiuni in cadrul PopUp-ului
-         */
-    public enum EDialogButtons
-    {
-        Accept,
-        OkCancel
-    }
-
-    /*
-     * Enum pentru display rezultat Dialog
-     */
-    public enum EDialogResult
-    {
-        Err = -1,
-        Cancel = 0,
-        OK = 1,
-        Yes = OK,
-        No = Cancel,
-        Registered = 2,
-        Delete = 3
-    }
-
     public static class Extensions
     {
         /// <summary>

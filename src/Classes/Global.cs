@@ -46,6 +46,9 @@ public static class Global
 
 	public static string IdComanda { get; set; }
 
+	// The order to open first: the newest of the tapped table's open orders, which lead IdComanda.
+	public static string IdComandaSelectata => IdComanda?.Split(',')[0].Trim();
+
 	public static bool IsPhone { get; set; }
 
 	public static float UIMultiplierWidth { get; set; }
@@ -375,7 +378,7 @@ public static class Global
 		}
 	}
 
-	public static int GetNextID(string camp, string tabela, string conditie)
+	public static int GetNextID(string camp, string tabela, string conditie = "")
 	{
 		var command = GetCommand();
 		command.CommandText = "GetNextValue";

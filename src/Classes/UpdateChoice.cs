@@ -1,4 +1,3 @@
-using RentaRia.Controls;
 using System.Net.Security;
 
 namespace RentaRia.Classes

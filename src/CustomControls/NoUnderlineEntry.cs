@@ -1,6 +1,5 @@
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
-using Android.Content;
 using RentaRia.CustomControls;
 
 

@@ -15,6 +15,10 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    CustomPopupInformatiiArticol _customPopupInformatiiArticol;
+    Button transferComanda_selectedButoaneMasa;
+    Button transferComanda_selectedButoaneSpatiuServire;
+
     private async void buttonTransferaDreapta_Clicked(object sender, EventArgs e)
     {
         // Without a connection the tap is ignored and no message is shown.

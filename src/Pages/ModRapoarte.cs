@@ -1,17 +1,12 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using RentaRia.Config;
 using RentaRia.Classes;
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using CommunityToolkit.Maui.Extensions;
-using RentaRia.Controls;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Platform;
-using RentaRia.Classes.Imprimante;
 using Microsoft.Maui.Controls.Shapes;
-using SafeArea = CommunityToolkit.Maui.Core.SafeArea;
 
 namespace RentaRia.Pages
 {

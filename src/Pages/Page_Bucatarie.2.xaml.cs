@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

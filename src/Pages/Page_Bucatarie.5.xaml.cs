@@ -5,9 +5,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using System.Net.WebSockets;
 using LayoutOptions = Microsoft.Maui.Controls.LayoutOptions;
-using CommunityToolkit.Maui.Animations;
-using CommunityToolkit.Maui.Extensions;
-using CommunityToolkit.Maui.Layouts;
 
 namespace RentaRia.Pages;
 

@@ -4,7 +4,6 @@ using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
 using RentaRia.Classes;
-using RentaRia.Popups;
 
 namespace RentaRia.Pages;
 

@@ -2,8 +2,6 @@ using Microsoft.Maui.Dispatching;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using RentaRia.Classes;
-using RentaRia.Entitati;
-using RentaRia.Effects;
 using System.Threading.Channels;
 using System.Xml.Serialization;
 

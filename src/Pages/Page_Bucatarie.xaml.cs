@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui.Controls;
 using RentaRia.Classes;

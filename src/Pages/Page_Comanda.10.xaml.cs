@@ -4,13 +4,11 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using RentaRia.Classes;
 using FirebirdSql.Data.FirebirdClient;
-using CommunityToolkit.Maui.Extensions;
 using Plugin.Settings;
 using System.Data;
 using System.Globalization;
 using System.ComponentModel.Design.Serialization;
 using Microsoft.Maui.Platform;
-using CommunityToolkit.Maui.Core.Platform;
 #if WINDOWS
 using Microsoft.Maui.Platform;
 #endif
@@ -18,6 +16,8 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    DataTable _dataComenziMasa;
+
     #region StackLayoutIstoric
     private async void buttonIstoricMasaDeschideComanda_Clicked(object sender, EventArgs e)
     {

@@ -129,7 +129,7 @@ public partial class Page_Comanda
 		var gridBaraEdit = new Grid { Margin = new Thickness(8 * Global.UIMultiplierWidth * Global.SizeMultiplier, 0 * Global.UIMultiplierHeight * Global.SizeMultiplier, 8 * Global.UIMultiplierWidth * Global.SizeMultiplier, 6 * Global.UIMultiplierHeight * Global.SizeMultiplier), RowSpacing = 0, ColumnSpacing = 2, };
 		float sizeMultiplierLocal = 2;
 
-		if (be == EBaraEditare.Nou)
+		if (be == EBaraEditare.Normal)
 		{
 			gridBaraEdit.RowDefinitions.Add(new RowDefinition { Height = new GridLength(60 * (sizeMultiplierLocal) * Global.UIMultiplierHeight) });
 			gridBaraEdit.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.2, GridUnitType.Star) });

@@ -1,9 +1,6 @@
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
 using FirebirdSql.Data.FirebirdClient;
 using RentaRia.Classes;
-using RentaRia.Classes.InfoClasses;
-using RentaRia.Popups;
 using System.Data;
 
 namespace RentaRia.Pages;

@@ -1,8 +1,6 @@
-using CommunityToolkit.Maui.Core.Platform;
 using CommunityToolkit.Maui.Views;
 using FirebirdSql.Data.FirebirdClient;
 using RentaRia.Classes;
-using RentaRia.Templates.Popups;
 using System.Data;
 using System.Runtime.CompilerServices;
 
@@ -10,6 +8,15 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    DataTable _dtArticoleCautare;
+    DataTable _dtArticoleMasa;
+    bool comandaServita;
+    bool comandaTransmisa;
+    bool filtreazaGestiune;
+    bool filtreazaGrupa;
+    string filtruCodGestiune;
+    string filtruCodGrupa;
+
     private void ActualizeazaPaginaArticole(int pagina, DataTable articole)
     {
         // Pages are zero-based. Example: with 20 items per page, page 2 covers rows 40 to 59, and
@@ -416,7 +423,7 @@ public partial class Page_Comanda : ContentPage
         }
     }
 
-    private async Task ActualizeazaButonArticolComanda(DataRow dr, StackLayout parentStackLayout, bool updateDatabase, bool animate, bool openToolbar)
+    private async Task ActualizeazaButonArticolComanda(DataRow dr, StackLayout parentStackLayout, bool updateDatabase, bool animate, bool openToolbar = false)
     {
         decimal cantitate = Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
         decimal pret = Convert.ToDecimal(dr["pret"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);

@@ -17,6 +17,10 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    CustomViews.CustomPopupInformatiiArticol _customPopupInformatiiArticol;
+    DataTable _dtArticoleSubCautare;
+    Button buttonToSelect;
+
     private async Task AdaugaButonArticolComanda(DataRow drArticol, decimal cantitate)
     {
         gridArticole.IsEnabled = false;

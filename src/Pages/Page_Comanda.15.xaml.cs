@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui.Controls.Shapes;
@@ -22,6 +21,11 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    CustomPopupGestiuni _customPopupGestiuni;
+    CustomPopupGrupe _customPopupGrupe;
+    CustomPopupPickerComandaPhone _customPopupPickerComandaPhone;
+    List<double> meseDiscount;
+
     #region Meniu Articole
 
     private async void buttonGrupe_Clicked(object sender, EventArgs e)
@@ -397,7 +401,7 @@ public partial class Page_Comanda : ContentPage
         fcmd.Parameters.Add("@stare_comanda", FbDbType.Decimal).Value = 'D';
         OpenConnectionEx(fcon);
         fcmd.ExecuteNonQuery();
-        CloseConnection(fcon);
+        RentaRia.Classes.Functions.CloseConnection(fcon);
     }
 
     #endregion

@@ -10,6 +10,9 @@ namespace RentaRia.Pages
 {
     public partial class Page_Comanda : ContentPage
     {
+        CustomPopupSpecificatii _customPopupSpecificatii;
+        Popup _customPopup;
+
         #region Private Methods
 
         private async void buttonEditAdauga_Clicked(object sender, EventArgs e)

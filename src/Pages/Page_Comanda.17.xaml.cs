@@ -16,6 +16,15 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    Grid BaraEditare_Normal;
+    Grid BaraEditare_Comandat;
+    Grid BaraEditare_Preparat;
+    Grid BaraEditare_Servit;
+    Grid BaraEditare_Discount;
+    Grid gridBaraEditare;
+    Grid lastArticolAdaugat;
+    Button selectedArticoleComanda;
+
     /// <summary>
     /// Toggles the editing bar for the tapped line; the bar shown depends on the line's State and
     /// on whether a transfer mode is active. Tapping the same line again closes it.

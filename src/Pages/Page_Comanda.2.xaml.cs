@@ -10,6 +10,10 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    CustomPopupBacsis _customPopupBacsis;
+    CustomPopupDiscount _customPopupDiscount;
+    CustomPopupOperatiiSpeciale _customPopupOperatiiSpeciale;
+
     /// <summary>
     /// The operations popup cannot be dismissed by tapping outside. It closes only through one of
     /// its buttons, each of which is wired to a page handler.

@@ -1,17 +1,15 @@
 using static RentaRia.Classes.Functions;
 using static RentaRia.Classes.Extensions;
-using static RentaRia.Classes.SintaxaSql;
 using static RentaRia.Classes.Global;
 using RentaRia.Classes;
+using Extensions = RentaRia.Classes.Extensions;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Graphics;
 using System.Globalization;
 using System.Data;
-using CommunityToolkit.Maui.Display;
 using RentaRia.Pages.CustomViews;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Text.RegularExpressions;
 
 namespace RentaRia.Pages;

@@ -16,6 +16,8 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    Button transferComanda_selectedButoaneMasa;
+
     /// <summary>
     /// Rebuilds the list of tables in serving area idSpatiuServire that the order can move to, one
     /// tile per table other than the current one. It preselects the first table the user has access

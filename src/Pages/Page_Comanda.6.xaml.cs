@@ -11,6 +11,9 @@ namespace RentaRia.Pages
 {
     public partial class Page_Comanda : ContentPage
     {
+        bool comandaIncasata;
+        bool mod_Incasare;
+
 
         /// <summary>
         /// Asks for a bill by setting nprint_request = 1 on each qualifying order line and then on
@@ -84,7 +87,7 @@ namespace RentaRia.Pages
                 if (itemsToModify)
                 {
                     //Se marcheaza aici si articolele discount
-                    foreach (var item in scrollviewArticoleComanda.Children)
+                    foreach (var item in stacklayoutArticoleComanda.Children)
                     {
                         if (item is Grid)
                         {

@@ -2,10 +2,8 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Essentials;
-using CommunityToolkit.Maui.Extensions;
 using RentaRia.Classes;
 using CommunityToolkit.Maui.Views;
-using CommunityToolkit.Maui.Views.Options;
 using RentaRia.CustomControls;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
@@ -16,6 +14,9 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    FbRemoteEvent fbEvent_TiparireBon;
+    DateTime incasareData;
+
     //incasari
     private void buttonIncasareValoareCec_Clicked(object sender, EventArgs e)
     {
@@ -264,7 +265,7 @@ public partial class Page_Comanda : ContentPage
             {
                 EDialogResult result = await this.ShowPopupAsyncEx("Doriti sa il retipariti?", EDialogButtons.DaNu, "Bonul fiscal a fost deja tiparit!");
 
-                if (result == EDialogResult.Button1)
+                if (result == EDialogResult.DA)
                 {
                     tipareste = true;
                 }

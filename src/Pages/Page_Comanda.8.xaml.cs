@@ -1,6 +1,5 @@
 using RentaRia.Classes;
 using RentaRia.CustomControls;
-using RentaRia.Pages.Popups;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,7 +7,6 @@ using System.Globalization;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
-using CommunityToolkit.Maui.Core.Platform;
 using CommunityToolkit.Maui.Alerts;
 using System.Threading.Tasks;
 using Plugin.Settings;
@@ -20,7 +18,6 @@ using Microsoft.Maui.ApplicationModel;
 using System.Reflection.PortableExecutable;
 using static System.Net.Mime.MediaTypeNames;
 using System.Net.Http;
-using Response = RentaRia.Classes.Response;
 using Microsoft.VisualBasic;
 using FirebirdSql.Data.FirebirdClient;
 using static Microsoft.Maui.ApplicationModel.Platform;
@@ -30,6 +27,9 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    bool mod_Client;
+    Button selectedClient;
+
     /// <summary>
     /// Picking a client works only on an order that has already been created. The previously
     /// selected row goes back to gray with black text before the new one is highlighted.

@@ -11,6 +11,13 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda : ContentPage
 {
+    bool mod_IstoricMasa;
+
+    DataTable _dtClientiCautare;
+    Grid gridDiscountClient;
+    Button selectedIstoricMasaComanda;
+    decimal ProcentDiscountClient;
+
     private async void buttonClientAccepta_Clicked(object sender, EventArgs e)
 	{
 		if (!Global.IsConnectionAvailable())
@@ -427,7 +434,7 @@ public partial class Page_Comanda : ContentPage
 			{
 				// The start date is kept at least one day before the end date. Both updates only
 				// tighten the picker limits; they do not move a date that is already selected.
-				datepickerIstoricMasa_DataInitiala.MaximumDate = datepickerIstoricMasa_DataFinala.Date.AddDays(-1);
+				datepickerIstoricMasa_DataInitiala.MaximumDate = datepickerIstoricMasa_DataFinala.Date.Value.AddDays(-1);
 			}
 
 			gridCoverIstoricComanda.IsVisible = true;

@@ -17,6 +17,11 @@ namespace RentaRia.Pages
 {
     public partial class Page_Comanda : ContentPage
     {
+        CustomPopupOperatiiComandaPhone _customPopupOperatiiComandaPhone;
+        CustomPopupSchimbaOspatar _customPopupSchimbaOspatar;
+        CustomPopupValidareComanda _customPopupValidareComanda;
+        string mesajLipsaDrept;
+
         async void buttonSchimbaOspatarAccepta_Clicked(object sender, EventArgs e)
         {
             if (Global.IsConnectionAvailable() == false)
@@ -546,7 +551,7 @@ namespace RentaRia.Pages
                 {
                     if (gridBaraEditare != null)
                     {
-                        stacklayoutAdaugaArticol.Children.Remove(gridBaraEditare);
+                        stacklayoutArticoleComanda.Children.Remove(gridBaraEditare);
                         selectedArticoleComanda.Background = Colors.LightGray;
                         selectedArticoleComanda = null;
                     }

@@ -1,10 +1,7 @@
-using CommunityToolkit.Maui.Converters;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Platform;
 using Plugin.Connectivity;
-using PubLine.Mobile.Classes.Serii;
-using PubLine.Mobile.Classes.TestM;
 using RentaRia.Classes;
 using RentaRia.Classes;
 using RentaRia.CustomControls;
@@ -14,13 +11,26 @@ using System.Diagnostics;
 using System.Globalization;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using static System.Runtime.InteropServices.JavaScript.JSType;
-using static Xamarin.Android.Resource;
 using static RentaRia.Classes.Global;
 
 namespace RentaRia.Pages
 {
     public partial class Page_Comanda : ContentPage
     {
+        DataTable _dataClienti;
+        DataTable _dataConfig;
+        DataTable _dataGestiuni;
+        DataTable _dataGrupeArticole;
+        DataTable _dataGrupeSpecificatii;
+        DataTable _dataMeseOspatari;
+        DataTable _dataOspatari;
+
+        bool firstLoad = true;
+        FbRemoteEvent fbEvent_UpdateComanda;
+        Image imagePageBack;
+        Image imagePageForward;
+        Stopwatch swEventUpdateComanda_Cooldown;
+
         private int IndexComandaSelectata { get; set; }
         private bool IsComandaCreata { get; set; }
         private decimal ProcentDiscountTotal { get; set; }
@@ -107,7 +117,7 @@ namespace RentaRia.Pages
             // The upper bound is the day after the final date and the query uses "<", so every
             // order on the final date is included whatever its time of day. Example: final date 12
             // March gives data_comanda < 13 March 00:00.
-            selectIstoric.Parameters.Add("@data_sf", FbDbType.Date).Value = datepickerIstoricMasa_DataFinala.Date.AddDays(1);
+            selectIstoric.Parameters.Add("@data_sf", FbDbType.Date).Value = datepickerIstoricMasa_DataFinala.Date.Value.AddDays(1);
             // AcceptChangesDuringFill is false, so the loaded rows stay in the Added state.
             FbDataAdapter adapterIstoric = new FbDataAdapter { SelectCommand = selectIstoric, MissingSchemaAction = MissingSchemaAction.Add, AcceptChangesDuringFill = false };
             adapterIstoric.Fill(dtIstoric);
@@ -300,6 +310,9 @@ namespace RentaRia.Pages
 
         protected override async void OnAppearing()
         {
+            base.OnAppearing();
+            gridIncasareBon.IsVisible = false;
+            buttonClientAccepta.IsEnabled = false;
             HideOrShowMainUI(true);
             buttonPickerComanda.IsEnabled = true;
 
@@ -330,6 +343,48 @@ namespace RentaRia.Pages
                 // empty table.
                 if (DatabaseCacheMasa.DtComenziMasa.Rows.Count < 1) return;
                 RefreshPickerComandaText(IndexComandaSelectata);
+            }
+            await InitButoaneArticole();
+            try
+            {
+                await RefreshComenziMasaAsync();
+            }
+            catch (Exception exception)
+            {
+                await this.ShowPopupAsyncEx("A aparut o eroare la incarcarea datelor comenzilor si articolelor!" + Environment.NewLine + RentaRia.Classes.Global.GetFullErrorMessage(exception), EDialogButtons.Accept, "");
+                return;
+            }
+            if (IsComandaCreata && DatabaseCacheMasa.DtComenziMasa.Rows.Count > 0)
+            {
+                if (!string.IsNullOrEmpty(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["denumire_client"].ToString().Trim()))
+                {
+                    foreach (Microsoft.Maui.IView item in stacklayoutArticoleComanda.Children)
+                    {
+                        if (item is Grid grid)
+                        {
+                            DataRow dataRow = grid.GetValue(RentaRia.Classes.AttachedProperties.DataRowProperty) as DataRow;
+                            // Only a line that is not cancelled counts; if several match, the last one
+                            // found is kept.
+                            if (dataRow["denumire_articol"].ToString().Trim().Contains("DISCOUNT") && Convert.ToInt32(dataRow["anulat"]) == 0)
+                            {
+                                gridDiscountClient = grid;
+                            }
+                        }
+                    }
+                }
+                string text = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["cod_client"].ToString().Trim();
+                if (!Functions.IsNullOrEmpty(text))
+                {
+                    // Apostrophes are doubled so a client code containing one cannot break the
+                    // DataTable filter expression.
+                    DataRow dataRow2 = DtClienti?.Select("cod='" + text.Replace("'", "''") + "'").FirstOrDefault();
+                    if (dataRow2 != null)
+                    {
+                        // Commas become dots and the number is parsed with the invariant culture, so
+                        // "12,5" and "12.5" both give 12.5 whatever the device culture.
+                        ProcentDiscountClient = Convert.ToDecimal(dataRow2["discount"].ToString().Trim().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                }
             }
         }
 

@@ -1,14 +1,12 @@
-using CommunityToolkit.Maui.Behaviors;
-using CommunityToolkit.Maui.Extensions;
 using RentaRia.Classes;
-using RentaRia.CustomControl;
-using RentaRia.PopupPages;
 using System.Data;
 
 namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta
 {
+    Button selectedButoanePaginaClient;
+
     /// <summary>
     /// Toggles the client panel. The first tap closes any other open panel and shows the paged
     /// client list. A second tap closes it and drops the current selection.

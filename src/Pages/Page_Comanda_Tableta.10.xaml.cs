@@ -7,12 +7,14 @@ using RentaRia.Classes;
 using RentaRia.Pages.CustomViews;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Layouts;
-using RentaRia.Pages.Reports;
 
 namespace RentaRia.Pages
 {
     public partial class Page_Comanda_Tableta : ContentPage
     {
+        CustomPopupOperatiiSpeciale _customPopupOperatiiSpeciale;
+        Button selectedButoanePagina;
+
         /// <summary>
         /// Builds one clickable row of the order history from a DataRow. Columns are nr_comanda,
         /// nr_factura, data_preluare, total, stare_comanda, cod_client and denumire_client, plus

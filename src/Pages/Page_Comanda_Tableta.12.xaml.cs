@@ -2,11 +2,9 @@ using Plugin.Settings;
 using System.Data;
 using System.Globalization;
 using System.Security.Cryptography;
-using RentaRia.View;
 using RentaRia.Classes;
 using CommunityToolkit.Maui.Views;
 using System.Xml.Serialization;
-using RentaRia.VideoController;
 using System.Linq;
 using FbDbType = FirebirdSql.Data.FirebirdClient.FbDbType;
 using Microsoft.Maui.Accessibility;
@@ -20,6 +18,27 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {   
+    bool HasDiscountArticol;
+    DataTable _dataConfig, _dataGestiuni, _dataArticoleGrupe, _dataOspatari, _dataMeseOspatari, _dataGrupeSpecificatii;
+
+    // Each cached table is reloaded whenever it is null or has no rows, as on the phone page.
+    DataTable DtConfig => _dataConfig?.Rows.Count > 0 ? _dataConfig : (_dataConfig = Global.IncarcaDateConfig());
+    DataTable DtGestiuni => _dataGestiuni?.Rows.Count > 0 ? _dataGestiuni : (_dataGestiuni = Global.IncarcaDateGestiuni());
+    DataTable DtArticoleGrupe => _dataArticoleGrupe?.Rows.Count > 0 ? _dataArticoleGrupe : (_dataArticoleGrupe = Global.IncarcaDateArticoleGrupe());
+    DataTable DtOspatari => _dataOspatari?.Rows.Count > 0 ? _dataOspatari : (_dataOspatari = Global.IncarcaDateOspatari());
+    DataTable DtMeseOspatari => _dataMeseOspatari?.Rows.Count > 0 ? _dataMeseOspatari : (_dataMeseOspatari = Global.IncarcaDateMeseOspatari());
+    DataTable DtGrupeSpecificatii => _dataGrupeSpecificatii?.Rows.Count > 0 ? _dataGrupeSpecificatii : (_dataGrupeSpecificatii = Global.IncarcaDateGrupeSpecificatii());
+
+    Button selectedArticoleComanda;
+    Grid lastArticolAdaugat;
+
+    Grid BaraEditare_Normal;
+    Grid BaraEditare_Comandat;
+    Grid BaraEditare_Preparat;
+    Grid BaraEditare_Servit;
+    Grid BaraEditare_Discount;
+    string _idComanda;
+
     private async void buttonAdaugaArticolComanda_Clicked(object sender, EventArgs e) // butonul de adaugare a unui articol in comanda
     {
         if (!Global.IsConnectionAvailable())
@@ -301,7 +320,7 @@ public partial class Page_Comanda_Tableta : ContentPage
         command.Parameters.Add("@data_i", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = _viewIstoricMasa.DatepickerIstoricMasaDataInitiala.Date;
         // The end date is moved forward one day and compared with "<", so the whole last selected
         // day is included. For example, the range 1st to 3rd queries dates >= 1st and < 4th.
-        command.Parameters.Add("@data_sf", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = _viewIstoricMasa.DatepickerIstoricMasaDataFinala.Date.AddDays(1);
+        command.Parameters.Add("@data_sf", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = _viewIstoricMasa.DatepickerIstoricMasaDataFinala.Date.Value.AddDays(1);
 
         var fbda = new FirebirdSql.Data.FirebirdClient.FbDataAdapter(command);
         fbda.Fill(dtIstoric);

@@ -11,6 +11,11 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    CustomPopupGrupe _customPopupGrupe;
+    CustomPopupGestiuni _customPopupGestiuni;
+    string filtruDenumireGrupa = "TOATE";
+    string filtruDenumireGestiune = "TOATE";
+
 
     #region SEARCHBOX-ARTICOLE
     private async void buttonSearchBox_Clear_Clicked(object sender, EventArgs e)
@@ -395,9 +400,9 @@ public partial class Page_Comanda_Tableta : ContentPage
 				var dialogAnuleazaComanda = await this.ShowPopupAsyncEx("Sigur doriti sa anulati comanda?", EDialogButtons.DaNu, message);
 				switch (dialogAnuleazaComanda)
 				{
-					case EDialogResult.None:
+					case EDialogResult.NU:
 						break;
-					case EDialogResult.Button1:
+					case EDialogResult.DA:
 						// The refresh timer is reset before the database cancel so a periodic
 						// update does not reload this order in the middle of cancelling it.
 						this.ResetTimer_UpdateComanda();

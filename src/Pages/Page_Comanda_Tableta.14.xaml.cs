@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Maui.Views;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui.Controls;
@@ -16,6 +15,8 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta
 {
+    CustomPopupValidareComanda _customPopupValidareComanda;
+
     //Reface Grid pentru Picker in stilul butoanelor pentru Grupe
     private Grid GetGridOptiunePickerComanda(string text, int idComanda, bool comandaCurenta)
     {
@@ -392,7 +393,7 @@ public partial class Page_Comanda_Tableta
             string actionButtonText = "OK";
             TimeSpan duration = TimeSpan.FromSeconds(5);
 
-            await Snackbar.DisplaySnackbar(buttonComandaServita, text, null, actionButtonText, duration, snackbarOptions, token.Token);
+            await buttonComandaServita.DisplaySnackbar(text, null, actionButtonText, duration, snackbarOptions, token.Token);
 
             //Reset timer pentru a nu se sterge articolele servite
             ResetTimer_UpdateComanda();

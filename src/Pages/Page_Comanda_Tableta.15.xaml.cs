@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Maui;
@@ -23,6 +22,12 @@ namespace RentaRia.Pages
 {
     public partial class Page_Comanda_Tableta : ContentPage
     {
+        DataTable dtClientiCautare;
+
+        CustomPopupPickerComanda _customPopupPickerComanda;
+
+        StackLayoutClient _viewClient;
+
         #region Incasare
 
         /// <summary>
@@ -63,7 +68,7 @@ namespace RentaRia.Pages
 
                 // The panel opens only if the order was served or the first config row allows
                 // payment without an order. A missing or empty config table counts as not allowed.
-                if (comandaServita || (DtConfig != null && DtConfig.Rows.Count > 0 && ParseBoolObject(DtConfig.Rows[0]["accept_payment_without_order"]) == true))
+                if (comandaServita || (DtConfig != null && DtConfig.Rows.Count > 0 && Global.ParseBoolObject(DtConfig.Rows[0]["accept_payment_without_order"]) == true))
                 {
                     if (!mod_Incasare)
                     {

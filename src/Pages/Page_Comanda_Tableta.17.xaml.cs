@@ -2,20 +2,23 @@ using System.Data;
 using FirebirdSql.Data.FirebirdClient;
 
 using RentaRia.Classes;
-using RentaRia.Classes.CustomControls;
-using RentaRia.Classes.Events;
 using RentaRia.Pages.CustomViews;
-using RentaRia.Pages.CustomViews.Adaugare_Articol_Comanda;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.Maui.Layouts;
-using CommunityToolkit.Maui.Extensions;
 using System.Collections.Concurrent;
 
 namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    CustomPopupDiscount _customPopupDiscount;
+    Grid gridDiscountTotal;
+    bool discountArticol;
+    bool discountValoric;
+    decimal ProcentDiscountArticol;
+    decimal ProcentDiscountTotal;
+
     /// <summary>
     /// Validates the discount typed in the popup. It then either updates the matching discount line
     /// already on the order or inserts a new one, and saves it to comenzi_detalii. The discount
@@ -54,7 +57,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     if (discountInput > Convert.ToDouble(drArticol["total"]))
                     {
                         EDialogResult result = await this.ShowPopupAsyncEx(($"Valoarea discount-ului nu poate fi mai mare decat pretul articolului!"), EDialogButtons.Accept);
-                        if (result == EDialogResult.Accepted)
+                        if (result == EDialogResult.DA)
                         {
                             _customPopupDiscount.EntryDiscount.Focus();
                             return;
@@ -64,7 +67,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     if (discountInput <= 0)
                     {
                         EDialogResult result = await this.ShowPopupAsyncEx($"Valoarea discount-ului nu poate fi mai mica sau egala cu 0!", EDialogButtons.Accept);
-                        if (result == EDialogResult.Accepted)
+                        if (result == EDialogResult.DA)
                         {
                             _customPopupDiscount.EntryDiscount.Focus();
                             return;
@@ -83,7 +86,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 else
                 {
                     EDialogResult result = await this.ShowPopupAsyncEx("Valoarea introdusa este invalida!", EDialogButtons.Accept);
-                    if (result == EDialogResult.Accepted)
+                    if (result == EDialogResult.DA)
                         _customPopupDiscount.EntryDiscount.Focus();
                     return;
                 }
@@ -127,7 +130,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     if (discountInput > Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]))
                     {
                         EDialogResult result = await this.ShowPopupAsyncEx(($"Valoarea discount-ului nu poate fi mai mare decat valoarea comenzii/mai mica sau egala cu 0!"), EDialogButtons.Accept);
-                        if (result == EDialogResult.Accepted)
+                        if (result == EDialogResult.DA)
                         {
                             _customPopupDiscount.EntryDiscount.Focus();
                             return;
@@ -137,7 +140,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     if (discountInput <= 0)
                     {
                         EDialogResult result = await this.ShowPopupAsyncEx($"Valoarea discount-ului nu poate fi mai mica sau egala cu 0!", EDialogButtons.Accept);
-                        if (result == EDialogResult.Accepted)
+                        if (result == EDialogResult.DA)
                         {
                             _customPopupDiscount.EntryDiscount.Focus();
                             return;
@@ -156,7 +159,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 else
                 {
                     EDialogResult result = await this.ShowPopupAsyncEx("Valoarea introdusa este invalida!", EDialogButtons.Accept, "Eroare");
-                    if (result == EDialogResult.Accepted)
+                    if (result == EDialogResult.DA)
                     {
                         _customPopupDiscount.EntryDiscount.Focus();
                         return;
@@ -178,7 +181,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 else
                 {
                     EDialogResult result = await this.ShowPopupAsyncEx("Procentul introdus este invalid!", EDialogButtons.Accept, "Eroare");
-                    if (result == EDialogResult.Accepted)
+                    if (result == EDialogResult.DA)
                     {
                         _customPopupDiscount.EntryDiscount.Focus();
                         return;

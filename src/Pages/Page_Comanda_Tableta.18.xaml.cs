@@ -13,6 +13,8 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    CustomPopupSpecificatii _customPopupSpecificatii;
+
     #region Baraeditare
 
 

@@ -8,6 +8,11 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    Button transferaArticol_selectedButoaneComanda;
+    bool transferaArticol_EfectuatModificari;
+
+    StackLayoutTransferaProduse _viewTransferaProduse;
+
     private void TransferComanda_IncarcaMese(int idSpatiuServire)
     {
         DataTable dtMeseFinal = new DataTable();
@@ -233,7 +238,7 @@ public partial class Page_Comanda_Tableta : ContentPage
         if (transferaArticol_EfectuatModificari)
         {
             var response = await Classes.Extensions.ShowPopupAsyncEx(this, "Articolul nu mai poate fi anulat.", EDialogButtons.Accept, "Articol preparat!");
-            if (response == EDialogResult.OK)
+            if (response == EDialogResult.DA)
             {
                 TransferaProduse_SalveazaModificari();
                 IncarcaArticoleMasa();

@@ -30,7 +30,6 @@ namespace RentaRia.Pages
         /// </summary>
         bool isComandaCreata = false;
 
-        int IndexComandaSelectata { get; set; }
 
         private async void IncarcaArticolInBazaDeDate(DataRow drArticol)
         {
@@ -354,7 +353,7 @@ namespace RentaRia.Pages
                     var rez = await this.ShowPopupAsyncEx("Sigur doriti sa anulati comanda?", EDialogButtons.DaNu, popupAdditionalText);
                     switch (rez)
                     {
-                        case EDialogResult.Accept:
+                        case EDialogResult.DA:
                             ResetTimer_UpdateComanda();
                             //comanda respectiva se anuleaza
                             try

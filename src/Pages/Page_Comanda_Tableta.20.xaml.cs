@@ -5,11 +5,12 @@ using RentaRia.Pages.CustomViews;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using static RentaRia.Classes.Printarea;
 namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    CustomPopupSchimbaOspatar _customPopupSchimbaOspatar;
+
     #region Eventuri butoane
     private async void buttonTransferRenunta_Clicked(object sender, EventArgs e)
     {

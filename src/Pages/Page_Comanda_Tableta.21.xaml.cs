@@ -34,6 +34,11 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    Button selectedClient;
+    Button selectedIstoricMasaComanda;
+    Grid gridDiscountClient;
+    decimal ProcentDiscountClient;
+
 
     private async void buttonClientAccepta_Clicked(object sender, EventArgs e)
     {

@@ -184,7 +184,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 		{
 			// The initial date can be at most one day before the final date, while the final date
 			// may equal the initial date.
-			_viewIstoricMasa.DatepickerIstoricMasaDataInitiala.MaximumDate = _viewIstoricMasa.DatepickerIstoricMasaDataFinala.Date.AddDays(-1);
+			_viewIstoricMasa.DatepickerIstoricMasaDataInitiala.MaximumDate = _viewIstoricMasa.DatepickerIstoricMasaDataFinala.Date.Value.AddDays(-1);
 		}
 
 		// The cover blocks input while the history reloads.

@@ -1,8 +1,6 @@
 using CommunityToolkit.Maui.Views;
 using System.Timers;
 using Plugin.Connectivity;
-using RentaRia.Model;
-using RentaRia.Utils;
 using Microsoft.Maui.Controls.Shapes;
 using Timer = System.Timers.Timer;
 

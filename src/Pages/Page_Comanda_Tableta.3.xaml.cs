@@ -8,7 +8,6 @@ using RentaRia;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;
 using RentaRia.Pages.CustomViews;
-using RentaRia.Pages.Resources.CustomPopups;
 using Microsoft.Maui.Media;
 using System.Data.Common;
 using Plugin.Settings.Abstractions;
@@ -32,6 +31,17 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    DataTable dtArticoleCautare;
+
+    bool filtreazaGrupa;
+    bool filtreazaGestiune;
+    Label labelMesajLipsaRezultatCautare;
+    List<double> meseDiscount;
+    string filtruCodGrupa;
+    string filtruCodGestiune;
+
+    System.Diagnostics.Stopwatch swEventUpdateComanda_Cooldown;
+
     //FUNCTIONS
     private async Task ExecuteUpdateComanda()
     {
@@ -60,7 +70,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 {
                     IncarcaArticoleMasa();
                 });
-                PickerComanda_UpdateComanda(IndexComandaSelectata, updateArticole: true);
+                PickerComanda_UpdateComanda(IndexComandaSelectata, actualizeazaArticole: true, refreshUpdateEvent: false);
             }
 
             //Reselectare articol
@@ -407,7 +417,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             // no rows the index is -1.
             indexComanda = DatabaseCacheMasa.DtComenziMasa.Rows.Count - 1;
         }
-        PickerComanda_UpdateComanda(indexComanda, updateArticole: true, editareTaxaMasa: true);
+        PickerComanda_UpdateComanda(indexComanda, actualizeazaArticole: true, refreshUpdateEvent: true);
 
         double tarif = 0;
         // Every new order gets a zero entry in meseDiscount, keeping it in step with the orders.

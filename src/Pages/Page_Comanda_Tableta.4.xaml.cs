@@ -11,15 +11,16 @@ using Microsoft.Maui.Controls.Shapes;
 using System.Text.Json;
 using System.Net.Http.Headers;
 using Microsoft.Maui.Devices;
-using Android.Media;
 using System;
 using Microsoft.VisualBasic;
-using Android.OS;
 
 namespace RentaRia.Pages
 {
     public partial class Page_Comanda_Tableta : ContentPage
     {
+        bool HasDiscountTotal;
+        DateTime incasareData;
+
         #region Metode
 
         private async Task ActualizeazaDiscountClient()

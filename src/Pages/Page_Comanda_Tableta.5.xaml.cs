@@ -22,6 +22,14 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    bool mod_Client;
+    bool mod_IstoricMasa;
+    int transferaArticol_ComandaSelectata = -1;
+    FbRemoteEvent fbEvent_TiparireBon;
+
+    int transferComanda_SpatiuServireSelectat;
+    string mesajLipsaDrept;
+
     async Task TiparesteBon()
     {
         if (User.BonFiscal || User.IsAdmin)
@@ -38,7 +46,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 {
                     if (User.BonFiscal2)
                     {
-                        if ((await this.ShowPopupAsyncEx("Doriti sa il retipariti?", EDialogButtons.DaNu, "Bonul fiscal a fost deja tiparit!")) == EDialogResult.DaNu)
+                        if ((await this.ShowPopupAsyncEx("Doriti sa il retipariti?", EDialogButtons.DaNu, "Bonul fiscal a fost deja tiparit!")) == EDialogResult.DA)
                         {
                             tipareste = true;
                         }
@@ -245,7 +253,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     // articles are shown again.
                     if (transferaArticol_EfectuatModificari)
                     {
-                        if ((await this.ShowPopupAsyncEx("Doriti sa salvati modificarile?", EDialogButtons.DaNu, "Au fost efectuate modificari!")) == EDialogResult.DaNu)
+                        if ((await this.ShowPopupAsyncEx("Doriti sa salvati modificarile?", EDialogButtons.DaNu, "Au fost efectuate modificari!")) == EDialogResult.DA)
                         {
                             TransferaProduse_SalveazaModificari();
                             IncarcaArticoleMasa();

@@ -5,13 +5,15 @@ using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics.Converters;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.CodeDom.Compiler;
 
 namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+	StackLayoutIstoricMasa _viewIstoricMasa;
+	StackLayoutTransferaComanda _viewTransferaComanda;
+
 	private async Task TransferComanda_IncarcaMeseAsync(int idSpatiuServire)
     {
 		// The cover hides the grid while the tables load and is taken away again once the buttons
@@ -251,7 +253,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 			Button btn = (Button)selectedGrid.Children[1];
 			selectedIstoricMasaComanda = btn;
 			btn.Background = (Color)selectedIstoricMasaComanda.GetValue(AttachedProperties.SelectedColorProperty);
-			View border = ((Grid)selectedIstoricMasaComanda.Parent).Children[0];
+			View border = (View)((Grid)selectedIstoricMasaComanda.Parent).Children[0];
 			border.IsVisible = true;
 			for (int i = 0; i < ((Grid)selectedIstoricMasaComanda.Parent).Children.Count; i++)
 			{

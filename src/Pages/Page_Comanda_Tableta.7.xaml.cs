@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
 using FirebirdSql.Data.FirebirdClient;
 using RentaRia.Classes;
@@ -14,6 +13,8 @@ namespace RentaRia.Pages;
 
 public partial class Page_Comanda_Tableta : ContentPage
 {
+    DataTable dtArticoleSubCautare;
+
     #region Functii
 
     private async void buttonSearch_Clicked(object sender, EventArgs e)

@@ -9,18 +9,16 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using RentaRia.Classes;
-using RentaRia.Models;
-using RentaRia.Models.Order_Devices;
-using RentaRia.Resources.CustomControls;
-using RentaRia.Service;
 using static Microsoft.Maui.ApplicationModel.Permissions;
-using static RentaRia.Classes.ControlDevices;
 using static RentaRia.Classes.Functions;
 
 namespace RentaRia.Pages
 {
     public partial class Page_Comanda_Tableta : ContentPage
     {
+        bool showedArticles;
+        FbRemoteEvent fbEvent_UpdateComanda;
+
         /// <summary>
         /// Reads nr_factura of the currently selected order. The connection is closed after the
         /// fill.
@@ -41,7 +39,7 @@ namespace RentaRia.Pages
             };
 
             fbAdapter.Fill(data);
-            CloseConnection(fbCommand);
+            Functions.CloseConnection(fbCommand);
 
             return data;
         }
@@ -493,7 +491,7 @@ namespace RentaRia.Pages
         /// matching on-screen grid and, when updateDatabase is true, writes the line back. Only the
         /// first grid whose row matches code, state and id is updated.
         /// </summary>
-        private async Task ActualizeazaButonArticolComanda(DataRow dr, StackLayout parentStackLayout, bool updateDatabase, bool animate, bool openToolbar)
+        private async Task ActualizeazaButonArticolComanda(DataRow dr, StackLayout parentStackLayout, bool updateDatabase, bool animate, bool openToolbar = false)
         {
             decimal cantitate = Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
             decimal pret = Convert.ToDecimal(dr["pret"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
@@ -591,9 +589,9 @@ namespace RentaRia.Pages
                                 fbCommand.Parameters.Add("@comandat", FbDbType.Boolean).Value = dr["comandat"];
                                 fbCommand.Parameters.Add("@id", FbDbType.Integer).Value = dr["id"];
 
-                                OpenConnection(fbCommand);
+                                Functions.OpenConnection(fbCommand);
                                 fbCommand.ExecuteNonQuery();
-                                CloseConnection(fbCommand);
+                                Functions.CloseConnection(fbCommand);
                                 
                                 var drRow = _dtArticoleMasa.Select($"id = {dr["id"]}").FirstOrDefault();
                                 if (drRow != null)
@@ -673,9 +671,9 @@ namespace RentaRia.Pages
                 fbCommand.Parameters.Add("@id", FbDbType.Integer).Value = DatabaseCacheMasa.DtComenziMasa.Rows[indexComanda]["id"];
                 fbCommand.Parameters.Add("@stare_comanda", FbDbType.VarChar).Value = 'D';
 
-                OpenConnection(fbCommand);
+                Functions.OpenConnection(fbCommand);
                 fbCommand.ExecuteNonQuery();
-                CloseConnection(fbCommand);
+                Functions.CloseConnection(fbCommand);
             }
             catch (Exception ex)
             {

@@ -15,6 +15,14 @@ namespace RentaRia.Pages
 {
     public partial class Page_Comanda : ContentPage
 	{
+        CustomPopupTransferaArticole_PickerComanda _customPopupTransferaArticole_PickerComanda;
+        CustomPopupTransferaComanda_PickerSpatiiServire _customPopupTransferaComanda_PickerSpatiiServire;
+        bool mod_TransferaArticol;
+        bool mod_TransferaComanda;
+        bool transferaArticol_EfectuatModificari;
+        Button transferaArticol_selectedButoaneComanda;
+        Button transferComanda_selectedButoaneSpatiuServire;
+
         #region Transfera Produse
         private async Task OperatiiSpeciale_TransferaProduse()
         {
@@ -276,12 +284,12 @@ namespace RentaRia.Pages
             FbCommand cmd = GetCommand();
             cmd.CommandText = "DELETE from comenzi_detalii where id_comanda = @id_comanda";
             cmd.Parameters.Add("@id_comanda", FbDbType.Integer).Value = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim();
-            OpenConnection(cmd);
+            Functions.OpenConnection(cmd);
             cmd.ExecuteNonQuery();
             cmd.CommandText = "DELETE from comenzi_detalii where id_comanda = @id_comanda";
             cmd.Parameters["@id_comanda"].Value = transferaArticol_ComandaSelectata.ToString().Trim();
             cmd.ExecuteNonQuery();
-            CloseConnection(cmd);
+            Functions.CloseConnection(cmd);
 
             foreach (Grid grid in stacklayoutArticoleComanda.Children)
             {
@@ -291,7 +299,7 @@ namespace RentaRia.Pages
                     DataRow drArticol = DatabaseCache.DtArticole.Select("cod = '" + drArticolComanda["cod_articol"].ToString().Trim() + "'").FirstOrDefault();
                     if (drArticol != null)
                     {
-                        DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture), IndexComandaSelectata);
+                        DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture), IndexComandaSelectata, false);
                         IncarcaArticolInBazaDeDate(dr);
                     }
                 }
@@ -313,7 +321,7 @@ namespace RentaRia.Pages
                                 index = 1;
                             }
                         }
-                        DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"], System.Globalization.CultureInfo.InvariantCulture), index);
+                        DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"], System.Globalization.CultureInfo.InvariantCulture), index, false);
                         IncarcaArticolInBazaDeDate(dr);
                     }
                 }

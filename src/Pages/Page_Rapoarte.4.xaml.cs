@@ -9,6 +9,8 @@ namespace RentaRia.Pages;
 
 public partial class Page_Rapoarte : ContentPage
 {
+    ModRapoarte ModTabel = ModRapoarte.SituatieComenzi;
+
 
     private async void ButtonModSituatieComenzi_CLicked(object sender, EventArgs e)
 	{

@@ -12,6 +12,9 @@ namespace RentaRia.Pages;
 
 public partial class Page_Rapoarte : ContentPage
 {
+    DataTable _dataOspatari;
+    DataTable _dataMese;
+
     /// <summary>
     /// SetupUI subscribes the DateSelected handlers, so calling it more than once would subscribe
     /// them again and reload the data once per subscription. On phones it hides the tablet controls
@@ -203,12 +206,12 @@ public partial class Page_Rapoarte : ContentPage
             // The end date is made inclusive by passing the next midnight as the bound. For
             // example, picking 1 to 3 March sends 1 March 00:00 and 4 March 00:00, which covers
             // all of 3 March.
-            cmd.Parameters.Add("@param_data_sf", FbDbType.TimeStamp).Value = datepickerDataFinala.Date.AddDays(1);
+            cmd.Parameters.Add("@param_data_sf", FbDbType.TimeStamp).Value = datepickerDataFinala.Date.Value.AddDays(1);
         }
         else
         {
             cmd.Parameters.Add("@param_data_i", FbDbType.TimeStamp).Value = datepickerDataInitiala_Phone.Date;
-            cmd.Parameters.Add("@param_data_sf", FbDbType.TimeStamp).Value = datepickerDataFinala_Phone.Date.AddDays(1);
+            cmd.Parameters.Add("@param_data_sf", FbDbType.TimeStamp).Value = datepickerDataFinala_Phone.Date.Value.AddDays(1);
         }
         // Apart from the date range, every filter parameter gets a fixed value; this page lets the
         // user change only the dates.
@@ -248,12 +251,12 @@ public partial class Page_Rapoarte : ContentPage
         if (!Global.IsPhone)
         {
             cmd.Parameters.Add("@data_i", FbDbType.Date).Value = datepickerDataInitiala.Date;
-            cmd.Parameters.Add("@data_sf", FbDbType.Date).Value = datepickerDataFinala.Date.AddDays(1);
+            cmd.Parameters.Add("@data_sf", FbDbType.Date).Value = datepickerDataFinala.Date.Value.AddDays(1);
         }
         else
         {
             cmd.Parameters.Add("@data_i", FbDbType.Date).Value = datepickerDataInitiala_Phone.Date;
-            cmd.Parameters.Add("@data_sf", FbDbType.Date).Value = datepickerDataFinala_Phone.Date.AddDays(1);
+            cmd.Parameters.Add("@data_sf", FbDbType.Date).Value = datepickerDataFinala_Phone.Date.Value.AddDays(1);
         }
         FbDataAdapter da = new FbDataAdapter();
         da.SelectCommand = cmd;

@@ -1,17 +1,9 @@
 using CommunityToolkit.Maui.Views;
-using Plugin.Connectivity.Abstractions;
 using Plugin.Connectivity;
 using RentaRia.Classes;
-using RentaRia.Database;
-using RentaRia.PopupPages;
-using RentaRia.Connector;
-using RentaRia.CustomControls.Classes.CustomKeypad;
 using RentaRia.CustomControls;
-using RentaRia.Obiecte;
 using System.Transactions;
 using System.Security.Cryptography;
-using Android.Content.Res;
-using Android.Text.Format;
 using Plugin.Settings.Abstractions;
 
 namespace RentaRia.Pages.Comanda

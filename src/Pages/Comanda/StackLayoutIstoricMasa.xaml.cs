@@ -3,10 +3,7 @@ using System.Reflection.Emit;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls;
-using RentaRia.Controls;
 using FirebirdSql.Data.FirebirdClient;
-using RentaRia.Pages.GrupaMesaje;
-using RentaRia.Pages.Comanda.Popups;
 
 namespace RentaRia.Pages.Comanda;
 

@@ -1,9 +1,7 @@
 using RentaRia.Classes;
 
 using Microsoft.Maui.Controls;
-using RentaRia.Pages.Articole;
 using RentaRia.Pages.Comanda;
-using RentaRia.Pages.Masa;
 
 
 namespace RentaRia.Pages.Comanda;

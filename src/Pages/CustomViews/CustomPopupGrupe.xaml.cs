@@ -1,7 +1,5 @@
 using RentaRia.Classes;
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
-using RentaRia.EvsaviaService;
 using RentaRia.Pages;
 using static RentaRia.Classes.Global;
 
