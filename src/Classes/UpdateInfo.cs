@@ -15,10 +15,14 @@ namespace RentaRia.Classes
     public static class UpdateInfo
     {
         private static string mesajEroare = "A aparut o eroare la preluarea actualizarilor!";
+
+        /// <summary>The updates server; the host's --updates setting points it elsewhere.</summary>
+        public static string Url { get; set; } = "https://updates.example/GetLatestVersionPosLine.php";
+
         public static async Task GetAppUpdates()
         {
             string program = "PM";
-            string url = "https://updates.example/GetLatestVersionPosLine.php";
+            string url = Url;
 
             string xmlData = string.Empty;
             int verMajor = 0, verMinor = 0, verPatch = 0;
@@ -114,9 +118,9 @@ namespace RentaRia.Classes
             }
         }
         /// <summary>
-        /// Filled by GetAppUpdates; null until the first successful call.
+        /// Filled by GetAppUpdates; empty until the first successful call.
         /// </summary>
-        public static List<Actualizare> ListaActualizari;
+        public static List<Actualizare> ListaActualizari = new();
     }
 
 

@@ -310,7 +310,7 @@ public partial class Page_Autentificare : ContentPage
                 return;
             }
 
-            string parolaIntrodusa = "#" + Global.EncryptStringAES(entryPassword.Text, "YOUR_SECRET_KEY");
+            string parolaIntrodusa = "#" + Global.EncryptStringAES(entryPassword.Text, Global.EncryptedKey);
             DataRow rowOspatarCurent = null;
 
             // Verifica daca parola este pentru admin sau un user

@@ -490,7 +490,9 @@ public partial class Page_Comanda : ContentPage
                     scrollviewArticoleComanda.ScrollToAsync(0, child.Y, true);
                 }
 
-                if (gridBaraEditare != null)
+                // Only the bar of a new line has the decrease button; the bars of ordered, prepared
+                // and served lines hold fewer children.
+                if (gridBaraEditare == BaraEditare_Normal)
                 {
                     // The decrease button is disabled at quantity 1 or less, so a line cannot go
                     // below 1 from the toolbar.

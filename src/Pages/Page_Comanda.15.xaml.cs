@@ -372,7 +372,7 @@ public partial class Page_Comanda : ContentPage
         var totalCurent = Convert.ToDecimal(dtArticol["pret_tva"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtArticol["cantitate"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture);
 
         //Adaugam TVA-ul articolului adaugat
-        var totalTvaCurent = Convert.ToDecimal(dtArticol["valoare_tva"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtArticol["cantitate"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture);
+        var totalTvaCurent = Convert.ToDecimal(dtArticol["valoare_tva"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture);
 
         //Adaugam valoarea pretului la valoarea ramasa a comenzii
         DtComenziMasa.Rows[indexComanda]["valoare"] = Convert.ToDecimal(DtComenziMasa.Rows[indexComanda]["valoare"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture) + (totalCurent - totalTvaCurent);

@@ -236,7 +236,7 @@ namespace RentaRia.Pages
             // The popup closes only when the update succeeds. After an error it stays open with
             // the text intact.
             _customPopupSpecificatii.Close();
-            _customPopup = null;
+            _customPopupSpecificatii = null;
         }
 
         private async void buttonEditStergere_Clicked(object sender, EventArgs e)

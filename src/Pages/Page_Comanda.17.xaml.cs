@@ -88,11 +88,11 @@ public partial class Page_Comanda : ContentPage
 
                 string state;
                 // State is a string attached property on the line grid, such as "Normal",
-                // "Comandat", "Preparat", "Servit", "Discount", "Bacsis" or "Null".
+                // "Comandat", "Preparat", "Servit", "Discount", "Bacsis" or "Nul".
                 state = (string)((Grid)selectedArticoleComanda.Parent).GetValue(AttachedProperties.StateProperty);
 
                 //nu se efectueaza nimik daca state este null
-                if (state != "Null")
+                if (state != "Nul")
                 {
                     if (mod_TransferaArticol == true)
                     {
@@ -144,7 +144,7 @@ public partial class Page_Comanda : ContentPage
                 }
                 else
                 {
-                    // A "Null" line cannot be selected, so the selection, marker border and
+                    // A "Nul" line cannot be selected, so the selection, marker border and
                     // editing bar are all cleared.
                     selectedArticoleComanda.Background = Colors.LightGray;
                     selectedArticoleComanda = null;

@@ -244,12 +244,11 @@ public partial class Page_Comanda : ContentPage
         // replaced rather than summed, the line and the label follow different rules.
         labelBacsis.Text = ((bacsisInitial / 100) + bacsisInput).ToString("0.00") + " RON";
 
-        // In collection mode the amount due is the order total plus the tip. Only payment fields
-        // that already hold a non-zero value are set to the new amount due.
+        // In collection mode the amount due is the order total, which already holds the tip line.
+        // Only payment fields that already hold a non-zero value are set to the new amount due.
         if (mod_Incasare)
         {
             double gross = Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]);
-            gross = gross + bacsisInput;
             labelIncasareTotalIncasat.Text = gross.ToString("0.00");
             labelIncasareTotalDePlata.Text = labelIncasareTotalIncasat.Text;
 

@@ -165,16 +165,16 @@ public partial class Page_Comanda : ContentPage
         if (mod_TransferaComanda)
         {
             DataRow dr = (transferComanda_selectedButoaneMasa.GetValue(AttachedProperties.DataRowProperty) as DataRow);
-            // The ClassId of the chosen table button is used as the location code.
-            string codLocatie = transferComanda_selectedButoaneMasa.ClassId;
+            // The order moves to the serving area chosen in the transfer.
+            string codLocatie = transferComanda_SpatiuServireSelectat.ToString();
             string denumireSpatiuServire = string.Empty;
 
-            // Looks up the name of the current serving area. If no code matches, the name stays an
+            // Looks up the name of the target serving area. If no code matches, the name stays an
             // empty string and is still written.
             foreach (DataRow spatiuServire in DatabaseCache.DtSpatiiServire.Rows)
             {
                 // Convert.ToInt32 throws if a "cod" value is empty or not numeric.
-                if (Convert.ToInt32(spatiuServire["cod"].ToString().Trim()) == Global.SpatiuServireSelectat)
+                if (Convert.ToInt32(spatiuServire["cod"].ToString().Trim()) == transferComanda_SpatiuServireSelectat)
                 {
                     denumireSpatiuServire = spatiuServire["nume"].ToString();
                     break;

@@ -307,8 +307,9 @@ namespace RentaRia.Pages
             _customPopupValidareComanda.ButtonValidareComanda_FaraTiparire.Clicked += (s, c) => buttonCFFaraTiparire_Clicked(s, c);
             await this.ShowPopupAsync(_customPopupValidareComanda);
 
-            _customPopupValidareComanda.BoxviewValidareComanda_ProduseNoi.IsVisible = false;
-            _customPopupValidareComanda.BoxviewValidareComanda_ToateProdusele.IsVisible = false;
+            // The popup's handlers may have cleared the field by the time it closes.
+            _customPopupValidareComanda?.BoxviewValidareComanda_ProduseNoi.IsVisible = false;
+            _customPopupValidareComanda?.BoxviewValidareComanda_ToateProdusele.IsVisible = false;
         }
 
         void buttonCFToateProdusele_Clicked(object sender, EventArgs e)

@@ -501,6 +501,8 @@ namespace RentaRia.Pages
             if (!Global.IsConnectionAvailable()) return;
             if (DatabaseCacheMasa.DtComenziMasa.Rows.Count == 0) return;
             IndexComandaSelectata = indexComanda;
+            // State 'I' marks a cashed order, as on the tablet.
+            comandaIncasata = DatabaseCacheMasa.DtComenziMasa.Rows[indexComanda]["stare_comanda"].ToString().Trim() == "I";
             if (actualizeazaArticole) await AfiseazaArticoleComanda(IndexComandaSelectata);
             // The picker is re-enabled only when no transfer mode is active, so choosing an order
             // cannot interrupt a transfer in progress.
@@ -554,7 +556,7 @@ namespace RentaRia.Pages
                     // "DISCOUNT" count even at zero or negative quantity, so they lower the total.
                     // Example: 2 × 11.90 plus a DISCOUNT line of -1 × 2.38 gives 21.42.
                     tempTotal += Convert.ToDecimal(dtArticoleComanda[i]["pret_tva"].ToString().Replace(@",", @"."), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtArticoleComanda[i]["cantitate"].ToString().Replace(@",", @"."), CultureInfo.InvariantCulture);
-                    tempTotalTVA += Convert.ToDecimal(dtArticoleComanda[i]["valoare_tva"].ToString().Replace(@",", @"."), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtArticoleComanda[i]["cantitate"].ToString().Replace(@",", @"."), CultureInfo.InvariantCulture);
+                    tempTotalTVA += Convert.ToDecimal(dtArticoleComanda[i]["valoare_tva"].ToString().Replace(@",", @"."), CultureInfo.InvariantCulture);
                 }
             }
 

@@ -269,9 +269,7 @@ namespace RentaRia.Pages
                 {
                     newButton.Background = Global.TryGetColor("Saga");
                     newButton.TextColor = Colors.White;
-                    // This shares the same selectedButoanePagina field as the product pages.
-                    // Whichever list was built last owns the highlight.
-                    selectedButoanePagina = newButton;
+                    selectedButoanePaginaClient = newButton;
                 }
                 else
                 {

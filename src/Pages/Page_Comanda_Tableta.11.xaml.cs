@@ -214,9 +214,9 @@ public partial class Page_Comanda_Tableta : ContentPage
 		Bacsis = Bacsis + bacsisInput;
 		if (mod_Incasare)
 		{
-			// In payment mode the amount to collect is the order total plus this tip. For example,
-			// a total of 200 and a tip of 20 gives 220.00.
-			var TotalIncasat = Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]) + bacsisInput;
+			// In payment mode the amount to collect is the order total, which already holds the tip
+			// line. For example, a total of 200 and a tip of 20 gives 220.00.
+			var TotalIncasat = Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]);
 			_viewIncasare.LabelIncasareTotalIncasat.Text = TotalIncasat.ToString("0.00");
 			_viewIncasare.LabelBacsis.Text = Bacsis.ToString("0.00");
 			_viewIncasare.LabelIncasareTotalDePlata.Text = _viewIncasare.LabelIncasareTotalIncasat.Text;

@@ -331,8 +331,8 @@ public partial class Page_Comanda_Tableta : ContentPage
 
 	/// <summary>
 	/// Returns false for an empty order. For "Comandat" every line must have left the Normal/Anulat
-	/// origins; for "Servit" no line may still be Normal, Comandat or Preparat. Lines with no
-	/// origin are ignored.
+	/// states; for "Servit" no line may still be Normal, Comandat or Preparat. Lines with no
+	/// state are ignored.
 	/// </summary>
 	private bool VerificaStatusComanda(string status)
 	{
@@ -341,7 +341,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 		{
 			foreach (Grid gridChild in this.stacklayoutArticoleComanda.Children)
 			{
-				var origin = gridChild.GetValue(AttachedProperties.OriginProperty) as string;
+				var origin = gridChild.GetValue(AttachedProperties.StateProperty) as string;
 				var articolDataRow = gridChild.GetValue(AttachedProperties.DataRowProperty) as DataRow;
 				if (status == "Comandat" && origin != null) {
 					if (origin == "Normal" || origin == "Anulat") {

@@ -400,7 +400,7 @@ namespace RentaRia.Pages
 
             // Reprinting an order that was already printed needs the separate PrintComandaFerma2
             // right. A first print does not.
-            if (_customPopupValidareComanda.ButtonValidareComanda_CuTiparire.Text == "Re-tiparire" && User.PrintComandaFerma2 == false)
+            if (_customPopupValidareComanda.ButtonValidareComanda_CuTiparire.Text == "RE-TIPARIRE" && User.PrintComandaFerma2 == false)
             {
                 await this.ShowPopupAsyncEx(mesajLipsaDrept, EDialogButtons.Accept);
                 return;
@@ -497,7 +497,7 @@ namespace RentaRia.Pages
                 // ...) above.
                 Button firstButton = (Button)_viewClient.StacklayoutButoaneClienti.Children[0];
                 firstButton.BackgroundColor = Colors.DarkGray;
-                selectedArticoleComanda = firstButton;
+                selectedButoanePaginaClient = firstButton;
             }
 
             if (currentDtClienti.Rows.Count > 0)

@@ -106,10 +106,10 @@ namespace RentaRia.Pages
         {
             //totalul pentru comanda
             decimal valoareArticole = Convert.ToDecimal(dtArticol["pret_tva"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtArticol["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-            // The VAT part is valoare_tva times quantity, and the net value added is the gross
-            // value minus that VAT, for example pret_tva 12 with quantity 2 gives 24 gross; with
-            // valoare_tva 2, the VAT is 4 and the net is 20.
-            decimal valoareArticoleTva = Convert.ToDecimal(dtArticol["valoare_tva"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtArticol["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+            // valoare_tva is already the line's VAT, and the net value added is the gross value
+            // minus that VAT, for example pret_tva 12 with quantity 2 gives 24 gross; with
+            // valoare_tva 4, the net is 20.
+            decimal valoareArticoleTva = Convert.ToDecimal(dtArticol["valoare_tva"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
 
             // The cached order row is updated before the database, and the picker and header text
             // are refreshed from these new values.

@@ -169,7 +169,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             // Get denumireSpatiuServire
             foreach (DataRow dr in DatabaseCache.DtSpatiiServire.Rows)
             {
-                if (Convert.ToInt32(dr["cod"].ToString().Trim()) == Global.SpatiuServireSelectat)
+                if (Convert.ToInt32(dr["cod"].ToString().Trim()) == Convert.ToInt32(codSpatiuServire))
                 {
                     denumireSpatiuServire = dr["nume"].ToString();
                     break;

@@ -251,7 +251,7 @@ public partial class Page_Comanda_Tableta : ContentPage
         SwitchUIMod(false, _viewClient.StacklayoutClient);
         mod_Client = false;
         _viewClient.ButtonClientAccepta.IsEnabled = false;
-        selectedArticoleComanda = null;
+        selectedClient = null;
         RefreshHeaderText(true);
         boxviewClient.IsVisible = false;
         _viewClient.EntryClientCautare.Text = string.Empty;

@@ -476,6 +476,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Button)),
             CornerRadius = 0
         };
+        buttonSearch.Clicked += buttonSearch_Clicked;
         Grid.SetColumn(buttonSearch, 3);
         gridExtraTools.Children.Add(buttonSearch);
 

@@ -483,7 +483,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                     if (DatabaseCache.DtSpatiiServire.Rows.Count == 0)
                     {
-                        transferaArticol_selectedButoaneComanda = buttonSpatiuServire;
+                        transferComanda_selectedButoaneSpatiuServire = buttonSpatiuServire;
                         index = 0;
                     }
 

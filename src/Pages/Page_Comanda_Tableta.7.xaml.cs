@@ -105,7 +105,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     // setam butonul de pagina 1
                     Button b = (Button)stacklayoutButoanePagini.Children[0];
                     b.Background = Colors.DarkGray;
-                    selectedArticoleComanda = b;
+                    selectedButoanePagina = b;
                 }
 
                 // A result message is added only when a search returns nothing. A later successful

@@ -7,6 +7,30 @@ public partial class Page_Comanda_Tableta : ContentPage
 	//SetupUI
 	#region CONSTRUCTOR
 
+	public Page_Comanda_Tableta()
+	{
+		InitializeComponent();
+
+		BaraEditare_Normal = GetGridBaraEditare(BaraEditare.Normal);
+		BaraEditare_Comandat = GetGridBaraEditare(BaraEditare.Comandat);
+		BaraEditare_Preparat = GetGridBaraEditare(BaraEditare.Preparat);
+		BaraEditare_Servit = GetGridBaraEditare(BaraEditare.Servit);
+		BaraEditare_Discount = GetGridBaraEditare(BaraEditare.Discount);
+
+		SetupUI();
+
+		swEventUpdateComanda_Cooldown = new System.Diagnostics.Stopwatch();
+		swEventUpdateComanda_Cooldown.Start();
+
+		InitButoaneArticole();
+		Global.CalculeazaNumarPagini(DatabaseCache.DtArticole);
+		AdaugaButoanePagini();
+
+		// The table's orders: those still open on it, and the ones Page_Mese listed.
+		_idComanda = Global.IdComanda;
+		RefreshComenziMasaAsync();
+	}
+
 	private void SetupUI()
 	{
 		//Panou cu articolele mapate

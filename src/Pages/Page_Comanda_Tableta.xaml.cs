@@ -645,10 +645,9 @@ namespace RentaRia.Pages
                     if (Convert.ToDecimal(dtComanda[i]["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) > 0 || dtComanda[i]["denumire_articol"].ToString().Contains("DISCOUNT")) //Check negative amounts
                     {
                         valoareTotalaComanda += Convert.ToDecimal(dtComanda[i]["pret_tva"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtComanda[i]["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                        // valoare_tva already holds the VAT of the whole line, and it is
-                        // multiplied by the quantity again here. Net is then derived as total
-                        // minus this sum.
-                        totalTVAComanda += Convert.ToDecimal(dtComanda[i]["valoare_tva"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) * Convert.ToDecimal(dtComanda[i]["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+                        // valoare_tva already holds the VAT of the whole line. Net is then derived
+                        // as total minus this sum.
+                        totalTVAComanda += Convert.ToDecimal(dtComanda[i]["valoare_tva"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                     }
                 }
             }

@@ -212,7 +212,7 @@ namespace RentaRia.Pages
                         break;
                 }
                 transferaArticol_selectedButoaneComanda = (Button)sender;
-                if (selectedArticoleComanda != null && (string)selectedArticoleComanda.GetValue(AttachedProperties.OriginProperty) == "ModTransferProdus")
+                if (selectedArticoleComanda != null && (string)selectedArticoleComanda.Parent.GetValue(AttachedProperties.OriginProperty) == "ModTransferProdus")
                 {
                     selectedArticoleComanda = null;
                     buttonTransferaProduseJos.IsEnabled = false;
@@ -245,7 +245,7 @@ namespace RentaRia.Pages
             else
             {
                 transferaArticol_selectedButoaneComanda = (Button)sender;
-                if (selectedArticoleComanda != null && (string)selectedArticoleComanda.GetValue(AttachedProperties.OriginProperty) == "ModTransferProdus")
+                if (selectedArticoleComanda != null && (string)selectedArticoleComanda.Parent.GetValue(AttachedProperties.OriginProperty) == "ModTransferProdus")
                 {
                     selectedArticoleComanda = null;
                     buttonTransferaProduseJos.IsEnabled = false;
@@ -291,7 +291,7 @@ namespace RentaRia.Pages
             cmd.ExecuteNonQuery();
             Functions.CloseConnection(cmd);
 
-            foreach (Grid grid in stacklayoutArticoleComanda.Children)
+            foreach (Grid grid in stacklayoutTPComandaCurenta.Children)
             {
                 DataRow drArticolComanda = grid.GetValue(AttachedProperties.DataRowProperty) as DataRow;
                 if (drArticolComanda != null)
@@ -305,7 +305,7 @@ namespace RentaRia.Pages
                 }
             }
 
-            foreach (Grid grid in stacklayoutTPComandaCurenta.Children)
+            foreach (Grid grid in stacklayoutTPComandaNoua.Children)
             {
                 DataRow drArticolComanda = grid.GetValue(AttachedProperties.DataRowProperty) as DataRow;
                 if (drArticolComanda != null)
@@ -318,7 +318,7 @@ namespace RentaRia.Pages
                         {
                             if (Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[i]["id"]) == transferaArticol_ComandaSelectata)
                             {
-                                index = 1;
+                                index = i;
                             }
                         }
                         DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"], System.Globalization.CultureInfo.InvariantCulture), index, false);
@@ -327,7 +327,7 @@ namespace RentaRia.Pages
                 }
             }
             ActualizeazaValoareComanda(IndexComandaSelectata);
-            ActualizeazaValoareComanda(transferaArticol_ComandaSelectata);
+            ActualizeazaValoareComanda(DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata).First()));
         }
         #endregion
 
@@ -393,7 +393,7 @@ namespace RentaRia.Pages
             button.Clicked += (s, ex) => buttonModTransfer_SchimbaSpatiuServire_Clicked(s, ex);
             if (DatabaseCache.DtSpatiiServire.Rows.Count == 0)
             {
-                transferaArticol_selectedButoaneComanda = button;
+                transferComanda_selectedButoaneSpatiuServire = button;
                 counter = 0;
             }
 

@@ -1269,16 +1269,16 @@ public partial class Page_Mese : ContentPage
 
                 if (!Global.IsPhone)
                 {
-                    Page_Comanda_Tableta pagecomanda = new Page_Comanda_Tableta();
                     // The tablet page receives the trimmed order id string, and the phone page
-                    // receives it untrimmed.
+                    // receives it untrimmed. It is set before the page is built, which reads it.
                     Global.IdComanda = dr["id_comanda"].ToString().Trim();
+                    Page_Comanda_Tableta pagecomanda = new Page_Comanda_Tableta();
                     await Navigation.PushAsync(pagecomanda, false);
                 }
                 else
                 {
-                    Page_Comanda pagecomanda = new Page_Comanda();
                     Global.IdComanda = dr["id_comanda"].ToString();
+                    Page_Comanda pagecomanda = new Page_Comanda();
                     await Navigation.PushAsync(pagecomanda, false);
                 }
 
