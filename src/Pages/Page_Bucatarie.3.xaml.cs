@@ -102,8 +102,7 @@ public partial class Page_Bucatarie : ContentPage
 
             // A new master row invalidates any selected item, so the item selection is reset.
             articolLastSelected = -1;
-            // For order rows the selection key is id_comanda. Article rows use denumire_articol at
-            // line 242.
+            // For order rows the selection key is id_comanda. Article rows use cod_articol.
             masterLastSelected = dr["id_comanda"].ToString()!.Trim();
             gridSelectedArticol = null;
 
@@ -264,7 +263,7 @@ public partial class Page_Bucatarie : ContentPage
             await ((BoxView)((Grid)gridSelectedMaster!).Children[3]).FadeTo(1, 350);
 
             articolLastSelected = -1;
-            masterLastSelected = dr["denumire_articol"].ToString()!.Trim();
+            masterLastSelected = dr["cod_articol"].ToString()!.Trim();
             gridSelectedArticol = null;
 
             ((Button)((Grid)gridSelectedMaster!).Children[0]).BackgroundColor = (Color?)((Button)((Grid)gridSelectedMaster!).Children[0]).GetValue(AttachedProperties.SelectedColorProperty);

@@ -315,14 +315,15 @@ public partial class Page_Bucatarie : ContentPage
     }
 
     /// <summary>
-    /// Revine la Login.
+    /// Deschide Setarile.
     /// </summary>
-    private async void buttonDeconectare_Clicked(object sender, EventArgs e)
+    private async void buttonSetari_Clicked(object sender, EventArgs e)
     {
         popupOptiuniMese.Close();
         popupOptiuniMese = null;
-        // PopToRootAsync returns to the first page of the stack, skipping the waiter menu; no data
-        // is reloaded.
+        // Settings is placed below the current root and then everything above it is popped, so
+        // Settings becomes the only page.
+        Navigation.InsertPageBefore(new Page_Setari(), Navigation.NavigationStack.First());
         await Navigation.PopToRootAsync();
     }
 

@@ -180,7 +180,7 @@ public partial class Page_Bucatarie : ContentPage
 
         // An empty default mode is treated as "Comenzi". Any value other than the three known ones
         // calls no ChangeMod, leaving eCurrentMod at its default.
-        if (Global.DefaultModMonitorizare == string.Empty)
+        if (string.IsNullOrEmpty(Global.DefaultModMonitorizare))
             Global.DefaultModMonitorizare = "Comenzi";
         switch (Global.DefaultModMonitorizare)
         {
@@ -217,7 +217,7 @@ public partial class Page_Bucatarie : ContentPage
         };
         // An empty DefaultGestiuneMonitorizare means the "TOATE" button starts selected and
         // gestiuneSelectata stays empty, which stands for no stock-location filter.
-        if (Global.DefaultGestiuneMonitorizare == string.Empty)
+        if (string.IsNullOrEmpty(Global.DefaultGestiuneMonitorizare))
         {
             gestiuneSelectata = "";
             buttonSelectedGestiune = button;

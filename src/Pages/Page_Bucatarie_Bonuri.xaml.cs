@@ -101,7 +101,7 @@ public partial class Page_Bucatarie
 
         // Handlers are attached to a new popup each time, so they never stack up on an old
         // instance.
-        popupOptiuniMese.ButtonSetari.Clicked += (a, b) => buttonDeconectare_Clicked(a, b);
+        popupOptiuniMese.ButtonSetari.Clicked += (a, b) => buttonSetari_Clicked(a, b);
         popupOptiuniMese.ButtonLogOff.Clicked += (d, g) => buttonLogOff_Clicked(d, g);
         popupOptiuniMese.ButtonOptiuniMeseAnuleaza.Clicked += (h, i) => buttonOptiuniBucatarieAnuleaza_Clicked(h, i);
 
@@ -411,7 +411,7 @@ public partial class Page_Bucatarie
                         else if (inLucru)
                             secondaryText = "InLucru";
 
-                        Grid gridLeft = GetGridArticol_Master(dtArticole.Rows[i], secondaryText, nrComenziToPrepare, nrComenzi);
+                        Grid gridLeft = GetGridArticol_Master(dtArticole.Rows[i], secondaryText, nrComenzi - nrComenziToPrepare, nrComenzi);
 
                         gridLeft.SetValue(AttachedProperties.DataRowProperty, dtArticole.Rows[i]);
                         gridLeft.SetValue(AttachedProperties.ListPositionProperty, position);
@@ -424,8 +424,6 @@ public partial class Page_Bucatarie
                             datarowFirst = dtArticole.Rows[i];
                         }
 
-                        // Unlike the order mode, a later row can be reselected by code even after
-                        // an earlier row has taken the selection. The last matching grid wins.
                         if (gridSelectedMaster == null)
                         {
                             if (masterLastSelected == "-1")
@@ -439,10 +437,7 @@ public partial class Page_Bucatarie
                                 ((Button)gridSelectedMaster.Children[0]).BackgroundColor = (Color)((Button)gridSelectedMaster.Children[0]).GetValue(AttachedProperties.SelectedColorProperty);
                                 ((BoxView)gridSelectedMaster.Children[3]).IsVisible = true;
                             }
-                        }
-                        else
-                        {
-                            if (masterLastSelected == dtArticole.Rows[i]["cod_articol"].ToString().Trim())
+                            else if (masterLastSelected == dtArticole.Rows[i]["cod_articol"].ToString().Trim())
                             {
                                 gridLeft.SetValue(AttachedProperties.DataRowProperty, dtArticole.Rows[i]);
                                 gridSelectedMaster = gridLeft;

@@ -15,6 +15,12 @@ public partial class Page_Rapoarte : ContentPage
     DataTable _dataOspatari;
     DataTable _dataMese;
 
+    public Page_Rapoarte()
+    {
+        InitializeComponent();
+        SetupUI();
+    }
+
     /// <summary>
     /// SetupUI subscribes the DateSelected handlers, so calling it more than once would subscribe
     /// them again and reload the data once per subscription. On phones it hides the tablet controls
@@ -27,6 +33,7 @@ public partial class Page_Rapoarte : ContentPage
         if (Global.IsPhone)
         {
             gridPhoneLayout.IsVisible = true;
+            gridPhoneLayout.IsEnabled = true;
             
             datepickerDataInitiala.IsVisible = false;
             datepickerDataFinala.IsVisible = false;
@@ -339,7 +346,7 @@ public partial class Page_Rapoarte : ContentPage
             // of showing a total for a partial table.
             try
             {
-                if (dtComenzi.Rows.Count > 1)
+                if (dtComenzi.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtComenzi.Rows.Count; i++)
                     {
@@ -388,7 +395,7 @@ public partial class Page_Rapoarte : ContentPage
 
             try
             {
-                if (dtComenzi.Rows.Count > 1)
+                if (dtComenzi.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtComenzi.Rows.Count; i++)
                     {
