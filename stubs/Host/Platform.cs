@@ -2,18 +2,26 @@
 // code reaches. Handlers that only carry the MauiContext (so animations find their manager),
 // named font sizes, ScrollView scrolling, focus, and alerts shown like popups.
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.Controls.Internals;
-using Microsoft.Maui.Controls.Platform;
 using Microsoft.Maui.Dispatching;
 
 namespace RentaRia.Host;
 
 /// <summary>The MauiApp's services, with the UI thread's dispatcher, the animation manager and the alert display.</summary>
-sealed class HostServices(IServiceProvider inner, Dictionary<Type, object> own) : IServiceProvider
+sealed class HostServices(IServiceProvider inner, Dictionary<Type, object> own, Dictionary<(Type, object), object> ownKeyed)
+    : IServiceProvider, IKeyedServiceProvider
 {
     public object? GetService(Type serviceType) =>
         own.TryGetValue(serviceType, out var service) ? service : inner.GetService(serviceType);
+
+    public object? GetKeyedService(Type serviceType, object? serviceKey) =>
+        serviceKey != null && ownKeyed.TryGetValue((serviceType, serviceKey), out var service) ? service
+            : (inner as IKeyedServiceProvider)?.GetKeyedService(serviceType, serviceKey);
+
+    public object GetRequiredKeyedService(Type serviceType, object? serviceKey) =>
+        GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException("No service " + serviceType);
 }
 
 /// <summary>A handler with no platform view: it gives the application and the window their MauiContext.</summary>
@@ -60,14 +68,13 @@ static class Views
 
     public static void HookTree(Element root)
     {
-        Hook(root);
-        foreach (var e in root.Descendants())
+        foreach (var e in Screens.Tree(root, logical: true))
             Hook(e);
     }
 
     public static void Hook(Element element)
     {
-        if (element is not (ScrollView or VisualElement) || hooked.TryGetValue(element, out _))
+        if (element is not VisualElement || hooked.TryGetValue(element, out _))
             return;
         hooked.Add(element, true);
         if (element is ScrollView scrollView)
@@ -106,21 +113,38 @@ static class Views
     }
 }
 
-/// <summary>Shows DisplayAlert and DisplayActionSheet like popups, in Driver.Alerts, over the page and its popups.</summary>
-sealed class AlertDisplay(List<AlertView> alerts) : IAlertManagerSubscription
+/// <summary>
+/// Shows DisplayAlert and DisplayActionSheet like popups, in the driver's alert list, over the
+/// page and its popups. MAUI asks for them through keyed services (AlertManager's delegate convention).
+/// </summary>
+sealed class AlertDisplay(List<AlertView> alerts)
 {
-    public void OnAlertRequested(Page sender, AlertArguments arguments)
+    public Dictionary<(Type, object), object> Services()
     {
+        var manager = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.AlertManager")!;
+        string Key(string name) => (string)manager.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!.GetValue(null)!;
+        return new()
+        {
+            [(typeof(Func<Page, AlertArguments, Task<bool>>), Key("DisplayAlertServiceKey"))] = new Func<Page, AlertArguments, Task<bool>>(Alert),
+            [(typeof(Func<Page, ActionSheetArguments, Task<string>>), Key("DisplayActionSheetServiceKey"))] = new Func<Page, ActionSheetArguments, Task<string>>(ActionSheet),
+        };
+    }
+
+    Task<bool> Alert(Page sender, AlertArguments arguments)
+    {
+        var result = new TaskCompletionSource<bool>();
         var buttons = new List<(string, object?)>();
         if (arguments.Accept != null)
             buttons.Add((arguments.Accept, true));
         if (arguments.Cancel != null)
             buttons.Add((arguments.Cancel, false));
-        alerts.Add(new AlertView(alerts, arguments.Title, arguments.Message, buttons, false, r => arguments.SetResult((bool)r!)));
+        alerts.Add(new AlertView(alerts, arguments.Title, arguments.Message, buttons, false, r => result.TrySetResult((bool)r!)));
+        return result.Task;
     }
 
-    public void OnActionSheetRequested(Page sender, ActionSheetArguments arguments)
+    Task<string> ActionSheet(Page sender, ActionSheetArguments arguments)
     {
+        var result = new TaskCompletionSource<string>();
         var buttons = new List<(string, object?)>();
         if (arguments.Destruction != null)
             buttons.Add((arguments.Destruction, arguments.Destruction));
@@ -128,16 +152,9 @@ sealed class AlertDisplay(List<AlertView> alerts) : IAlertManagerSubscription
             buttons.Add((b, b));
         if (arguments.Cancel != null)
             buttons.Add((arguments.Cancel, arguments.Cancel));
-        alerts.Add(new AlertView(alerts, arguments.Title, null, buttons, arguments.Cancel, r => arguments.SetResult((string?)r)));
+        alerts.Add(new AlertView(alerts, arguments.Title, null, buttons, arguments.Cancel, r => result.TrySetResult((string)r!)));
+        return result.Task;
     }
-
-    public void OnPromptRequested(Page sender, PromptArguments arguments)
-    {
-        Console.WriteLine("[prompt] not shown by the host: " + arguments.Title);
-        arguments.SetResult(null);
-    }
-
-    public void OnPageBusy(Page sender, bool enabled) { }
 }
 
 /// <summary>An alert on the screen: its title, message and buttons.</summary>
