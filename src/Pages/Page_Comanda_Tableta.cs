@@ -23,8 +23,9 @@ public partial class Page_Comanda_Tableta : ContentPage
 		swEventUpdateComanda_Cooldown.Start();
 
 		InitButoaneArticole();
-		Global.CalculeazaNumarPagini(DatabaseCache.DtArticole);
+		Global.CalculeazaNumarPagini(User.dtArticoleUser);
 		AdaugaButoanePagini();
+		ActualizeazaPaginaArticole(0, User.dtArticoleUser);
 
 		// The table's orders: those still open on it, and the ones Page_Mese listed.
 		_idComanda = Global.IdComanda;
