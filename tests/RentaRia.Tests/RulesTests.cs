@@ -1,6 +1,5 @@
 using System.Data;
 using RentaRia.Classes;
-using Xunit;
 
 // The app keeps static state, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

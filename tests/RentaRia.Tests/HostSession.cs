@@ -1,0 +1,77 @@
+using System.Diagnostics;
+using FirebirdSql.Data.FirebirdClient;
+using RentaRia.Classes;
+
+namespace RentaRia.Tests;
+
+/// <summary>
+/// The program as its start command runs it: the host (stubs/Host) as its own process, on a
+/// fresh app data folder, with a command script on standard input.
+/// </summary>
+sealed class HostSession
+{
+    /// <summary>The install folder that stubs/db/setup uses by default.</summary>
+    public const string InstallFolder = "/var/lib/firebird/3.0/data/rentaria";
+
+    public static readonly string[] Settings = ["type #entryIP 127.0.0.1", "type #entryPath " + InstallFolder, "tap Conectare"];
+
+    public string DataDir { get; } = Directory.CreateTempSubdirectory("rentaria-").FullName;
+    readonly bool tablet;
+
+    public HostSession(bool tablet) => this.tablet = tablet;
+
+    /// <summary>The settings, then a waiter's login.</summary>
+    public static string[] Login(string password) => [.. Settings, "type #entryPassword " + password, "tap AUTENTIFICARE"];
+
+    /// <summary>Starts the program, runs the commands, quits, and returns all that it printed.</summary>
+    public string Run(params string[] commands)
+    {
+        var start = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir })
+            start.ArgumentList.Add(arg);
+        using var process = Process.Start(start)!;
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEndAsync();
+        foreach (var command in commands)
+            process.StandardInput.WriteLine(command);
+        process.StandardInput.WriteLine("quit");
+        process.StandardInput.Close();
+        if (!process.WaitForExit(TimeSpan.FromMinutes(3)))
+            process.Kill(true);
+        return output.Result + error.Result;
+    }
+
+    static string HostDll => Path.Combine(AppContext.BaseDirectory, "Host.dll");
+
+    public static FbConnection Database() =>
+        new(Global.GetFirebirdConnectionString("127.0.0.1", Global.GetDatabasePath(InstallFolder)));
+
+    public static object Scalar(string sql, params (string Name, object Value)[] parameters)
+    {
+        using var connection = Database();
+        connection.Open();
+        using var command = new FbCommand(sql, connection);
+        foreach (var (name, value) in parameters)
+            command.Parameters.AddWithValue(name, value);
+        return command.ExecuteScalar();
+    }
+}
+
+static class Output
+{
+    /// <summary>What the program printed after the nth run of a command, up to the next command.</summary>
+    public static string After(this string output, string command, int nth = 1)
+    {
+        int start = -1;
+        for (int i = 0; i < nth; i++)
+            start = output.IndexOf("> " + command + "\n", start + 1, StringComparison.Ordinal);
+        Assert.True(start >= 0, "command not run: " + command + "\n" + output);
+        int end = output.IndexOf("\n> ", start + 2, StringComparison.Ordinal);
+        return end < 0 ? output[start..] : output[start..end];
+    }
+}
