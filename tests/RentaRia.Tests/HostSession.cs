@@ -10,8 +10,8 @@ namespace RentaRia.Tests;
 /// </summary>
 sealed class HostSession
 {
-    /// <summary>The install folder that stubs/db/setup uses by default.</summary>
-    public const string InstallFolder = "/var/lib/firebird/3.0/data/rentaria";
+    /// <summary>The install folder that stubs/db/setup uses by default, or RENTARIA_INSTALL.</summary>
+    public static readonly string InstallFolder = Environment.GetEnvironmentVariable("RENTARIA_INSTALL") ?? "/var/lib/firebird/3.0/data/rentaria";
 
     public static readonly string[] Settings = ["type #entryIP 127.0.0.1", "type #entryPath " + InstallFolder, "tap Conectare"];
 
