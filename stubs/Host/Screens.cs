@@ -190,6 +190,8 @@ static class Screens
         Label { FormattedText: not null } l => string.Concat(l.FormattedText.Spans.Select(s => s.Text)),
         Label l => l.Text,
         Button b => b.Text,
+        Image i => Source(i.Source),
+        ImageButton ib => Source(ib.Source),
         ToolbarItem t => t.Text,
         Entry { IsPassword: true } en => string.IsNullOrEmpty(en.Text) ? en.Placeholder : new string('*', en.Text.Length),
         InputView i => string.IsNullOrEmpty(i.Text) ? i.Placeholder : i.Text,
@@ -224,10 +226,16 @@ static class Screens
         {
             owners.AddRange(Tree(layer.Root, logical: false));
         }
-        foreach (var owner in owners)
-            foreach (var field in ElementFields(owner.GetType()))
-                if (field.GetValue(owner) is Element value && value != owner)
+        // A page held in a field whose content was moved into the page on screen (the tablet
+        // order page's views) names its elements too.
+        for (int i = 0; i < owners.Count; i++)
+            foreach (var field in ElementFields(owners[i].GetType()))
+                if (field.GetValue(owners[i]) is Element value && value != owners[i])
+                {
                     names.TryAdd(value, CleanName(field.Name));
+                    if (value is Page && !owners.Contains(value))
+                        owners.Add(value);
+                }
         return names;
     }
 
