@@ -26,10 +26,22 @@ public partial class Page_Comanda_Tableta : ContentPage
 		Global.CalculeazaNumarPagini(User.dtArticoleUser);
 		AdaugaButoanePagini();
 		ActualizeazaPaginaArticole(0, User.dtArticoleUser);
+	}
 
-		// The table's orders: those still open on it, and the ones Page_Mese listed.
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+
+		// The table's orders: those still open on it, and the ones Page_Mese listed. They are read
+		// here, as on the phone, once Page_Mese has left and cleared the previous table's cache.
 		_idComanda = Global.IdComanda;
 		RefreshComenziMasaAsync();
+	}
+
+	protected override void OnDisappearing()
+	{
+		base.OnDisappearing();
+		UpdateComanda_StopMonitorizare();
 	}
 
 	private void SetupUI()
