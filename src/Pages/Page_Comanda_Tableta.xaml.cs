@@ -558,7 +558,9 @@ namespace RentaRia.Pages
                     {
                         scrollviewArticoleComanda.ScrollToAsync(0, child.Y, true);
 
-                        if (gridBaraEditare != null)
+                        // Only the bar of a new line has the decrease button; the bars of ordered,
+                        // prepared and served lines hold fewer children.
+                        if (gridBaraEditare == BaraEditare_Normal)
                         {
                             ((Button)gridBaraEditare.Children[2]).IsEnabled = true;
                             ((Button)gridBaraEditare.Children[2]).Opacity = 1;
