@@ -121,6 +121,9 @@ public partial class Page_Comanda_Tableta : ContentPage
         {
             //reset si parsare comenzi in comanda
             stacklayoutArticoleComanda.Children.Clear();
+            // The discount line of the order shown before went with its lines; this order's own,
+            // if any, is found again below.
+            gridDiscountTotal = null;
             // Both flags start as true and are cleared by any item still in the "Normal" state
             // (not transmitted) or in the "Normal" or "Comandat" state (not served). An order with
             // no items leaves both false.
