@@ -273,9 +273,11 @@ public partial class Page_Comanda_Tableta : ContentPage
         {
             DataRow drUser = DtOspatari.NewRow();
             bool isFound = false;
+            // Passwords are stored as the login stores them: "#" and the AES of the password.
+            string parolaIntrodusa = "#" + Global.EncryptStringAES(_customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text, Global.EncryptedKey);
             foreach (DataRow dr in DtOspatari.Rows)
             {
-                if (dr["parola"].ToString().Trim() == _customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text)
+                if (dr["parola"].ToString().Trim() == parolaIntrodusa)
                 {
                     drUser = dr;
                     isFound = true;
@@ -284,7 +286,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
             if (isFound)
             {
-                if (drUser["parola"].ToString().Trim() == _customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text)
+                if (drUser["parola"].ToString().Trim() == parolaIntrodusa)
                 {
                     bool isMasaOspatarFound = false;
                     foreach (DataRow dr in DtMeseOspatari.Rows)
