@@ -27,7 +27,9 @@ public partial class Page_Comanda_Tableta : ContentPage
     int transferaArticol_ComandaSelectata = -1;
     FbRemoteEvent fbEvent_TiparireBon;
 
-    int transferComanda_SpatiuServireSelectat;
+    // The first serving area, as on the phone: its button starts selected and its tables are
+    // the ones listed first (TransferComanda_IncarcaMese(1)).
+    int transferComanda_SpatiuServireSelectat = 1;
     string mesajLipsaDrept;
 
     async Task TiparesteBon()
