@@ -38,12 +38,6 @@ public partial class Page_Comanda_Tableta : ContentPage
 		RefreshComenziMasaAsync();
 	}
 
-	protected override void OnDisappearing()
-	{
-		base.OnDisappearing();
-		UpdateComanda_StopMonitorizare();
-	}
-
 	private void SetupUI()
 	{
 		//Panou cu articolele mapate
