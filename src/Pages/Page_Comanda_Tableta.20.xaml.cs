@@ -191,6 +191,12 @@ public partial class Page_Comanda_Tableta : ContentPage
             Global.MasaSelectataNume = drMasa["denumire"].ToString();
             Global.CodMasaCurenta = drMasa["cod"].ToString();
 
+            // The new table's orders replace the cached ones of the table left, and the moved order
+            // stays the one shown.
+            object idComandaMutata = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
+            DatabaseCacheMasa.ClearCacheMasa();
+            IndexComandaSelectata = DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Rows.Find(idComandaMutata));
+
             try
             {
                 RefreshComenziMasaAsync();
