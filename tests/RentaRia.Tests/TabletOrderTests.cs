@@ -322,17 +322,21 @@ public class TabletOrderTests
     });
 
     [Fact]
-    public void Transfer_the_order_to_another_table() => WithTables(() =>
+    public void Transfer_one_of_the_orders_to_another_table() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Operatii speciale", "tap Transfera comanda", "tap Masa 4", "tap #buttonTransferAcceptare");
+            "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
+            "tap Operatii speciale", "tap Transfera comanda", "tap Masa 4", "tap #buttonTransferAcceptare");
 
         var tables = output.After("tap Transfera comanda");
         Assert.Contains("Label \"Masa 4\"", tables);
         Assert.DoesNotContain("Label \"Masa 3\"", tables);
-        Assert.Contains("\"Salon  |  Masa 4  |  18.00\"", output.After("tap #buttonTransferAcceptare"));
+        // On the new table only its own orders are offered: the moved one.
+        var moved = output.After("tap #buttonTransferAcceptare");
+        Assert.Contains("\"Salon  |  Masa 4  |  12.00\"", moved);
+        Assert.Contains("Button \"Comanda 2 - 12.00\" #buttonPickerComanda [off]", moved);
 
-        Assert.Equal("0", Db("select count(*) from comenzi where cod_masa = @masa"));
-        Assert.Equal("1 Salon 18.00", Db("select cod_locatie || ' ' || trim(denumire_locatie) || ' ' || total from comenzi where id = @comanda", masa: 4));
+        Assert.Equal("18.00", Db("select total from comenzi where id = @comanda"));
+        Assert.Equal("1 Salon 12.00", Db("select cod_locatie || ' ' || trim(denumire_locatie) || ' ' || total from comenzi where id = @comanda", masa: 4));
     });
 }
