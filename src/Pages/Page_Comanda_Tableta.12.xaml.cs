@@ -309,6 +309,9 @@ public partial class Page_Comanda_Tableta : ContentPage
         // Order lines are keyed by ID. Duplicate IDs from the union would make setting the key
         // throw.
         _dtArticoleMasa.PrimaryKey = new DataColumn[] { _dtArticoleMasa.Columns["ID"] };
+        // Lines added on the screen get the column's default in the database, -1 (not linked to
+        // another line), so they are listed again when the order is shown anew.
+        _dtArticoleMasa.Columns["id_leg"].DefaultValue = -1;
     }
 
     private DataTable IncarcaIstoric()
