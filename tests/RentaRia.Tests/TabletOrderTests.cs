@@ -251,9 +251,11 @@ public class TabletOrderTests
         Assert.DoesNotContain("Eroare", added);
         Assert.Contains("Button \"Comanda 2 - 9.00\" #buttonPickerComanda", added);
         Assert.Contains("Button \"Comanda 2 - 9.00\"", output.After("tap #buttonPickerComanda"));
-        var first = output.After("tap Comanda 1 - 16.20");
+        // Order 1 is listed again with the lines added in this visit, and only with them.
+        var first = output.After("tap Comanda 1 - 16.20").Split("#gridExtraTools")[0];
         Assert.Contains("Label \"Ciorba de burta\"", first);
-        Assert.DoesNotContain("Label \"Cafea espresso\"\n", first.Split("#gridArticole")[0]);
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", first);
+        Assert.DoesNotContain("Cafea espresso", first);
 
         Assert.Equal("2", Db("select count(*) from comenzi where cod_masa = @masa and stare_comanda = 'D'"));
         Assert.Equal("9.00", Db("select total from comenzi where id = @comanda"));
