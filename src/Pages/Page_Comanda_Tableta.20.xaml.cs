@@ -39,13 +39,16 @@ public partial class Page_Comanda_Tableta : ContentPage
                     _viewTransferaProduse.ImageTransferaStanga.Source = "arrowleft_gray.png";
                 }
 
-                var drComanda = DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata.ToString()).FirstOrDefault();
+                // Only an order that the transfer created, still without lines, is taken back; an
+                // order the items were moved to keeps its own (-1 matches no order).
+                int idComandaNoua = _dtArticoleMasa.Select("id_comanda = " + transferaArticol_ComandaSelectata).Length == 0 ? transferaArticol_ComandaSelectata : -1;
+                var drComanda = DatabaseCacheMasa.DtComenziMasa.Select("id = " + idComandaNoua.ToString()).FirstOrDefault();
                 drComanda?.Delete();
                 DatabaseCacheMasa.DtComenziMasa.AcceptChanges();
 
                 FbCommand cmd = Global.GetCommand();
                 cmd.CommandText = "DELETE from comenzi where id = @id";
-                cmd.Parameters.Add("@id", FbDbType.Integer).Value = transferaArticol_ComandaSelectata;
+                cmd.Parameters.Add("@id", FbDbType.Integer).Value = idComandaNoua;
 
                 try
                 {
