@@ -232,7 +232,7 @@ public class TabletOrderTests
         var output = OnMasa3(Admin, "tap Istoric masa", "tap 18.00", "tap Deschide comanda", "tap Tiparire bon");
         var history = output.After("tap Istoric masa");
         Assert.Contains("Label \"18.00\"\n        Label \"I\"", history);
-        var opened = output.After("tap Deschide comanda");
+        var opened = output.After("tap Deschide comanda").Split("#gridExtraTools")[0];
         Assert.Contains("Button \"Comanda 1 - 18.00\" #buttonPickerComanda", opened);
         Assert.Contains("Label \"Ciorba de burta\"", opened);
         Assert.Equal("1", Db("select b_tiparit from comenzi where id = @comanda"));
@@ -321,6 +321,20 @@ public class TabletOrderTests
 
         Assert.Equal("18.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
         Assert.Equal("304 1.000", Db("select cod_articol || ' ' || cantitate from comenzi_detalii where id_comanda = @comanda"));
+    });
+
+    [Fact]
+    public void Declining_to_save_a_transfer_keeps_both_orders() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
+            "tap #buttonPickerComanda", "tap Comanda 1 - 18.00", "tap Operatii speciale", "tap Transfera produse",
+            "tap Ciorba de burta", "tap arrowright.png", "tap #buttonTransferRenunta", "tap Nu");
+
+        Assert.Contains("Doriti sa salvati modificarile?", output.After("tap #buttonTransferRenunta"));
+        Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", output.After("tap Nu"));
+        Assert.Equal("18.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("304", Db("select cod_articol from comenzi_detalii where id_comanda = @comanda"));
     });
 
     [Fact]
