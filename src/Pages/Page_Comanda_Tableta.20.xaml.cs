@@ -39,13 +39,16 @@ public partial class Page_Comanda_Tableta : ContentPage
                     _viewTransferaProduse.ImageTransferaStanga.Source = "arrowleft_gray.png";
                 }
 
-                var drComanda = DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata.ToString()).FirstOrDefault();
+                // Only an order that the transfer created, still without lines, is taken back; an
+                // order the items were moved to keeps its own (-1 matches no order).
+                int idComandaNoua = _dtArticoleMasa.Select("id_comanda = " + transferaArticol_ComandaSelectata).Length == 0 ? transferaArticol_ComandaSelectata : -1;
+                var drComanda = DatabaseCacheMasa.DtComenziMasa.Select("id = " + idComandaNoua.ToString()).FirstOrDefault();
                 drComanda?.Delete();
                 DatabaseCacheMasa.DtComenziMasa.AcceptChanges();
 
                 FbCommand cmd = Global.GetCommand();
                 cmd.CommandText = "DELETE from comenzi where id = @id";
-                cmd.Parameters.Add("@id", FbDbType.Integer).Value = transferaArticol_ComandaSelectata;
+                cmd.Parameters.Add("@id", FbDbType.Integer).Value = idComandaNoua;
 
                 try
                 {
@@ -191,6 +194,12 @@ public partial class Page_Comanda_Tableta : ContentPage
             Global.MasaSelectataNume = drMasa["denumire"].ToString();
             Global.CodMasaCurenta = drMasa["cod"].ToString();
 
+            // The new table's orders replace the cached ones of the table left, and the moved order
+            // stays the one shown.
+            object idComandaMutata = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
+            DatabaseCacheMasa.ClearCacheMasa();
+            IndexComandaSelectata = DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Rows.Find(idComandaMutata));
+
             try
             {
                 RefreshComenziMasaAsync();
@@ -273,9 +282,11 @@ public partial class Page_Comanda_Tableta : ContentPage
         {
             DataRow drUser = DtOspatari.NewRow();
             bool isFound = false;
+            // Passwords are stored as the login stores them: "#" and the AES of the password.
+            string parolaIntrodusa = "#" + Global.EncryptStringAES(_customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text, Global.EncryptedKey);
             foreach (DataRow dr in DtOspatari.Rows)
             {
-                if (dr["parola"].ToString().Trim() == _customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text)
+                if (dr["parola"].ToString().Trim() == parolaIntrodusa)
                 {
                     drUser = dr;
                     isFound = true;
@@ -284,7 +295,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
             if (isFound)
             {
-                if (drUser["parola"].ToString().Trim() == _customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text)
+                if (drUser["parola"].ToString().Trim() == parolaIntrodusa)
                 {
                     bool isMasaOspatarFound = false;
                     foreach (DataRow dr in DtMeseOspatari.Rows)
