@@ -121,7 +121,7 @@ namespace RentaRia.Pages
             cmdUpdate.Parameters[0].Value = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
 
             Functions.OpenConnection(cmdUpdate);
-            cmdUpdate.ExecuteReader();
+            cmdUpdate.ExecuteNonQuery();
             Functions.CloseConnection(cmdUpdate);
 
             _customPopupOperatiiComandaPhone.Close();

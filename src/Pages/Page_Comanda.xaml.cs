@@ -332,7 +332,8 @@ namespace RentaRia.Pages
                 if (DatabaseCacheMasa.DtComenziMasa.Rows.Count > 0 && DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Rows.Find(Global.IdComandaSelectata)) >= 0)
                 {
                     IndexComandaSelectata = DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Rows.Find(Global.IdComandaSelectata));
-                    await PickerComanda_UpdateComanda(IndexComandaSelectata, true, true);
+                    // The lines are not loaded yet: RefreshComenziMasaAsync below loads and shows them.
+                    await PickerComanda_UpdateComanda(IndexComandaSelectata, false, true);
                 }
                 firstLoad = false;
             }
