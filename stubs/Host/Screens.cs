@@ -190,6 +190,7 @@ static class Screens
         Label { FormattedText: not null } l => string.Concat(l.FormattedText.Spans.Select(s => s.Text)),
         Label l => l.Text,
         Button b => b.Text,
+        Image im => Source(im.Source),
         ToolbarItem t => t.Text,
         Entry { IsPassword: true } en => string.IsNullOrEmpty(en.Text) ? en.Placeholder : new string('*', en.Text.Length),
         InputView i => string.IsNullOrEmpty(i.Text) ? i.Placeholder : i.Text,
