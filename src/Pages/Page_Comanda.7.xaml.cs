@@ -277,30 +277,9 @@ public partial class Page_Comanda : ContentPage
 
             if (tipareste)
             {
-                try
-                {
-                    FbCommand cmd = Global.GetCommand();
-                    // The page does not print. It only raises bprint_request in the database for
-                    // another process to pick up.
-                    cmd.CommandText = "UPDATE comenzi set bprint_request = 1 where id = @id";
-                    cmd.Parameters.Add("@id", FbDbType.Integer).Value = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
-                    Functions.OpenConnection(cmd);
-                    cmd.ExecuteNonQuery();
-                    Functions.CloseConnection(cmd);
-                }
-                catch (Exception ex)
-                {
-                    await this.ShowPopupAsyncEx("A aparut o eroare la tiparirea bonului fiscal!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept);
-                    return;
-                }
-
-                // When configured to leave the table after the receipt, the page closes at once
-                // and no print confirmation is awaited.
-                if (Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
-                {
-                    await this.Navigation.PopAsync();
-                }
-                else
+                // The listener is queued before the request: the printer may post "bontiparit_<id>"
+                // as soon as the request is committed, and an event posted before the queue is lost.
+                if (!Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
                 {
                     // Listens for the per-order Firebird event "bontiparit_<id>" to learn when the
                     // receipt has actually printed.
@@ -337,6 +316,30 @@ public partial class Page_Comanda : ContentPage
                     // needs the open event connection.
                     fbEvent_TiparireBon.Open();
                     fbEvent_TiparireBon.QueueEvents(new string[] { "bontiparit_" + DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim() });
+                }
+
+                try
+                {
+                    FbCommand cmd = Global.GetCommand();
+                    // The page does not print. It only raises bprint_request in the database for
+                    // another process to pick up.
+                    cmd.CommandText = "UPDATE comenzi set bprint_request = 1 where id = @id";
+                    cmd.Parameters.Add("@id", FbDbType.Integer).Value = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
+                    Functions.OpenConnection(cmd);
+                    cmd.ExecuteNonQuery();
+                    Functions.CloseConnection(cmd);
+                }
+                catch (Exception ex)
+                {
+                    await this.ShowPopupAsyncEx("A aparut o eroare la tiparirea bonului fiscal!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept);
+                    return;
+                }
+
+                // When configured to leave the table after the receipt, the page closes at once
+                // and no print confirmation is awaited.
+                if (Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
+                {
+                    await this.Navigation.PopAsync();
                 }
             }
         }
