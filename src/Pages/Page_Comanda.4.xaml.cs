@@ -142,6 +142,8 @@ public partial class Page_Comanda : ContentPage
             // the saved state.
             TransferaProduse_SalveazaModificari();
             IncarcaArticoleMasa();
+            // The order's list is redrawn from the saved lines, as when the changes are saved on leaving.
+            await AfiseazaArticoleComanda(IndexComandaSelectata);
 
             // The selection is only dropped when the selected button belongs to the target list
             // ("ModTransferProdus"). Both arrow buttons are then disabled, since their target no
@@ -453,7 +455,7 @@ public partial class Page_Comanda : ContentPage
 
 
             transferaArticol_EfectuatModificari = true;
-            buttonTransferaProduseJos.IsEnabled = true;
+            buttonTPAccepta.IsEnabled = true;
 
             DataRow drArticolExistent = null;
             Grid gridArticolExistent = null;

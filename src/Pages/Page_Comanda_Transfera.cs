@@ -326,6 +326,8 @@ namespace RentaRia.Pages
                     }
                 }
             }
+            // The totals are summed from the table's lines, so the lines just written are read first.
+            IncarcaArticoleMasa();
             ActualizeazaValoareComanda(IndexComandaSelectata);
             ActualizeazaValoareComanda(DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata).First()));
         }
