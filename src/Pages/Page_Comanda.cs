@@ -36,10 +36,12 @@ namespace RentaRia.Pages
                 return;
             }
 
+            // Passwords are stored encrypted, as the login compares them.
+            string parolaIntrodusa = "#" + Global.EncryptStringAES(_customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text, Global.EncryptedKey);
             DataRow drOspatar = null;
             foreach (DataRow drOspatarRow in DtOspatari.Rows)
             {
-                if (drOspatarRow["parola"].ToString().Trim() == _customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text)
+                if (drOspatarRow["parola"].ToString().Trim() == parolaIntrodusa)
                 {
                     drOspatar = drOspatarRow;
                     break;
@@ -53,7 +55,7 @@ namespace RentaRia.Pages
                 return;
             }
 
-            if (drOspatar["parola"].ToString().Trim() == _customPopupSchimbaOspatar.EntrySchimbaOspatar_Parola.Text)
+            if (drOspatar["parola"].ToString().Trim() == parolaIntrodusa)
             {
                 bool isMasaLaOspatar = false;
                 foreach (DataRow dr in DtMeseOspatari.Rows)
