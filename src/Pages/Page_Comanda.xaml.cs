@@ -199,6 +199,8 @@ namespace RentaRia.Pages
             // no rows.
             _dtArticoleCautare = User.dtArticoleUser.Clone();
             _dtArticoleCautare.Clear();
+            _dtArticoleSubCautare = _dtArticoleCautare.Clone();
+            _dtArticoleSubCautare.Clear();
 
             _dtClientiCautare = DtClienti.Clone();
             _dtClientiCautare.Clear();
