@@ -365,6 +365,9 @@ namespace RentaRia.Pages
             try
             {
                 await FinalizeazaIncasarea();
+                // A refused payment has shown its message and leaves the order uncashed; the
+                // panel stays open so the amounts can be corrected.
+                if (!comandaIncasata) { activityIndicatorIncasare.IsVisible = false; return; }
             }
             catch (Exception exc)
             {
@@ -397,6 +400,7 @@ namespace RentaRia.Pages
 
                 // The panel is hidden only after the payment is recorded. On failure it stays open
                 // so the amounts can be corrected.
+                if (!comandaIncasata) { activityIndicatorIncasare.IsVisible = false; return; }
                 gridIncasareBon.IsVisible = false;
                 HideOrShowMainUI(true);
             }
