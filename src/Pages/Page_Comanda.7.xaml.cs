@@ -282,13 +282,15 @@ public partial class Page_Comanda : ContentPage
                 if (!Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
                 {
                     // Listens for the per-order Firebird event "bontiparit_<id>" to learn when the
-                    // receipt has actually printed.
+                    // receipt has actually printed. The previous listener is cancelled here rather
+                    // than inside its own event: right after an event the client re-queues it on
+                    // the same connection, and a cancel at that moment hangs the app.
+                    fbEvent_TiparireBon?.CancelEvents();
                     fbEvent_TiparireBon = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
 
                     fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
                     {
-                        // Only a count of exactly 1 is treated as a print. The listener then
-                        // cancels itself so later postings are ignored.
+                        // Only a count of exactly 1 is treated as a print.
                         if (ex.Counts == 1)
                         {
                             DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
@@ -308,7 +310,6 @@ public partial class Page_Comanda : ContentPage
                             var snackbar = Snackbar.Make(text, null, actionButtonText, duration, snackbarOptions);
 
                             snackbar.Show(cancellationTokenSource.Token);
-                            fbEvent_TiparireBon.CancelEvents();
                         }
                     };
 
