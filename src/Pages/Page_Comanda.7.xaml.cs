@@ -277,6 +277,48 @@ public partial class Page_Comanda : ContentPage
 
             if (tipareste)
             {
+                // The listener is queued before the request: the printer may post "bontiparit_<id>"
+                // as soon as the request is committed, and an event posted before the queue is lost.
+                if (!Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
+                {
+                    // Listens for the per-order Firebird event "bontiparit_<id>" to learn when the
+                    // receipt has actually printed. The previous listener is cancelled here rather
+                    // than inside its own event: right after an event the client re-queues it on
+                    // the same connection, and a cancel at that moment hangs the app.
+                    fbEvent_TiparireBon?.CancelEvents();
+                    fbEvent_TiparireBon = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
+
+                    fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
+                    {
+                        // Only a count of exactly 1 is treated as a print.
+                        if (ex.Counts == 1)
+                        {
+                            DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
+                            var cancellationTokenSource = new CancellationTokenSource();
+                            var snackbarOptions = new SnackbarOptions
+                            {
+                                BackgroundColor = Colors.White,
+                                TextColor = Colors.Black,
+                                ActionButtonTextColor = Colors.Red,
+                                CornerRadius = new CornerRadius(10)
+                            };
+
+                            string text = "Bonul a fost tiparit cu succes!";
+                            string actionButtonText = "OK";
+                            TimeSpan duration = TimeSpan.FromSeconds(5);
+
+                            var snackbar = Snackbar.Make(text, null, actionButtonText, duration, snackbarOptions);
+
+                            snackbar.Show(cancellationTokenSource.Token);
+                        }
+                    };
+
+                    // The connection is opened before the events are queued, because QueueEvents
+                    // needs the open event connection.
+                    fbEvent_TiparireBon.Open();
+                    fbEvent_TiparireBon.QueueEvents(new string[] { "bontiparit_" + DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim() });
+                }
+
                 try
                 {
                     FbCommand cmd = Global.GetCommand();
@@ -299,44 +341,6 @@ public partial class Page_Comanda : ContentPage
                 if (Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
                 {
                     await this.Navigation.PopAsync();
-                }
-                else
-                {
-                    // Listens for the per-order Firebird event "bontiparit_<id>" to learn when the
-                    // receipt has actually printed.
-                    fbEvent_TiparireBon = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
-
-                    fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
-                    {
-                        // Only a count of exactly 1 is treated as a print. The listener then
-                        // cancels itself so later postings are ignored.
-                        if (ex.Counts == 1)
-                        {
-                            DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
-                            var cancellationTokenSource = new CancellationTokenSource();
-                            var snackbarOptions = new SnackbarOptions
-                            {
-                                BackgroundColor = Colors.White,
-                                TextColor = Colors.Black,
-                                ActionButtonTextColor = Colors.Red,
-                                CornerRadius = new CornerRadius(10)
-                            };
-
-                            string text = "Bonul a fost tiparit cu succes!";
-                            string actionButtonText = "OK";
-                            TimeSpan duration = TimeSpan.FromSeconds(5);
-
-                            var snackbar = Snackbar.Make(text, null, actionButtonText, duration, snackbarOptions);
-
-                            snackbar.Show(cancellationTokenSource.Token);
-                            fbEvent_TiparireBon.CancelEvents();
-                        }
-                    };
-
-                    // The connection is opened before the events are queued, because QueueEvents
-                    // needs the open event connection.
-                    fbEvent_TiparireBon.Open();
-                    fbEvent_TiparireBon.QueueEvents(new string[] { "bontiparit_" + DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim() });
                 }
             }
         }
