@@ -212,7 +212,7 @@ public sealed class Driver : IDisposable
 
     static readonly Regex Nth = new(@"^(.*?)\s+@(\d+)$");
 
-    /// <summary>The visible elements that `#name` or a text names, top layer first.</summary>
+    /// <summary>The visible elements that `#name` or a text names, in the top layer alone: an open alert or popup takes every touch.</summary>
     List<Target> Find(string spec, out string what)
     {
         int n = 0;
@@ -222,7 +222,7 @@ public sealed class Driver : IDisposable
             n = int.Parse(m.Groups[2].Value) - 1;
         }
         what = spec;
-        var targets = Screens.Targets(Screens.Layers(window, alerts));
+        var targets = Screens.Targets(Screens.Layers(window, alerts).Take(1).ToList());
         List<Target> found;
         if (spec.StartsWith('#'))
             found = targets.Where(t => t.Name == spec[1..]).ToList();
