@@ -1,6 +1,7 @@
 // Stand-in for the Android device and MAUI's platform layer: the console program that starts the
 // app on a phone or a tablet and reads a user's commands, one a line, from standard input.
 //   dotnet run --project stubs/Host -- --tablet|--phone [--data DIR] [--updates URL]
+// --updates URL is the updates server; the connectivity probe asks it in place of the internet.
 // Commands: tap #name | tap text [@N], type #name text, enter #name, date #name dd.MM.yyyy,
 // back, screen, wait N (seconds), quit. After each one the screen is printed when the app is idle.
 using System.Text;
@@ -24,11 +25,16 @@ for (int i = 0; i < args.Length; i++)
 }
 
 if (updatesUrl != null)
+{
     RentaRia.Classes.UpdateInfo.Url = updatesUrl;
+    Plugin.Connectivity.CrossConnectivity.Current.ProbeAddress = new Uri(updatesUrl);
+}
 
 Console.OutputEncoding = Encoding.UTF8;
 var output = Console.Out;
 using var driver = Driver.Start(tablet, dataDir);
+// The app may end the program itself (Environment.Exit, as on Android): print what it printed until then.
+AppDomain.CurrentDomain.ProcessExit += (s, e) => { output.Write(driver.Messages()); output.Flush(); };
 output.Write(driver.Run("screen"));
 output.Flush();
 while (Console.ReadLine() is string line)
