@@ -23,6 +23,9 @@ sealed class HostSession
     /// <summary>The settings, then a waiter's login.</summary>
     public static string[] Login(string password) => [.. Settings, "type #entryPassword " + password, "tap AUTENTIFICARE"];
 
+    /// <summary>The updates server (--updates); by default a loopback port where none listens, so that no test reaches out.</summary>
+    public string Updates { get; init; } = "http://127.0.0.1:9/";
+
     /// <summary>Starts the program, runs the commands, quits, and returns all that it printed.</summary>
     public string Run(params string[] commands)
     {
@@ -32,7 +35,7 @@ sealed class HostSession
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir })
+        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir, "--updates", Updates })
             start.ArgumentList.Add(arg);
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();

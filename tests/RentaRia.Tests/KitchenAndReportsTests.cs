@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using RentaRia.Classes;
@@ -171,9 +169,11 @@ public class KitchenAndReportsTests : IDisposable
     [Fact]
     public async Task Updates_are_fetched_from_the_updates_server_and_listed_on_the_tables_screen()
     {
-        using var server = UpdatesServer.Start();
+        using var server = UpdatesServer.Start("PM\t1.1.0\t2026-12-01T00:00:00\tMonitorizare comenzi pe gestiuni\t1.0.0");
         string oldUrl = UpdateInfo.Url;
         UpdateInfo.Url = server.Url;
+        // A probe that fails, as offline: a loopback port where none listens.
+        Plugin.Connectivity.CrossConnectivity.Current.ProbeAddress = new Uri("http://127.0.0.1:9/");
         try
         {
             using var driver = Driver.Start(false, Directory.CreateTempSubdirectory("rentaria-").FullName);
@@ -188,7 +188,7 @@ public class KitchenAndReportsTests : IDisposable
 
             // What the login's check does on a device that reaches the internet.
             await UpdateInfo.GetAppUpdates();
-            Assert.Equal([UpdateChoice.NoUpdate, UpdateChoice.OptionalUpdate], UpdateInfo.ListaActualizari.Select(u => u.UpdateChoice));
+            Assert.Equal([UpdateChoice.OptionalUpdate], UpdateInfo.ListaActualizari.Select(u => u.UpdateChoice));
 
             Assert.Contains("Actualizari", driver.Run("tap #toolbaritemOptiuni"));
             server.Requests.Clear();
@@ -206,6 +206,7 @@ public class KitchenAndReportsTests : IDisposable
         {
             UpdateInfo.Url = oldUrl;
             UpdateInfo.ListaActualizari = new();
+            Plugin.Connectivity.CrossConnectivity.Current.ProbeAddress = null;
         }
     }
 
@@ -289,56 +290,5 @@ public class KitchenAndReportsTests : IDisposable
         process.WaitForExit();
         lock (output)
             return output + error.Result;
-    }
-
-    /// <summary>stubs/updates/server.py on a free loopback port, with the requests it served.</summary>
-    sealed class UpdatesServer : IDisposable
-    {
-        readonly Process process;
-        public string Url { get; }
-        public List<string> Requests { get; } = [];
-
-        UpdatesServer(Process process, string url) => (this.process, Url) = (process, url);
-
-        public static UpdatesServer Start()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "updates", "server.py")))
-                dir = dir.Parent!;
-            var start = new ProcessStartInfo("python3") { RedirectStandardError = true, RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(dir.FullName, "stubs", "updates", "server.py"));
-            start.ArgumentList.Add(port.ToString());
-            var server = new UpdatesServer(Process.Start(start)!, $"http://127.0.0.1:{port}/");
-            server.process.ErrorDataReceived += (s, e) => { if (e.Data?.Contains("POST") == true) lock (server.Requests) server.Requests.Add(e.Data); };
-            server.process.BeginErrorReadLine();
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using var client = new TcpClient();
-                    client.Connect(IPAddress.Loopback, port);
-                    return server;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            server.Dispose();
-            throw new InvalidOperationException("the updates server did not start");
-        }
-
-        public void Dispose()
-        {
-            if (!process.HasExited)
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
-        }
     }
 }
