@@ -104,7 +104,8 @@ public partial class Page_Bucatarie : ContentPage
     /// </summary>
     private void CheckStatusInLucru()
     {
-        if (gridBaraEditare != null)
+        // A reload while the bar marks a whole order line by line can leave no order selected.
+        if (gridBaraEditare != null && gridSelectedMaster != null)
         {
             bool aux = true;
 
@@ -176,7 +177,7 @@ public partial class Page_Bucatarie : ContentPage
     /// </summary>
     private void CheckStatusPreparat()
     {
-        if (gridBaraEditare != null)
+        if (gridBaraEditare != null && gridSelectedMaster != null)
         {
             bool aux1 = true;
             bool aux2 = true;

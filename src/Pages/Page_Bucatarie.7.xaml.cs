@@ -46,7 +46,7 @@ public partial class Page_Bucatarie : ContentPage
 		{
 			if (buttonInLucru.TextColor == Colors.Black)
 			{
-				foreach (Grid gridArticol in stacklayoutListaArticole.Children)
+				foreach (Grid gridArticol in stacklayoutListaArticole.Children.ToList())
 				{
 					Button buttonIndicator = (Button)gridArticol.Children[0];
 					DataRow drArticol = gridArticol.GetValue(AttachedProperties.DataRowProperty) as DataRow;
@@ -89,7 +89,7 @@ public partial class Page_Bucatarie : ContentPage
 		{
 			if (buttonPreparat.TextColor == Colors.Black)
 			{
-				foreach (Grid gridArticol in stacklayoutListaArticole.Children)
+				foreach (Grid gridArticol in stacklayoutListaArticole.Children.ToList())
 				{
 					Button buttonIndicator = (Button)gridArticol.Children[0];
 					DataRow drArticol = gridArticol.GetValue(AttachedProperties.DataRowProperty) as DataRow;
