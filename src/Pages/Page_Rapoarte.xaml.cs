@@ -188,7 +188,7 @@ public partial class Page_Rapoarte : ContentPage
             if (_dataMese != null && _dataMese.Rows.Count > 0)
                 return _dataMese;
 
-            _dataMese = Global.IncarcaDateMese();
+            _dataMese = Global.GetDataTable("mese");
 
             return _dataMese;
         }
@@ -306,6 +306,12 @@ public partial class Page_Rapoarte : ContentPage
         {
             if (sender == datepickerDataInitiala_Phone)
                 datepickerDataFinala_Phone.MinimumDate = datepickerDataInitiala_Phone.Date;
+            else if (datepickerDataInitiala_Phone.Date > datepickerDataFinala_Phone.Date)
+            {
+                // The start date is corrected to the end date, and its own DateSelected reloads the data.
+                datepickerDataInitiala_Phone.MaximumDate = datepickerDataFinala_Phone.Date;
+                return;
+            }
             else
                 datepickerDataInitiala_Phone.MaximumDate = datepickerDataFinala_Phone.Date;
 
