@@ -57,7 +57,7 @@ public partial class Page_Comanda : ContentPage
 
 		var lblDataPreluare = new Label
 		{
-			Text = Convert.ToDateTime(dr["data_preluare"]).ToString("dd.MM.yyyy hh:mm"),
+			Text = Convert.ToDateTime(dr["data_preluare"]).ToString("dd.MM.yyyy HH:mm"),
 			Margin = new(0, 0, 10, 0),
 			VerticalOptions = LayoutOptions.Center,
 			InputTransparent = true,

@@ -655,7 +655,7 @@ public partial class Page_Mese : ContentPage
 
                 var timeLabel = new Label
                 {
-                    Text = Convert.ToDateTime(dr["data_comanda"]).ToString("hh:mm:ss"),
+                    Text = Convert.ToDateTime(dr["data_comanda"]).ToString("HH:mm:ss"),
                     FontSize = (float)(13 * Global.UIMultiplierWidth),
                     InputTransparent = true,
                     TextColor = Colors.Black,
@@ -693,7 +693,7 @@ public partial class Page_Mese : ContentPage
                     TextColor = Color.FromArgb("255C99"),
                     HorizontalOptions = LayoutOptions.Center
                 };
-                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_ferma"]).ToString("hh:mm:ss");
+                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_ferma"]).ToString("HH:mm:ss");
 
                 if (Global.IsPhone)
                 {
@@ -732,7 +732,7 @@ public partial class Page_Mese : ContentPage
                     TextColor = Colors.Purple,
                     HorizontalOptions = LayoutOptions.Center
                 };
-                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_preparata"]).ToString("hh:mm:ss");
+                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_preparata"]).ToString("HH:mm:ss");
 
                 if (Global.IsPhone)
                 {
@@ -771,7 +771,7 @@ public partial class Page_Mese : ContentPage
                     TextColor = Color.FromArgb("678D58"),
                     HorizontalOptions = LayoutOptions.Center
                 };
-                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_servita"]).ToString("hh:mm:ss");
+                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_servita"]).ToString("HH:mm:ss");
 
                 if (Global.IsPhone)
                 {
@@ -1019,7 +1019,7 @@ public partial class Page_Mese : ContentPage
 
                 var timeLabel = new Label
                 {
-                    Text = Convert.ToDateTime(dr["data_comanda"]).ToString("hh:mm:ss"),
+                    Text = Convert.ToDateTime(dr["data_comanda"]).ToString("HH:mm:ss"),
                     FontSize = (float)(13 * Global.UIMultiplierWidth * Global.SizeMultiplier),
                     InputTransparent = true,
                     TextColor = Colors.Black,
@@ -1058,7 +1058,7 @@ public partial class Page_Mese : ContentPage
                     TextColor = Color.FromArgb("255C99"),
                     HorizontalOptions = LayoutOptions.Center
                 };
-                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_ferma"]).ToString("hh:mm:ss");
+                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_ferma"]).ToString("HH:mm:ss");
 
                 grid.Add(titleLabel, 0, 0);
                 grid.Add(timeLabel, 1, 0);
@@ -1092,7 +1092,7 @@ public partial class Page_Mese : ContentPage
                     TextColor = Colors.Purple,
                     HorizontalOptions = LayoutOptions.Center
                 };
-                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_preparata"]).ToString("hh:mm:ss");
+                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_preparata"]).ToString("HH:mm:ss");
 
                 grid.Add(titleLabel, 0, 0);
                 grid.Add(timeLabel, 1, 0);
@@ -1126,7 +1126,7 @@ public partial class Page_Mese : ContentPage
                     TextColor = Color.FromArgb("678D58"),
                     HorizontalOptions = LayoutOptions.Center
                 };
-                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_servita"]).ToString("hh:mm:ss");
+                timeLabel.Text = Convert.ToDateTime(dr["data_comanda_servita"]).ToString("HH:mm:ss");
 
                 grid.Add(titleLabel, 0, 0);
                 grid.Add(timeLabel, 1, 0);
