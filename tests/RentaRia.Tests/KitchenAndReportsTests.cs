@@ -48,6 +48,21 @@ public class KitchenAndReportsTests : IDisposable
     }
 
     [Fact]
+    public void Kitchen_bar_marks_every_line_of_a_whole_order_while_the_monitor_reloads()
+    {
+        int a = Order(1, 71);
+        // Each mark fires the monitor's reload; with several lines the reload comes mid-pass.
+        int[] lines = [.. new[] { "101", "102", "103", "201", "202", "303" }.Select(article => Line(a, article, 1))];
+
+        var output = new HostSession(tablet: true).Run([.. Kitchen, "wait 2", "tap IN LUCRU", "wait 4", "tap PREPARAT"]);
+
+        Assert.DoesNotContain("[crash]", output);
+        Assert.Contains("Grid #gridBaraEditare\n          Button \"IN LUCRU\" [off]", output.After("tap PREPARAT"));
+        Assert.All(lines, id => Assert.IsType<DateTime>(Detail("data_inlucru", id)));
+        Assert.All(lines, id => Assert.Equal(1, Convert.ToInt32(Detail("preparat", id))));
+    }
+
+    [Fact]
     public void Kitchen_articles_mode_counts_prepared_keeps_the_selection_and_prepares_per_article()
     {
         int a = Order(1, 71), b = Order(2, 72);
@@ -166,6 +181,35 @@ public class KitchenAndReportsTests : IDisposable
         var payment = output.After("tap 45.00");
         Assert.Contains("Label \"5\" #labelINRComandaInfo", payment);
         Assert.Contains("Label \"SC Alfa Impex SRL\" #labelIClientInfo", payment);
+    }
+
+    [Fact]
+    public void Reports_on_a_phone_list_a_line_once_when_the_end_date_moves_the_start_date()
+    {
+        SeedReport();
+
+        // The start date is today: an earlier end date corrects it.
+        var output = new HostSession(tablet: false).Run([.. HostSession.Login("1111"), "tap #toolbaritemOptiuni", "tap Rapoarte",
+            "date #datepickerDataFinala_Phone 06.03.2024"]);
+
+        var orders = output.After("date #datepickerDataFinala_Phone 06.03.2024");
+        Assert.Contains("DatePicker \"06.03.2024\" #datepickerDataInitiala_Phone", orders);
+        Assert.Single(orders.Split('\n'), line => line.Contains("Label \"06.03.2024 19:00\""));
+    }
+
+    [Fact]
+    public void Reports_on_a_phone_name_the_table_of_another_serving_area()
+    {
+        int a = Order(1, 5, new DateTime(2024, 3, 5, 12, 30, 0), "I");
+        Line(a, "303", 1);
+        // Paid on Terasa 1, while the tables screen shows the Salon.
+        Payment(a, 7, new DateTime(2024, 3, 5, 13, 0, 0), 15m);
+
+        var output = new HostSession(tablet: false).Run([.. HostSession.Login("1111"), "tap #toolbaritemOptiuni", "tap Rapoarte",
+            "date #datepickerDataInitiala_Phone 05.03.2024", "date #datepickerDataFinala_Phone 05.03.2024", "tap INCASARI", "tap 15.00"]);
+
+        Assert.Contains("Label \"05.03.2024 13:00\"\n          Label \"Terasa 1\"\n          Label \"15.00\"", output.After("tap INCASARI"));
+        Assert.Contains("Label \"Terasa 1\" #labelIMasaInfo", output.After("tap 15.00"));
     }
 
     [Fact]
