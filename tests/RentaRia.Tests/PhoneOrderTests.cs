@@ -203,7 +203,7 @@ public sealed class PhoneOrderTests : IDisposable
 
         var history = output.After("tap #buttonIstoricMasa");
         Assert.Contains("Label \"I\"", history);
-        Assert.Contains(DateTime.Today.ToString("dd.MM.yyyy") + " 03:30", history);
+        Assert.Contains(DateTime.Today.ToString("dd.MM.yyyy") + " 15:30", history);
         Assert.Contains("Label \"Limonada\"", output.After("tap Deschide comanda"));
         Assert.Contains("[snackbar] Bonul a fost tiparit cu succes!", output.After("tap #buttonTiparireBon"));
         Assert.Contains("Doriti sa il retipariti?", output.After("tap #buttonTiparireBon", 2));

@@ -95,7 +95,9 @@ public class StartTests
     public void Tables_show_free_and_taken_tables_and_switch_area()
     {
         int id = Convert.ToInt32(HostSession.Scalar("select coalesce(max(id), 0) + 1 from comenzi"));
-        HostSession.Scalar("insert into comenzi (id, nr_comanda, cod_masa, cod_locatie, cod_ospatar, data_comanda, stare_comanda) values (@id, 1, 6, 1, 2, current_timestamp, 'D')", ("@id", id));
+        // Taken at 15:30 today, with a line not sent yet: the tile shows the order's time.
+        HostSession.Scalar("insert into comenzi (id, nr_comanda, cod_masa, cod_locatie, cod_ospatar, data_comanda, stare_comanda) values (@id, 1, 6, 1, 2, dateadd(930 minute to cast(current_date as timestamp)), 'D')", ("@id", id));
+        HostSession.Scalar("insert into comenzi_detalii (id, id_comanda, comandat) select coalesce(max(id), 0) + 1, @id, 0 from comenzi_detalii", ("@id", id));
         try
         {
             var output = new HostSession(tablet: false).Run([.. HostSession.Login("1111"),
@@ -103,11 +105,12 @@ public class StartTests
 
             var salon = output.After("tap AUTENTIFICARE");
             Assert.Contains("Label \"Masa 5\"\n        Label \"Libera\"", salon);
-            Assert.Contains("Label \"Masa 6\"\n        Label \"ion\"", salon);
+            Assert.Contains("Label \"Masa 6\"\n        Label \"ion\"\n        Label \"Comanda in asteptare:\"\n        Label \"15:30:00\"", salon);
             Assert.Contains("Label \"Terasa 1\"", output.After("tap Terasa"));
         }
         finally
         {
+            HostSession.Scalar("delete from comenzi_detalii where id_comanda = @id", ("@id", id));
             HostSession.Scalar("delete from comenzi where id = @id", ("@id", id));
         }
     }
