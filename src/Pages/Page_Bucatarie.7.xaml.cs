@@ -63,7 +63,7 @@ public partial class Page_Bucatarie : ContentPage
 			{
 				// Undo pass: only started but unprepared items are passed back, relying on the
 				// same call to toggle them off.
-				foreach (Grid gridArticol in stacklayoutListaArticole.Children)
+				foreach (Grid gridArticol in stacklayoutListaArticole.Children.ToList())
 				{
 					Button buttonIndicator = (Button)gridArticol.Children[0];
 					DataRow drArticol = gridArticol.GetValue(AttachedProperties.DataRowProperty) as DataRow;
@@ -120,7 +120,7 @@ public partial class Page_Bucatarie : ContentPage
 			}
 			else
 			{
-				foreach (Grid gridArticol in stacklayoutListaArticole.Children)
+				foreach (Grid gridArticol in stacklayoutListaArticole.Children.ToList())
 				{
 					Button buttonIndicator = (Button)gridArticol.Children[0];
 					DataRow drArticol = gridArticol.GetValue(AttachedProperties.DataRowProperty) as DataRow;
