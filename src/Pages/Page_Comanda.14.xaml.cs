@@ -309,8 +309,8 @@ public partial class Page_Comanda : ContentPage
         }
 
         // Rounds the entered quantity to three decimals through formatting. For example, "2,5"
-        // becomes "2.500", which parses back as 2.5.
-        if (!decimal.TryParse(Convert.ToDecimal(entryCantitateAdaugare.Text.Replace(",", "."), CultureInfo.InvariantCulture).ToString("0.000"), NumberStyles.Any, CultureInfo.InvariantCulture, out var cantitate))
+        // becomes "2.500", which parses back as 2.5. Text that is not a number is refused.
+        if (!decimal.TryParse(entryCantitateAdaugare.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out var cantitate) || !decimal.TryParse(cantitate.ToString("0.000"), NumberStyles.Any, CultureInfo.InvariantCulture, out cantitate))
         {
             await this.ShowPopupAsyncEx("Cantitate nevalida!", EDialogButtons.Accept, "Vanzare nepermisa");
             return;

@@ -204,9 +204,8 @@ public partial class Page_Comanda_Tableta : ContentPage
 
             decimal addCantitate;
             // The text is parsed with invariant culture after commas are turned into dots, then
-            // rounded to three decimals before TryParse. A malformed entry throws from
-            // Convert.ToDecimal before TryParse can return false.
-            if (!decimal.TryParse(Convert.ToDecimal(entryCantitateAdaugare.Text.Replace(",", "."), CultureInfo.InvariantCulture).ToString("0.000"), NumberStyles.Any, CultureInfo.InvariantCulture, out addCantitate))
+            // rounded to three decimals. A malformed entry makes the first TryParse return false.
+            if (!decimal.TryParse(entryCantitateAdaugare.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out addCantitate) || !decimal.TryParse(addCantitate.ToString("0.000"), NumberStyles.Any, CultureInfo.InvariantCulture, out addCantitate))
             {
                 await this.ShowPopupAsyncEx("Cantitatea introdusa nu este valida!", EDialogButtons.Accept, "");
                 return;
