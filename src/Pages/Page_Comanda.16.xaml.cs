@@ -20,9 +20,9 @@ namespace RentaRia.Pages
             if (!Global.IsConnectionAvailable())
                 return;
             var drArticol = (selectedArticoleComanda.Parent as Grid).GetValue(AttachedProperties.SecondaryDataRowProperty) as DataRow;
-            // An increase is refused only when the stock is exactly zero. Any other value,
-            // including a negative one, lets the quantity go up.
-            if (System.Convert.ToDecimal(drArticol["stoc"]) == decimal.Zero)
+            // An increase follows the tile's stock rule: a stock of zero or less is refused only
+            // for a stock-tracked item, and only when negative stock is not allowed.
+            if (System.Convert.ToDecimal(drArticol["stoc"]) <= decimal.Zero && !Global.ParseBoolObject(drArticol["nestocat"]) && !Global.AllowNegativeStock)
             {
                 await this.ShowPopupAsyncEx("Stoc negativ!" + Environment.NewLine + "Stocul actual al articolului este " + System.Convert.ToDecimal(drArticol["stoc"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture).ToString() + " buc!",
                    EDialogButtons.Accept, "Eroare");

@@ -158,9 +158,10 @@ public partial class Page_Comanda_Tableta : ContentPage
         DataRow drArticol = ((Grid)selectedArticoleComanda.Parent).GetValue(AttachedProperties.SecondaryDataRowProperty) as DataRow;
         DataRow drArticolComanda = ((Grid)selectedArticoleComanda.Parent).GetValue(AttachedProperties.DataRowProperty) as DataRow;
 
-        // A stock of exactly zero blocks the increase. The message shows the stock parsed with a
-        // dot decimal separator, whatever the device culture.
-        if (Convert.ToDecimal(drArticol["stoc"]) == 0)
+        // As on the article tile, a stock of zero or less blocks the increase only for a
+        // stock-tracked article, and only when the negative-stock setting is off. The message
+        // shows the stock parsed with a dot decimal separator, whatever the device culture.
+        if (Convert.ToDecimal(drArticol["stoc"]) <= 0 && !Global.ParseBoolObject(drArticol["nestocat"]) && !Global.AllowNegativeStock)
         {
             _ = await this.ShowPopupAsyncEx("Stoc negativ!" + Environment.NewLine + "Stocul actual al articolului este " + Convert.ToDecimal((drArticol["stoc"].ToString().Replace(",", ".")), CultureInfo.InvariantCulture).ToString() + " buc!", EDialogButtons.Accept, "Eroare");
             return;
