@@ -22,8 +22,9 @@ public partial class Page_Comanda : ContentPage
         // Pages are zero-based. Example: with 20 items per page, page 2 covers rows 40 to 59, and
         // the end is cut back to the row count on the last page.
         int indexStart = pagina * Global.NumarArticolePagina;
-        // A page past the end leaves the screen and the selected page unchanged.
-        if (indexStart >= articole.Rows.Count) return;
+        // A page past the end leaves the screen and the selected page unchanged. The first page
+        // is always shown, so an empty table hides every tile.
+        if (indexStart > 0 && indexStart >= articole.Rows.Count) return;
         int indexEnd = indexStart + Global.NumarArticolePagina;
         if (indexEnd > articole.Rows.Count) indexEnd = articole.Rows.Count;
         // The selected page is stored only once the page is known to hold at least one row.
