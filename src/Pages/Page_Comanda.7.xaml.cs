@@ -61,7 +61,9 @@ public partial class Page_Comanda : ContentPage
     private async Task FinalizeazaIncasarea()
     {
         // Rest is collected minus due, so a negative value means the tenders fall short of the
-        // bill and the order would be only partly paid.
+        // bill and the order would be only partly paid. It is recomputed first from the amounts
+        // as typed, since a tap on Accept does not take the focus from the amount box.
+        entryIncasareValoare_Unfocused(entryIncasareValoareNumerar, EventArgs.Empty);
         if (Convert.ToDecimal(labelIncasareRestClient.Text.Replace(",", "."), CultureInfo.InvariantCulture) < 0)
         {
             EDialogResult result = await this.ShowPopupAsyncEx($"Nu puteti face o incasare partiala!", EDialogButtons.Accept);

@@ -192,7 +192,9 @@ namespace RentaRia.Pages
         private async Task FinalizeazaIncasarea()
         {
             // A negative remainder means the amounts entered do not cover the order. The method
-            // stops here, before any state is touched.
+            // stops here, before any state is touched. The remainder is recomputed first from the
+            // amounts as typed, since a tap on Accept does not take the focus from the amount box.
+            entryIncasare_Valoare_Unfocused(_viewIncasare.EntryIncasareValoareNumerar, EventArgs.Empty);
             if (Convert.ToDecimal(_viewIncasare.LabelIncasareRestClient.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) < 0)
             {
                 await this.ShowPopupAsyncEx("Nu puteti face o incasare partiala!", EDialogButtons.Accept, "");
