@@ -233,6 +233,9 @@ public partial class Page_Comanda_Tableta : ContentPage
         try
         {
             await FinalizeazaIncasarea();
+            // A refused payment has shown its message and leaves the order uncashed; the
+            // panel stays open so the amounts can be corrected.
+            if (!comandaIncasata) { _viewIncasare.ActivityIndicatorIncasare.IsVisible = false; return; }
         }
         catch (Exception ex)
         {
@@ -258,6 +261,7 @@ public partial class Page_Comanda_Tableta : ContentPage
         try
         {
             await FinalizeazaIncasarea();
+            if (!comandaIncasata) { _viewIncasare.ActivityIndicatorIncasare.IsVisible = false; return; }
         }
         catch (Exception ex)
         {
