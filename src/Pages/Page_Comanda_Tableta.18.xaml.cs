@@ -399,12 +399,10 @@ public partial class Page_Comanda_Tableta : ContentPage
                         // list position.
                         stacklayoutArticoleComanda.Children.Remove(gridBaraEditare);
 
-                        // The cancelled item's total is taken off the tip amount. In payment mode
-                        // the same total is also taken off the amount due and the collected
-                        // amount. Cash is reduced only when it is not "0.00". For example, a total
-                        // of 12.50 with cash 40.00 leaves 27.50 cash.
-                        double pretArticol = Convert.ToDouble(drSelectat["total"], CultureInfo.CurrentCulture);
-                        Bacsis -= pretArticol;
+                        // The tip is left as it is. In payment mode the cancelled item's total is
+                        // taken off the amount due and the collected amount. Cash is reduced only
+                        // when it is not "0.00". For example, a total of 12.50 with cash 40.00
+                        // leaves 27.50 cash.
                         if (mod_Incasare)
                         {
                             _viewIncasare.LabelBacsis.Text = Bacsis.ToString("0.00");
