@@ -65,6 +65,34 @@ public partial class Page_Comanda_Tableta : ContentPage
                 }
                 if (tipareste)
                 {
+                    // The listener is queued before the request: the printer may post
+                    // "bontiparit_<id>" as soon as the request is committed, and an event posted
+                    // before the queue is lost.
+                    if (!Global.ParseBoolObject(DtConfig.Rows[0]["leave_table_after_fiscalreceipt"]))
+                    {
+                        // This branch runs when the page stays open. It listens for the Firebird
+                        // event "bontiparit_<id>" so the cached row is marked as printed once the
+                        // receipt has actually come out. For order id 42 it waits on
+                        // "bontiparit_42". The previous listener is cancelled here rather than
+                        // inside its own event: right after an event the client re-queues it on
+                        // the same connection, and a cancel at that moment hangs the app.
+                        fbEvent_TiparireBon?.CancelEvents();
+                        fbEvent_TiparireBon = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
+                        fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
+                        {
+                            // The handler acts only when the event count is exactly 1.
+                            if (ex.Counts == 1)
+                            {
+                                DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
+                                DisplayAlert("", Environment.NewLine + "Bonul a fost tiparit cu succes!", "OK");
+                            }
+                        };
+                        fbEvent_TiparireBon.Open();
+                        // The id is trimmed so the event name has no padding and matches the name
+                        // built from the order id, e.g. "bontiparit_42".
+                        fbEvent_TiparireBon.QueueEvents(new string[] { "bontiparit_" + DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim() });
+                    }
+
                     try
                     {
                         var cmdBonPrint = Global.GetCommand();
@@ -79,8 +107,8 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
                     catch (Exception error)
                     {
-                        // On a database failure the method returns before the leave-table or event
-                        // logic, so no print confirmation is shown or awaited.
+                        // On a database failure the method returns before the leave-table logic;
+                        // no request was made, so no print confirmation comes.
                         await this.ShowPopupAsyncEx("A aparut o eroare la tiparirea bonului fiscal!" + Environment.NewLine + Global.GetFullErrorMessage(error), EDialogButtons.Accept, "Eroare");
                         return;
                     }
@@ -104,30 +132,6 @@ public partial class Page_Comanda_Tableta : ContentPage
                         await buttonComandaServita.DisplaySnackbar(text, null, actionButtonText, duration, snackbarOptions, cancellationTokenSource.Token);
 
                         await Navigation.PopAsync();
-                    }
-                    else
-                    {
-                        // This branch runs when the page stays open. It listens for the Firebird
-                        // event "bontiparit_<id>" so the cached row is marked as printed once the
-                        // receipt has actually come out. For order id 42 it waits on
-                        // "bontiparit_42".
-                        fbEvent_TiparireBon = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
-                        fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
-                        {
-                            // The handler acts only when the event count is exactly 1. It then
-                            // cancels the listener, so one successful print updates b_tiparit and
-                            // shows the message only once.
-                            if (ex.Counts == 1)
-                            {
-                                DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
-                                DisplayAlert("", Environment.NewLine + "Bonul a fost tiparit cu succes!", "OK");
-                                fbEvent_TiparireBon.CancelEvents();
-                            }
-                        };
-                        fbEvent_TiparireBon.Open();
-                        // The id is trimmed so the event name has no padding and matches the name
-                        // built from the order id, e.g. "bontiparit_42".
-                        fbEvent_TiparireBon.QueueEvents(new string[] { "bontiparit_" + DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim() });
                     }
                 }
             }
