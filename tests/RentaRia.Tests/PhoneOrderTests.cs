@@ -79,6 +79,15 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void A_quantity_that_is_not_a_number_is_refused_and_nothing_is_added()
+    {
+        var output = Run("tap Masa 1", "tap Adauga articol", "type #entryCantitateAdaugare abc", "tap Limonada");
+
+        Assert.Contains("Cantitate nevalida!", output.After("tap Limonada"));
+        Assert.Equal(0, Convert.ToInt32(Masa1("select count(*) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa")));
+    }
+
+    [Fact]
     public void The_article_picker_searches_within_a_stock_location_and_group()
     {
         var output = Run("tap Masa 1", "tap Adauga articol", "tap #buttonGestiuni", "tap Bucatarie",
@@ -97,6 +106,17 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void Article_filters_that_match_nothing_leave_no_tiles()
+    {
+        var output = Run("tap Masa 1", "tap Adauga articol", "tap #buttonGrupe", "tap Bauturi", "tap #buttonGestiuni", "tap Bucatarie");
+
+        Assert.Contains("Limonada", output.After("tap Bauturi"));
+        var none = output.After("tap Bucatarie");
+        Assert.DoesNotContain("Limonada", none);
+        Assert.DoesNotContain("Bere 0.5l", none);
+    }
+
+    [Fact]
     public void Editing_lines_changes_the_quantity_and_notes_and_deletes_a_line()
     {
         Run([.. Add("Limonada", "Bere 0.5l"), "tap elimina", "tap Limonada", "tap plus_add", "tap plus_add", "tap minus_remove",
@@ -106,6 +126,17 @@ public sealed class PhoneOrderTests : IDisposable
         Assert.Equal("Cu gheata", Line("specificatii", "Limonada"));
         Assert.Equal("", Line("id", "Bere 0.5l"));
         Assert.Equal(30.00m, Total());
+    }
+
+    [Fact]
+    public void Plus_on_a_line_of_a_dish_without_stock_tracking_adds_one()
+    {
+        var output = Run(["tap Masa 1", "tap Adauga articol", "tap #buttonGrupe", "tap Ciorbe si supe", "tap Ciorba de burta", "tap Inapoi la comanda", "tap plus_add"]);
+
+        var screen = output.After("tap plus_add");
+        Assert.DoesNotContain("Stoc negativ!", screen);
+        Assert.Contains("Label \"2.00\"", screen);
+        Assert.Equal(2.000m, Convert.ToDecimal(Line("cantitate", "Ciorba de burta")));
     }
 
     [Fact]
@@ -178,6 +209,20 @@ public sealed class PhoneOrderTests : IDisposable
         Assert.Contains("== Page_Comanda", card);
         Assert.Equal("D", Masa1("select stare_comanda from comenzi where cod_masa = @masa").ToString());
         Assert.Equal("", Payment("NUMERAR") + Payment("CARD"));
+    }
+
+    [Fact]
+    public void A_partial_payment_accepted_while_its_amount_has_focus_is_refused()
+    {
+        SeedOrder();
+
+        var output = Run(["tap Masa 1", .. Pay, "type #entryIncasareValoareNumerar 5", "tap Accept fara tiparire bon"]);
+
+        var refused = output.After("tap Accept fara tiparire bon");
+        Assert.Contains("Nu puteti face o incasare partiala!", refused);
+        Assert.Contains("#gridIncasareBon", refused);
+        Assert.Equal("D", Masa1("select stare_comanda from comenzi where cod_masa = @masa").ToString());
+        Assert.Equal("", Payment("NUMERAR"));
     }
 
     [Fact]

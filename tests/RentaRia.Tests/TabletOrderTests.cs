@@ -64,6 +64,15 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void A_quantity_that_is_not_a_number_is_refused() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter, "type #entryCantitateAdaugare abc", "tap Ciorba de burta");
+
+        Assert.Contains("Cantitatea introdusa nu este valida!", output.After("tap Ciorba de burta"));
+        Assert.Equal("0", Db("select count(*) from comenzi_detalii where id_comanda = @comanda"));
+    });
+
+    [Fact]
     public void Group_and_stock_location_filters_narrow_the_tiles() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
@@ -102,6 +111,18 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void Plus_on_a_line_of_a_dish_without_stock_tracking_adds_one() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter, "tap #buttonGrupe", "tap Ciorbe si supe", "tap Ciorba de burta", "tap plus_add");
+
+        var screen = output.After("tap plus_add");
+        Assert.DoesNotContain("Stoc negativ!", screen);
+        Assert.Contains("Label \"2.00\"\n        Label \"36.00\"", screen);
+        Assert.Equal("2.00", Line("101", "cantitate"));
+        Assert.Equal("36.00", Db("select total from comenzi where id = @comanda"));
+    });
+
+    [Fact]
     public void An_ordered_line_takes_notes_and_is_cancelled_not_deleted() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
@@ -118,6 +139,18 @@ public class TabletOrderTests
         Assert.Equal("Cu gheata", Line("304", "specificatii"));
         Assert.Equal("1", Line("101", "anulat"));
         Assert.Equal("12.00", Db("select total from comenzi where id = @comanda"));
+    });
+
+    [Fact]
+    public void Cancelling_an_ordered_line_leaves_the_tip_as_it_is() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Bere 0.5l", "tap Trimite comanda", "tap Fara tiparire",
+            "tap Ciorba de burta", "tap Anuleaza", "tap Incasare");
+
+        Assert.Contains("Label \"0.00 RON\" #labelBacsis", output.After("tap Incasare"));
+        Assert.Equal("1", Line("101", "anulat"));
+        Assert.Equal("0", Db("select count(*) from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'BACSIS'"));
     });
 
     // --- send to the kitchen, served ---------------------------------------------------------------
@@ -188,6 +221,32 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void A_partial_payment_accepted_while_its_amount_has_focus_is_refused() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Incasare", "type #entryIncasare_Valoare_Numerar 10", "tap #buttonIncasareAccepta");
+
+        Assert.Contains("Nu puteti face o incasare partiala!", output.After("tap #buttonIncasareAccepta"));
+        Assert.Equal("D", Db("select stare_comanda from comenzi where id = @comanda"));
+        Assert.Equal("0", Db("select count(*) from comenzi_incasari where id_comanda = @comanda"));
+    });
+
+    [Fact]
+    public void A_refused_payment_keeps_the_payment_panel_open() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Incasare", "type #entryIncasare_Valoare_Numerar 10", "type #entryIncasare_Valoare_Card 0.00",
+            "tap #buttonIncasareAcceptaTipareste", "tap Accept");
+
+        Assert.Contains("Nu puteti face o incasare partiala!", output.After("tap #buttonIncasareAcceptaTipareste"));
+        var panel = output.After("tap Accept");
+        Assert.Contains("Button #buttonIncasareAcceptaTipareste", panel);
+        Assert.DoesNotContain("-- popup", panel);
+        Assert.Equal("D 0", Db("select stare_comanda || ' ' || bprint_request from comenzi where id = @comanda"));
+        Assert.Equal("0", Db("select count(*) from comenzi_incasari where id_comanda = @comanda"));
+    });
+
+    [Fact]
     public void Fiscal_receipt_only_for_a_paid_order_and_with_the_card_payment() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
@@ -200,6 +259,17 @@ public class TabletOrderTests
         // The fiscal printer's stand-in took the request: printed, and the request cleared.
         Assert.Equal("1 0", Db("select b_tiparit || ' ' || bprint_request from comenzi where id = @comanda"));
         Assert.Equal("CARD 18.00", Db("select mod_plata || ' ' || valoare from comenzi_incasari where id_comanda = @comanda"));
+    });
+
+    [Fact]
+    public void Fiscal_receipt_of_a_paid_order_reports_the_printed_receipt() => WithTables(() =>
+    {
+        OnMasa3(Waiter, "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAccepta");
+
+        var output = OnMasa3(Admin, "tap Istoric masa", "tap 18.00", "tap Deschide comanda", "tap Tiparire bon");
+
+        Assert.Contains("Bonul a fost tiparit cu succes!", output.After("tap Tiparire bon"));
+        Assert.Equal("1 0", Db("select b_tiparit || ' ' || bprint_request from comenzi where id = @comanda"));
     });
 
     // --- client, history, order picker ------------------------------------------------------------
