@@ -131,7 +131,8 @@ public sealed class PhoneOrderTests : IDisposable
     [Fact]
     public void Plus_on_a_line_of_a_dish_without_stock_tracking_adds_one()
     {
-        var output = Run(["tap Masa 1", "tap Adauga articol", "tap #buttonGrupe", "tap Ciorbe si supe", "tap Ciorba de burta", "tap Inapoi la comanda", "tap plus_add"]);
+        // A filtered tile holds a copy of the article, so the line's article keeps its stock of 0.
+        var output = Run("tap Masa 1", "tap Adauga articol", "tap #buttonGrupe", "tap Ciorbe si supe", "tap Ciorba de burta", "tap Inapoi la comanda", "tap plus_add");
 
         var screen = output.After("tap plus_add");
         Assert.DoesNotContain("Stoc negativ!", screen);

@@ -113,6 +113,7 @@ public class TabletOrderTests
     [Fact]
     public void Plus_on_a_line_of_a_dish_without_stock_tracking_adds_one() => WithTables(() =>
     {
+        // A filtered tile holds a copy of the article, so the line's article keeps its stock of 0.
         var output = OnMasa3(Waiter, "tap #buttonGrupe", "tap Ciorbe si supe", "tap Ciorba de burta", "tap plus_add");
 
         var screen = output.After("tap plus_add");
