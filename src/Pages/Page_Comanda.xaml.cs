@@ -523,6 +523,12 @@ namespace RentaRia.Pages
             buttonPickerComanda.Background = Colors.LightGray;
             buttonPickerComanda.TextColor = Colors.Black;
             RefreshHeaderText(true);
+            // The monitor is started again for the order now shown, as on the tablet.
+            if (refreshUpdateEvent)
+            {
+                UpdateComanda_StopMonitorizare();
+                UpdateComanda_StartMonitorizare();
+            }
         }
 
         private void ActualizeazaValoareMasa()
