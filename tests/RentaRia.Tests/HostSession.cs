@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text;
 using FirebirdSql.Data.FirebirdClient;
 using RentaRia.Classes;
 
@@ -44,6 +45,42 @@ sealed class HostSession
         if (!process.WaitForExit(TimeSpan.FromMinutes(3)))
             process.Kill(true);
         return output.Result + error.Result;
+    }
+
+    /// <summary>
+    /// Like Run, but does something (as another device would) once the first commands are done,
+    /// then runs the rest.
+    /// </summary>
+    public string RunAround(string[] before, Action action, string[] after)
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir })
+            start.ArgumentList.Add(arg);
+        using var process = Process.Start(start)!;
+        var output = new StringBuilder();
+        using var reached = new ManualResetEventSlim();
+        process.OutputDataReceived += (s, e) =>
+        {
+            lock (output)
+                output.Append(e.Data).Append('\n');
+            // The host reads a command only when the one before it is done.
+            if (e.Data == "> screen")
+                reached.Set();
+        };
+        process.BeginOutputReadLine();
+        var error = process.StandardError.ReadToEndAsync();
+        foreach (var command in before.Append("screen"))
+            process.StandardInput.WriteLine(command);
+        Assert.True(reached.Wait(TimeSpan.FromMinutes(2)), "the host did not reach the first commands' end");
+        action();
+        foreach (var command in after.Append("quit"))
+            process.StandardInput.WriteLine(command);
+        process.StandardInput.Close();
+        if (!process.WaitForExit(TimeSpan.FromMinutes(2)))
+            process.Kill(true);
+        process.WaitForExit();
+        lock (output)
+            return output + error.Result;
     }
 
     static string HostDll => Path.Combine(AppContext.BaseDirectory, "Host.dll");

@@ -116,7 +116,7 @@ public class KitchenAndReportsTests : IDisposable
         int a = Order(1, 71);
         Line(a, "101", 1);
 
-        var output = RunAround([.. Kitchen, "wait 2"], () => Line(a, "201", 1), ["wait 4", "screen"]);
+        var output = new HostSession(tablet: true).RunAround([.. Kitchen, "wait 2"], () => Line(a, "201", 1), ["wait 4", "screen"]);
 
         Assert.DoesNotContain("Sarmale cu mamaliga", output.After("wait 2"));
         Assert.Contains("Label \"Sarmale cu mamaliga\"", output.After("screen", 2));
@@ -254,42 +254,6 @@ public class KitchenAndReportsTests : IDisposable
             ("@id", NextId("comenzi_incasari")), ("@comanda", order), ("@data", when), ("@masa", masa), ("@valoare", value));
 
     static object Detail(string column, int id) => HostSession.Scalar($"select {column} from comenzi_detalii where id = @id", ("@id", id));
-
-    /// <summary>
-    /// Runs the host on a tablet like HostSession.Run, but does something (as another device
-    /// would) once the first commands are done, then runs the rest.
-    /// </summary>
-    static string RunAround(string[] before, Action action, string[] after)
-    {
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--tablet", "--data", Directory.CreateTempSubdirectory("rentaria-").FullName })
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var output = new StringBuilder();
-        using var reached = new ManualResetEventSlim();
-        process.OutputDataReceived += (s, e) =>
-        {
-            lock (output)
-                output.Append(e.Data).Append('\n');
-            // The host reads a command only when the one before it is done.
-            if (e.Data == "> screen")
-                reached.Set();
-        };
-        process.BeginOutputReadLine();
-        var error = process.StandardError.ReadToEndAsync();
-        foreach (var command in before.Append("screen"))
-            process.StandardInput.WriteLine(command);
-        Assert.True(reached.Wait(TimeSpan.FromMinutes(2)), "the host did not reach the first commands' end");
-        action();
-        foreach (var command in after.Append("quit"))
-            process.StandardInput.WriteLine(command);
-        process.StandardInput.Close();
-        if (!process.WaitForExit(TimeSpan.FromMinutes(2)))
-            process.Kill(true);
-        process.WaitForExit();
-        lock (output)
-            return output + error.Result;
-    }
 
     /// <summary>stubs/updates/server.py on a free loopback port, with the requests it served.</summary>
     sealed class UpdatesServer : IDisposable

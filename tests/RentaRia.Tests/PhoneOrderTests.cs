@@ -146,6 +146,18 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void A_reopened_order_shows_a_line_that_another_device_changes()
+    {
+        SeedOrder();
+
+        var output = new HostSession(tablet: false).RunAround([.. HostSession.Login("1111"), "tap Masa 1", "wait 2"],
+            () => Masa1("update comenzi_detalii set cantitate = 3, total = 45 where id_comanda in (select id from comenzi where cod_masa = @masa)"), ["wait 4", "screen"]);
+
+        Assert.Contains("Label \"Limonada\"\n    Label \"1.00\"", output.After("wait 2"));
+        Assert.Contains("Label \"Limonada\"\n    Label \"3.00\"", output.After("screen", 2));
+    }
+
+    [Fact]
     public void Payment_in_cash_and_card_closes_the_order_with_its_payments()
     {
         SeedOrder();
