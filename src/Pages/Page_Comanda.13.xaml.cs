@@ -107,7 +107,8 @@ public partial class Page_Comanda : ContentPage
 
     private void IncarcaArticoleMasa()
     {
-        _dtArticoleMasa = new DataTable();
+        // Filled apart and put in place whole, so the screen reads the old table or the filled one.
+        DataTable dtArticoleMasa = new DataTable();
         FbCommand Command = Global.GetCommand();
         Command.CommandText = "SELECT cd.* from comenzi_detalii cd join comenzi c on cd.id_comanda = c.id where (c.cod_masa=@cod_masa and c.stare_comanda = 'D')";
         if ((Global.IdComanda ?? "-1") != "-1")
@@ -121,10 +122,11 @@ public partial class Page_Comanda : ContentPage
         }
         Command.Parameters.Add("@cod_masa", FbDbType.VarChar).Value = Global.CodMasaCurenta;
         FbDataAdapter Adapter = new FbDataAdapter(Command);
-        Adapter.Fill(_dtArticoleMasa);
+        Adapter.Fill(dtArticoleMasa);
         // The ID primary key lets rows of _dtArticoleMasa be found by id. Adapter.Fill must
         // already have created the column.
-        _dtArticoleMasa.PrimaryKey = new DataColumn[] { _dtArticoleMasa.Columns["ID"] };
+        dtArticoleMasa.PrimaryKey = new DataColumn[] { dtArticoleMasa.Columns["ID"] };
+        _dtArticoleMasa = dtArticoleMasa;
     }
 
     private DataRow CreeazaRowArticol(DataRow drArticol, DataRow drArticolComanda, decimal cantitate, int idComanda, bool adaugaLaMasa)
