@@ -131,6 +131,17 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void Serving_right_after_sending_with_print_reads_the_reloaded_lines()
+    {
+        var output = Run([.. Add("Limonada", "Bere 0.5l", "Cafea espresso", "Apa plata 0.5l"), "wait 1", .. Send, "tap Cu tiparire", "tap Operatii comanda", "tap #buttonComandaServita"]);
+
+        Assert.DoesNotContain("Cannot find column", output);
+        Assert.Contains("Label \"Limonada\"", output.After("tap #buttonComandaServita"));
+        Assert.Equal("1", Line("servit", "Limonada"));
+        Assert.Equal(44.00m, Total());
+    }
+
+    [Fact]
     public void A_reopened_table_shows_its_order_and_asks_for_the_bill()
     {
         SeedOrder();
