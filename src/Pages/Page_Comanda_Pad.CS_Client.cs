@@ -116,6 +116,11 @@ public partial class Page_Comanda_Tableta
                 }
             }
 
+            // A "no results" label left in the list by the last search is removed: the list is
+            // walked as grids. The article search's label, held in the same field, stays.
+            if (labelMesajLipsaRezultatCautare != null && _viewClient.StacklayoutClientLista.Children.Remove(labelMesajLipsaRezultatCautare))
+                labelMesajLipsaRezultatCautare = null;
+
             double posToScrollTo = 0;
             // The grids are built on a worker thread. Each change to the visible list is posted to
             // the main thread.

@@ -291,6 +291,11 @@ public partial class Page_Comanda_Tableta : ContentPage
 	{
 		try
 		{
+			if (this.labelMesajLipsaRezultatCautare != null)
+			{
+				this._viewClient.StacklayoutClientLista.Children.Remove(this.labelMesajLipsaRezultatCautare);
+				this.labelMesajLipsaRezultatCautare = null;
+			}
 			if (!string.IsNullOrWhiteSpace(this._viewClient.EntryClientCautare.Text))
 			{
 				this._viewClient.EntryClientCautare.Text = string.Empty;
@@ -315,11 +320,6 @@ public partial class Page_Comanda_Tableta : ContentPage
 					button.IsEnabled = true;
 					button.IsVisible = true;
 				}
-			}
-			if (this.labelMesajLipsaRezultatCautare != null)
-			{
-				this._viewClient.StacklayoutClientLista.Children.Remove(this.labelMesajLipsaRezultatCautare);
-				this.labelMesajLipsaRezultatCautare = null;
 			}
 		}
 		catch (Exception ex)

@@ -446,6 +446,14 @@ namespace RentaRia.Pages
             currentDtClienti.Clear();
                 _viewClient.GridCoverClient.IsVisible = true;
 
+            // Only one "no results" label exists at a time. It is removed before the list's grids
+            // are walked, and added again when the search returns none.
+            if (labelMesajLipsaRezultatCautare != null)
+            {
+                _viewClient.StacklayoutClientLista.Children.Remove(labelMesajLipsaRezultatCautare);
+                labelMesajLipsaRezultatCautare = null;
+            }
+
             if (!string.IsNullOrWhiteSpace(_viewClient.EntryClientCautare.Text))
             {
                 // If nothing matches, dtClientiCautare keeps this cleared state, because
@@ -500,17 +508,7 @@ namespace RentaRia.Pages
                 selectedButoanePaginaClient = firstButton;
             }
 
-            if (currentDtClienti.Rows.Count > 0)
-            {
-                // Only one "no results" label exists at a time. It is removed once a search
-                // returns rows, and added again when one returns none.
-                if (labelMesajLipsaRezultatCautare != null)
-                {
-                    _viewClient.StacklayoutClientLista.Children.Remove(labelMesajLipsaRezultatCautare);
-                    labelMesajLipsaRezultatCautare = null;
-                }
-            }
-            else
+            if (currentDtClienti.Rows.Count == 0)
             {
                 for (int i = 0; i < _viewClient.StacklayoutButoaneClienti.Children.Count; i++)
                 {
