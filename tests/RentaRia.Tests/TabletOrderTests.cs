@@ -221,6 +221,27 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void Client_search_after_a_search_with_no_result_lists_and_sets_the_client() => WithTables(() =>
+    {
+        const string zzz = "type #entryClient_Cautare zzz", search = "enter #entryClient_Cautare";
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Client", zzz, search, "type #entryClient_Cautare alfa", search,
+            zzz, search, "tap #buttonSearchBox_Clear", zzz, search, "tap #buttonClientRenunta", "tap Client",
+            "tap SC Alfa Impex SRL", "tap Accept");
+
+        Assert.Contains("Cautarea nu a returnat niciun rezultat!", output.After(search));
+        var found = output.After(search, 2);
+        Assert.Contains("Label \"SC Alfa Impex SRL\"", found);
+        Assert.DoesNotContain("SC Beta", found);
+        Assert.DoesNotContain("Cautarea nu a returnat", found);
+        Assert.Contains("Label \"SC Beta Trading SRL\"", output.After("tap #buttonSearchBox_Clear"));
+        Assert.DoesNotContain("Cautarea nu a returnat", output.After("tap #buttonSearchBox_Clear"));
+        Assert.DoesNotContain("Cautarea nu a returnat", output.After("tap Client", 2));
+        Assert.Contains("\"Ion Popescu  |  SC Alfa Impex SRL\"", output.After("tap Accept"));
+        Assert.Equal("1 16.20", Db("select trim(cod_client) || ' ' || total from comenzi where id = @comanda"));
+    });
+
+    [Fact]
     public void Table_history_opens_a_paid_order_and_prints_its_receipt() => WithTables(() =>
     {
         OnMasa3(Waiter, "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAccepta");
