@@ -329,22 +329,29 @@ public partial class Page_Comanda_Tableta : ContentPage
 
         foreach (Grid x in stacklayoutArticoleComanda.Children)
         {
-            if (x.GetValue(AttachedProperties.DataRowProperty) is DataRow row)
+            // A line moved whole leaves a zero-quantity placeholder here, which is not written back.
+            if (x.GetValue(AttachedProperties.DataRowProperty) is DataRow row && Convert.ToDecimal(row["cantitate"], CultureInfo.InvariantCulture) != 0)
             {
                 // Each on-screen row is matched to the article catalogue by code. A row whose code
-                // is not in DtArticole is skipped, so after the delete above it is not written
-                // back.
+                // is not in DtArticole (a discount, a tip) is written back as it is, on this order.
                 DataRow rowArticol = DatabaseCache.DtArticole.Select("cod = '" + row["cod_articol"].ToString().Trim() + "'").FirstOrDefault();
                 if (rowArticol != null)
                 {
                     var _rowComanda = CreeazaRowArticol(rowArticol, row, Convert.ToDecimal(row["cantitate"], CultureInfo.InvariantCulture), IndexComandaSelectata, false);
                     IncarcaArticolInBazaDeDate(_rowComanda);
                 }
+                else
+                {
+                    // A line made on this screen has no preparat yet, and the column takes no null.
+                    row["id_comanda"] = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
+                    if (row["preparat"] == DBNull.Value) row["preparat"] = 0;
+                    IncarcaArticolInBazaDeDate(row);
+                }
             }
         }
         foreach (Grid x in _viewTransferaProduse.StacklayoutTransferProduseArticole.Children)
         {
-            if (x.GetValue(AttachedProperties.DataRowProperty) is DataRow row)
+            if (x.GetValue(AttachedProperties.DataRowProperty) is DataRow row && Convert.ToDecimal(row["cantitate"], CultureInfo.InvariantCulture) != 0)
             {
                 DataRow rowArticol = DatabaseCache.DtArticole.Select("cod = '" + row["cod_articol"].ToString().Trim() + "'").FirstOrDefault();
                 if (rowArticol != null)
@@ -362,6 +369,12 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
                     var _rowComanda = CreeazaRowArticol(rowArticol, row, Convert.ToDecimal(row["cantitate"], CultureInfo.InvariantCulture), indexComanda, false);
                     IncarcaArticolInBazaDeDate(_rowComanda);
+                }
+                else
+                {
+                    row["id_comanda"] = transferaArticol_ComandaSelectata;
+                    if (row["preparat"] == DBNull.Value) row["preparat"] = 0;
+                    IncarcaArticolInBazaDeDate(row);
                 }
             }
         }

@@ -294,7 +294,8 @@ namespace RentaRia.Pages
             foreach (Grid grid in stacklayoutTPComandaCurenta.Children)
             {
                 DataRow drArticolComanda = grid.GetValue(AttachedProperties.DataRowProperty) as DataRow;
-                if (drArticolComanda != null)
+                // A line moved whole leaves a zero-quantity placeholder, which is not written back.
+                if (drArticolComanda != null && Convert.ToDecimal(drArticolComanda["cantitate"], System.Globalization.CultureInfo.InvariantCulture) != 0)
                 {
                     DataRow drArticol = DatabaseCache.DtArticole.Select("cod = '" + drArticolComanda["cod_articol"].ToString().Trim() + "'").FirstOrDefault();
                     if (drArticol != null)
@@ -302,13 +303,22 @@ namespace RentaRia.Pages
                         DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture), IndexComandaSelectata, false);
                         IncarcaArticolInBazaDeDate(dr);
                     }
+                    else
+                    {
+                        // A line outside the catalogue (a discount, a tip) is written back as it is,
+                        // on this order. One made on this screen has no preparat yet, which the
+                        // column needs.
+                        drArticolComanda["id_comanda"] = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
+                        if (drArticolComanda["preparat"] == DBNull.Value) drArticolComanda["preparat"] = 0;
+                        IncarcaArticolInBazaDeDate(drArticolComanda);
+                    }
                 }
             }
 
             foreach (Grid grid in stacklayoutTPComandaNoua.Children)
             {
                 DataRow drArticolComanda = grid.GetValue(AttachedProperties.DataRowProperty) as DataRow;
-                if (drArticolComanda != null)
+                if (drArticolComanda != null && Convert.ToDecimal(drArticolComanda["cantitate"], System.Globalization.CultureInfo.InvariantCulture) != 0)
                 {
                     DataRow drArticol = DatabaseCache.DtArticole.Select("cod = '" + drArticolComanda["cod_articol"].ToString().Trim() + "'").FirstOrDefault();
                     if (drArticol != null)
@@ -323,6 +333,12 @@ namespace RentaRia.Pages
                         }
                         DataRow dr = CreeazaRowArticol(drArticol, drArticolComanda, Convert.ToDecimal(drArticolComanda["cantitate"], System.Globalization.CultureInfo.InvariantCulture), index, false);
                         IncarcaArticolInBazaDeDate(dr);
+                    }
+                    else
+                    {
+                        drArticolComanda["id_comanda"] = transferaArticol_ComandaSelectata;
+                        if (drArticolComanda["preparat"] == DBNull.Value) drArticolComanda["preparat"] = 0;
+                        IncarcaArticolInBazaDeDate(drArticolComanda);
                     }
                 }
             }
