@@ -345,6 +345,26 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void Transfer_keeps_the_discount_and_tip_lines_and_drops_the_moved_line() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
+            "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 5", "tap Accept",
+            "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap #buttonTransferAcceptare",
+            "tap #buttonPickerComanda", "tap Comanda 1 - 20.00");
+
+        var first = output.After("tap Comanda 1 - 20.00").Split("#gridExtraTools")[0];
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", first);
+        Assert.Contains("Label \"BACSIS\"", first);
+        Assert.DoesNotContain("Bere", first);
+
+        Assert.Equal("20.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("BACSIS 1.000, Ciorba de burta 1.000, DISCOUNT CLIENT 10% -1.000", Db("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
+            "where d.id_comanda = (select min(id) from comenzi where cod_masa = @masa) order by d.denumire_articol)"));
+        Assert.Equal("20.00 12.00", Db("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t from comenzi c where cod_masa = @masa order by id)"));
+    });
+
+    [Fact]
     public void Declining_to_save_a_transfer_keeps_both_orders() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
