@@ -398,7 +398,8 @@ namespace RentaRia.Pages
             // This removes a new lambda instance, which is not the delegate added in OnAppearing,
             // so the handler stays attached.
             Connectivity.ConnectivityChanged -= (s, e) => this.Connectivity_ConnectivityChanged(s, e);
-            UpdateComanda_StopMonitorizare();
+            // The order monitor is left running, as on the tablet: cancelling it right after the
+            // page's own writes posted refresh_bon_<id> races the client's re-queue and hangs.
         }
 
         private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
