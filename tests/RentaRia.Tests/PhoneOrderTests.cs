@@ -163,6 +163,17 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void Serving_right_after_sending_with_print_reads_the_reloaded_lines()
+    {
+        var output = Run([.. Add("Limonada", "Bere 0.5l", "Cafea espresso", "Apa plata 0.5l"), "wait 1", .. Send, "tap Cu tiparire", "tap Operatii comanda", "tap #buttonComandaServita"]);
+
+        Assert.DoesNotContain("Cannot find column", output);
+        Assert.Contains("Label \"Limonada\"", output.After("tap #buttonComandaServita"));
+        Assert.Equal("1", Line("servit", "Limonada"));
+        Assert.Equal(44.00m, Total());
+    }
+
+    [Fact]
     public void A_reopened_table_shows_its_order_and_asks_for_the_bill()
     {
         SeedOrder();
@@ -175,6 +186,18 @@ public sealed class PhoneOrderTests : IDisposable
         Assert.DoesNotContain("popup CustomPopup ", table);
         Assert.Equal(1, Convert.ToInt32(Masa1("select nprint_request from comenzi where cod_masa = @masa")));
         Assert.Equal("1", Line("nprint_request", "Limonada"));
+    }
+
+    [Fact]
+    public void A_reopened_order_shows_a_line_that_another_device_changes()
+    {
+        SeedOrder();
+
+        var output = new HostSession(tablet: false).RunAround([.. HostSession.Login("1111"), "tap Masa 1", "wait 2"],
+            () => Masa1("update comenzi_detalii set cantitate = 3, total = 45 where id_comanda in (select id from comenzi where cod_masa = @masa)"), ["wait 4", "screen"]);
+
+        Assert.Contains("Label \"Limonada\"\n    Label \"1.00\"", output.After("wait 2"));
+        Assert.Contains("Label \"Limonada\"\n    Label \"3.00\"", output.After("screen", 2));
     }
 
     [Fact]
@@ -348,6 +371,27 @@ public sealed class PhoneOrderTests : IDisposable
         Assert.Equal(21.00m, Convert.ToDecimal(Masa1("select total from comenzi where cod_masa = @masa and nr_comanda = 2")));
         Assert.Equal("Bere 0.5l 1.000", Masa1("select d.denumire_articol || ' ' || d.cantitate from comenzi_detalii d join comenzi c on c.id = d.id_comanda " +
             "where c.cod_masa = @masa and c.nr_comanda = 1 and d.cod_articol = '304'").ToString());
+    }
+
+    [Fact]
+    public void An_item_transfer_keeps_the_discount_and_tip_lines_and_drops_the_moved_line()
+    {
+        SeedOrder();
+
+        var output = Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Cafea espresso"),
+            "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
+            "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 5", "tap #buttonBacsisAccepta",
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Cafea espresso", "tap Jos", "tap #buttonTPAccepta"]);
+
+        var saved = output.After("tap #buttonTPAccepta");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", saved);
+        Assert.Contains("Label \"BACSIS\"", saved);
+        Assert.DoesNotContain("Cafea", saved);
+        Assert.Equal("24.00 14.90", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
+        Assert.Equal("24.00 14.90", Masa1("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t " +
+            "from comenzi c where cod_masa = @masa order by nr_comanda)").ToString());
+        Assert.Equal("BACSIS 1.000, Bere 0.5l 1.000, DISCOUNT CLIENT 10% -1.000", Masa1("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
+            "join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa and c.nr_comanda = 2 order by d.denumire_articol)").ToString());
     }
 
     [Fact]

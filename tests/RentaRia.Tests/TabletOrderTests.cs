@@ -292,6 +292,27 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void Client_search_after_a_search_with_no_result_lists_and_sets_the_client() => WithTables(() =>
+    {
+        const string zzz = "type #entryClient_Cautare zzz", search = "enter #entryClient_Cautare";
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Client", zzz, search, "type #entryClient_Cautare alfa", search,
+            zzz, search, "tap #buttonSearchBox_Clear", zzz, search, "tap #buttonClientRenunta", "tap Client",
+            "tap SC Alfa Impex SRL", "tap Accept");
+
+        Assert.Contains("Cautarea nu a returnat niciun rezultat!", output.After(search));
+        var found = output.After(search, 2);
+        Assert.Contains("Label \"SC Alfa Impex SRL\"", found);
+        Assert.DoesNotContain("SC Beta", found);
+        Assert.DoesNotContain("Cautarea nu a returnat", found);
+        Assert.Contains("Label \"SC Beta Trading SRL\"", output.After("tap #buttonSearchBox_Clear"));
+        Assert.DoesNotContain("Cautarea nu a returnat", output.After("tap #buttonSearchBox_Clear"));
+        Assert.DoesNotContain("Cautarea nu a returnat", output.After("tap Client", 2));
+        Assert.Contains("\"Ion Popescu  |  SC Alfa Impex SRL\"", output.After("tap Accept"));
+        Assert.Equal("1 16.20", Db("select trim(cod_client) || ' ' || total from comenzi where id = @comanda"));
+    });
+
+    [Fact]
     public void Table_history_opens_a_paid_order_and_prints_its_receipt() => WithTables(() =>
     {
         OnMasa3(Waiter, "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAccepta");
@@ -392,6 +413,26 @@ public class TabletOrderTests
 
         Assert.Equal("18.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
         Assert.Equal("304 1.000", Db("select cod_articol || ' ' || cantitate from comenzi_detalii where id_comanda = @comanda"));
+    });
+
+    [Fact]
+    public void Transfer_keeps_the_discount_and_tip_lines_and_drops_the_moved_line() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
+            "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 5", "tap Accept",
+            "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap #buttonTransferAcceptare",
+            "tap #buttonPickerComanda", "tap Comanda 1 - 20.00");
+
+        var first = output.After("tap Comanda 1 - 20.00").Split("#gridExtraTools")[0];
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", first);
+        Assert.Contains("Label \"BACSIS\"", first);
+        Assert.DoesNotContain("Bere", first);
+
+        Assert.Equal("20.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("BACSIS 1.000, Ciorba de burta 1.000, DISCOUNT CLIENT 10% -1.000", Db("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
+            "where d.id_comanda = (select min(id) from comenzi where cod_masa = @masa) order by d.denumire_articol)"));
+        Assert.Equal("20.00 12.00", Db("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t from comenzi c where cod_masa = @masa order by id)"));
     });
 
     [Fact]
