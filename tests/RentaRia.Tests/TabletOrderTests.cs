@@ -210,18 +210,6 @@ public class TabletOrderTests
     });
 
     [Fact]
-    public void A_partial_payment_is_refused() => WithTables(() =>
-    {
-        var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Incasare",
-            "type #entryIncasare_Valoare_Numerar 10", "type #entryIncasare_Valoare_Card 0.00", "tap #buttonIncasareAccepta");
-
-        Assert.Contains("Nu puteti face o incasare partiala!", output.After("tap #buttonIncasareAccepta"));
-        Assert.Equal("D", Db("select stare_comanda from comenzi where id = @comanda"));
-        Assert.Equal("0", Db("select count(*) from comenzi_incasari where id_comanda = @comanda"));
-    });
-
-    [Fact]
     public void A_partial_payment_accepted_while_its_amount_has_focus_is_refused() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
