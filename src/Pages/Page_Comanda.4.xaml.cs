@@ -30,10 +30,8 @@ public partial class Page_Comanda : ContentPage
             switch (await this.ShowPopupAsyncEx("Doriti sa salvati modificarile?", EDialogButtons.DaNuRenunt, "Au fost efectuate modificari!"))
             {
                 case EDialogResult.DA:
-                    // Saving comes before IncarcaArticoleMasa so that the reload reads the rows
-                    // just written and not the ones from before the move.
+                    // The save reloads the table's lines itself, from the rows just written.
                     TransferaProduse_SalveazaModificari();
-                    IncarcaArticoleMasa();
                     this.EnableOrDisableMainUI(true);
                     break;
                 case EDialogResult.NU:
@@ -138,10 +136,8 @@ public partial class Page_Comanda : ContentPage
         if (mod_TransferaArticol)
         {
 
-            // Saving comes before IncarcaArticoleMasa so that the table's items are reloaded from
-            // the saved state.
+            // The save reloads the table's items itself, from the saved state.
             TransferaProduse_SalveazaModificari();
-            IncarcaArticoleMasa();
             // The order's list is redrawn from the saved lines, as when the changes are saved on leaving.
             await AfiseazaArticoleComanda(IndexComandaSelectata);
 

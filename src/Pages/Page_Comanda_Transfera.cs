@@ -77,7 +77,6 @@ namespace RentaRia.Pages
                     {
                         case EDialogResult.DA:
                             TransferaProduse_SalveazaModificari();
-                            IncarcaArticoleMasa();
                             break;
                         case EDialogResult.NU:
                             buttonTransferaProduseJos.IsEnabled = false;
@@ -201,7 +200,6 @@ namespace RentaRia.Pages
                 {
                     case EDialogResult.DA:
                         TransferaProduse_SalveazaModificari();
-                        IncarcaArticoleMasa();
                         break;
                     case EDialogResult.NU:
                         buttonTransferaProduseJos.IsEnabled = false;
@@ -342,7 +340,8 @@ namespace RentaRia.Pages
                     }
                 }
             }
-            // The totals are summed from the table's lines, so the lines just written are read first.
+            // The totals are summed from the table's lines, so the lines just written are read first;
+            // the callers show the order from this reload.
             IncarcaArticoleMasa();
             ActualizeazaValoareComanda(IndexComandaSelectata);
             ActualizeazaValoareComanda(DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata).First()));
