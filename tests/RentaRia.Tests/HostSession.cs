@@ -30,15 +30,7 @@ sealed class HostSession
     /// <summary>Starts the program, runs the commands, quits, and returns all that it printed.</summary>
     public string Run(params string[] commands)
     {
-        var start = new ProcessStartInfo("dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        };
-        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir, "--updates", Updates })
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
+        using var process = Start();
         var error = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEndAsync();
         foreach (var command in commands)
@@ -56,10 +48,7 @@ sealed class HostSession
     /// </summary>
     public string RunAround(string[] before, Action action, string[] after)
     {
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir })
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
+        using var process = Start();
         var output = new StringBuilder();
         using var reached = new ManualResetEventSlim();
         process.OutputDataReceived += (s, e) =>
@@ -84,6 +73,20 @@ sealed class HostSession
         process.WaitForExit();
         lock (output)
             return output + error.Result;
+    }
+
+    /// <summary>The host as the start command runs it, on this session's device, data folder and updates server.</summary>
+    Process Start()
+    {
+        var start = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+        foreach (var arg in new[] { HostDll, tablet ? "--tablet" : "--phone", "--data", DataDir, "--updates", Updates })
+            start.ArgumentList.Add(arg);
+        return Process.Start(start)!;
     }
 
     static string HostDll => Path.Combine(AppContext.BaseDirectory, "Host.dll");
