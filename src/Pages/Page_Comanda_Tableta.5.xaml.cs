@@ -78,12 +78,14 @@ public partial class Page_Comanda_Tableta : ContentPage
                         // the same connection, and a cancel at that moment hangs the app.
                         fbEvent_TiparireBon?.CancelEvents();
                         fbEvent_TiparireBon = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
+                        // The event may come after the page has closed, when the cache holds another table's orders.
+                        DataRow drComandaBon = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata];
                         fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
                         {
                             // The handler acts only when the event count is exactly 1.
                             if (ex.Counts == 1)
                             {
-                                DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
+                                drComandaBon["b_tiparit"] = 1;
                                 DisplayAlert("", Environment.NewLine + "Bonul a fost tiparit cu succes!", "OK");
                             }
                         };

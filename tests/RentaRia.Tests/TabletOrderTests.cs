@@ -261,6 +261,21 @@ public class TabletOrderTests
         Assert.Equal("1 0", Db("select b_tiparit || ' ' || bprint_request from comenzi where id = @comanda"));
     });
 
+    [Fact]
+    public void A_receipt_confirmed_after_the_page_closed_leaves_the_open_table_alone() => WithTables(() =>
+    {
+        var output = new HostSession(tablet: true).RunAround(
+            [.. HostSession.Login(Waiter), "tap Masa 3", "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAcceptaTipareste", "tap Masa 2"],
+            // The back office confirms the receipt of Masa 3's order while Masa 2 is open.
+            () => HostSession.Scalar("execute block (masa integer = @masa) as declare id integer; begin " +
+                "select max(id) from comenzi where cod_masa = :masa into :id; post_event 'bontiparit_' || id; end", ("@masa", 3)),
+            ["wait 2"]);
+
+        Assert.DoesNotContain("[crash]", output);
+        Assert.Contains("\"Salon  |  Masa 2  |  0.00\"", output.After("wait 2"));
+        Assert.Equal("I 1", Db("select stare_comanda || ' ' || b_tiparit from comenzi where id = @comanda"));
+    });
+
     // --- client, history, order picker ------------------------------------------------------------
 
     [Fact]
