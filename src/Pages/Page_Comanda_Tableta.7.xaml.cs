@@ -31,7 +31,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 gridCoverArticole.IsVisible = true;
 
                 // The search goes into a separate table when a group or store filter is active, so
-                // the unfiltered search results are left untouched.
+                // the filtered articles that it searches are left untouched.
                 if (!filtreazaGrupa && !filtreazaGestiune)
                 {
                     dtArticoleCautare.Clear();
@@ -65,7 +65,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                     await Task.Run(() =>
                     {
-                        var results = User.dtArticoleUser.AsEnumerable().Where(x => Regex.IsMatch(x.Field<string>("denumire"), Regex.Escape(entrySearchBox.Text), RegexOptions.IgnoreCase)).ToList();
+                        var results = dtArticoleCautare.AsEnumerable().Where(x => Regex.IsMatch(x.Field<string>("denumire"), Regex.Escape(entrySearchBox.Text), RegexOptions.IgnoreCase)).ToList();
 
                         if (results.Any())
                         {

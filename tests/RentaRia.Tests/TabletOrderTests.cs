@@ -276,6 +276,19 @@ public class TabletOrderTests
         Assert.Equal("I 1", Db("select stare_comanda || ' ' || b_tiparit from comenzi where id = @comanda"));
     });
 
+    [Fact]
+    public void A_search_with_a_group_chosen_lists_only_the_group_s_articles() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap #buttonGrupe", "tap Ciorbe si supe", "type #entrySearchBox de", "tap #buttonSearch", "tap Ciorba de legume");
+
+        var found = output.After("tap #buttonSearch");
+        Assert.Contains("Button \"Ciorbe si supe\" #buttonGrupe", found);
+        Assert.Contains("Label \"Supa de pui cu taitei\"", found);
+        Assert.DoesNotContain("Label \"Snitel de pui cu cartofi\"", found);
+        Assert.Equal("14.00", Line("102", "total"));
+    });
+
     // --- client, history, order picker ------------------------------------------------------------
 
     [Fact]
