@@ -395,6 +395,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     FontSize = 18 * Global.UIMultiplierHeight * Global.SizeMultiplier,
                     HorizontalOptions = LayoutOptions.Center
                 };
+                stacklayoutArticole.Add(labelMesajLipsaRezultatCautare);
             }
         }
         gridCoverArticole.IsVisible = false;

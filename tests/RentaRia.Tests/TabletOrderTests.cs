@@ -289,6 +289,21 @@ public class TabletOrderTests
         Assert.Equal("14.00", Line("102", "total"));
     });
 
+    [Fact]
+    public void A_filter_that_matches_nothing_says_so_until_one_matches_again() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap #buttonGrupe", "tap Bauturi", "tap #buttonGestiuni", "tap Bucatarie", "tap #buttonGestiuni", "tap Bar", "tap Limonada");
+
+        var none = output.After("tap Bucatarie");
+        Assert.Contains("Cautarea nu a returnat niciun rezultat!", none);
+        Assert.DoesNotContain("Label \"Limonada\"", none);
+        var bar = output.After("tap Bar");
+        Assert.DoesNotContain("Cautarea nu a returnat", bar);
+        Assert.Contains("Label \"Limonada\"", bar);
+        Assert.Equal("15.00", Line("303", "total"));
+    });
+
     // --- client, history, order picker ------------------------------------------------------------
 
     [Fact]
