@@ -364,8 +364,6 @@ public sealed class Driver : IDisposable
         {
             ui.Invoke(() =>
             {
-                foreach (var popup in Popup.OpenPopups.ToList())
-                    popup.Close();
                 alerts.Clear();
                 ((IWindow)window).Deactivated();
                 ((IWindow)window).Stopped();
