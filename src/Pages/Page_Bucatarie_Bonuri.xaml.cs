@@ -139,16 +139,26 @@ public partial class Page_Bucatarie
     private void StartMonitorizare()
     {
         swEvent.Start();
+        bool reloadInCurs = false, reloadCerut = false;
 
         fbEvent = new FbRemoteEvent(Global.GetFirebirdConnection().ConnectionString);
 
         fbEvent.RemoteEventCounts += async (sender, e) =>
         {
-            // Events arriving within three seconds of the last handled refresh are dropped, so a
-            // burst of database signals causes one reload instead of many. The stopwatch restarts
-            // only after a reload has finished.
-            if (swEvent.Elapsed.TotalSeconds > 3)
+            // An event that comes while a reload runs or waits is only noted, and one more reload
+            // follows it, no sooner than three seconds after the last reload finished. So a burst
+            // of database signals causes one reload, two at most, the reloads never overlap, and
+            // the screen ends showing the burst's last state. The stopwatch restarts only after a
+            // reload has finished.
+            reloadCerut = true;
+            if (reloadInCurs)
+                return;
+            reloadInCurs = true;
+            while (reloadCerut)
             {
+                if (swEvent.Elapsed.TotalSeconds < 3)
+                    await Task.Delay(TimeSpan.FromSeconds(3) - swEvent.Elapsed);
+                reloadCerut = false;
                 if (eCurrentMod == EMods.Comenzi || eCurrentMod == EMods.Articole)
                 {
                     gridCover_Left.IsVisible = true;
@@ -166,6 +176,7 @@ public partial class Page_Bucatarie
 
                 swEvent.Restart();
             }
+            reloadInCurs = false;
         };
 
 		fbEvent.Open();

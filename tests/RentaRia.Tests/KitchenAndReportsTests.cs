@@ -44,18 +44,24 @@ public class KitchenAndReportsTests : IDisposable
     }
 
     [Fact]
-    public void Kitchen_bar_marks_every_line_of_a_whole_order_while_the_monitor_reloads()
+    public void Kitchen_bar_marks_and_undoes_every_line_of_a_whole_order_while_the_monitor_reloads()
     {
         int a = Order(1, 71);
         // Each mark fires the monitor's reload; with several lines the reload comes mid-pass.
         int[] lines = [.. new[] { "101", "102", "103", "201", "202", "303" }.Select(article => Line(a, article, 1))];
 
-        var output = new HostSession(tablet: true).Run([.. Kitchen, "wait 2", "tap IN LUCRU", "wait 4", "tap PREPARAT"]);
+        int marked = 0;
+
+        var output = new HostSession(tablet: true).RunAround([.. Kitchen, "wait 2", "tap IN LUCRU", "wait 8"],
+            () => marked = lines.Count(id => Detail("data_inlucru", id) is DateTime), ["tap IN LUCRU", "wait 8", "tap PREPARAT", "wait 8"]);
 
         Assert.DoesNotContain("[crash]", output);
-        // The bar's state after the pass is not checked: a monitor reload that read the lines mid-pass can redraw it afterwards.
-        Assert.All(lines, id => Assert.IsType<DateTime>(Detail("data_inlucru", id)));
+        Assert.Equal(lines.Length, marked);
+        // Once the burst has passed, the monitor shows every line in progress, so the second tap undoes every line.
+        Assert.Equal(lines.Length, output.After("screen").Split("Label \"(Anuleaza)\"").Length - 1);
+        Assert.All(lines, id => Assert.IsType<DBNull>(Detail("data_inlucru", id)));
         Assert.All(lines, id => Assert.Equal(1, Convert.ToInt32(Detail("preparat", id))));
+        Assert.DoesNotContain("Label \"71\"", output.After("wait 8", 3));
     }
 
     [Fact]
@@ -131,6 +137,24 @@ public class KitchenAndReportsTests : IDisposable
 
         Assert.DoesNotContain("Sarmale cu mamaliga", output.After("wait 2"));
         Assert.Contains("Label \"Sarmale cu mamaliga\"", output.After("screen", 2));
+    }
+
+    [Fact]
+    public void Kitchen_shows_the_second_of_two_changes_that_another_device_makes_two_seconds_apart()
+    {
+        int a = Order(1, 71);
+        int first = Line(a, "101", 1), second = Line(a, "201", 1);
+        const string start = "update comenzi_detalii set data_inlucru = current_timestamp where id = @id";
+
+        var output = new HostSession(tablet: true).RunAround([.. Kitchen, "wait 2"], () =>
+        {
+            HostSession.Scalar(start, ("@id", first));
+            Thread.Sleep(2000);
+            HostSession.Scalar(start, ("@id", second));
+        }, ["wait 8", "screen"]);
+
+        Assert.Equal(2, output.After("screen", 2).Split("Label \"(Anuleaza)\"").Length - 1);
+        Assert.IsType<DateTime>(Detail("data_inlucru", second));
     }
 
     [Fact]
