@@ -153,6 +153,7 @@ public partial class Page_Comanda : ContentPage
 
             transferaArticol_EfectuatModificari = false;
             buttonTPAccepta.IsEnabled = false;
+            mod_TransferaArticol = false;
 
             gridTransferaProduse.IsVisible = false;
             this.HideOrShowMainUI(true);

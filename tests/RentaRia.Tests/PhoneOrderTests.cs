@@ -362,11 +362,16 @@ public sealed class PhoneOrderTests : IDisposable
         SeedOrder();
 
         var output = Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Bere 0.5l", "Cafea espresso"),
-            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Bere 0.5l", "tap Jos", "tap #buttonTPAccepta"]);
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Bere 0.5l", "tap Jos", "tap #buttonTPAccepta",
+            "tap Cafea espresso", "tap Operatii speciale", "tap #buttonOSComandaNoua"]);
 
         var saved = output.After("tap #buttonTPAccepta");
         Assert.Contains("Comanda 2 - 21.00", saved);
         Assert.Contains("Label \"Cafea espresso\"", saved);
+        // After the save the order screen works again: a tapped line gets its edit bar, and a new order is made.
+        Assert.Contains("Grid #BaraEditare_Normal", output.After("tap Cafea espresso", 2));
+        Assert.Contains("Button \"Comanda 3 - 0.00\" #buttonPickerComanda", output.After("tap #buttonOSComandaNoua", 2));
+        Assert.Equal(3, Convert.ToInt32(Masa1("select count(*) from comenzi where cod_masa = @masa")));
         Assert.Equal(27.00m, Convert.ToDecimal(Masa1("select total from comenzi where cod_masa = @masa and nr_comanda = 1")));
         Assert.Equal(21.00m, Convert.ToDecimal(Masa1("select total from comenzi where cod_masa = @masa and nr_comanda = 2")));
         Assert.Equal("Bere 0.5l 1.000", Masa1("select d.denumire_articol || ' ' || d.cantitate from comenzi_detalii d join comenzi c on c.id = d.id_comanda " +
