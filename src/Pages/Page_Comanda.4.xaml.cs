@@ -25,8 +25,8 @@ public partial class Page_Comanda : ContentPage
         if (transferaArticol_EfectuatModificari)
         {
             // Only the DA and NU results are handled. Any other result skips both branches but
-            // still reloads the order and closes the panel, so the moves stay in memory without
-            // being saved.
+            // still reloads the order and closes the panel, so the moves are dropped without
+            // being saved, while the totals they changed stay.
             switch (await this.ShowPopupAsyncEx("Doriti sa salvati modificarile?", EDialogButtons.DaNuRenunt, "Au fost efectuate modificari!"))
             {
                 case EDialogResult.DA:
@@ -37,15 +37,16 @@ public partial class Page_Comanda : ContentPage
                 case EDialogResult.NU:
                     buttonTransferaProduseJos.IsEnabled = false;
                     buttonTransferaProduseSus.IsEnabled = false;
-                    // On NU the total of the selected order is refreshed, because the moves
-                    // already changed local totals through ModificaValoareComandaLocal.
+                    // On NU the totals of both orders are refreshed, because the moves already
+                    // changed local totals through ModificaValoareComandaLocal.
                     this.ActualizeazaValoareComanda(IndexComandaSelectata);
+                    this.ActualizeazaValoareComanda(DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata).First()));
                     this.EnableOrDisableMainUI(true);
                     break;
             }
 
-            // The list of the current order is redrawn in both cases, since the transfer panel
-            // changed its rows in place.
+            // The list of the current order is redrawn in both cases, from the saved lines or from
+            // the table's lines, which the transfer panel's copies left as they were.
             await AfiseazaArticoleComanda(IndexComandaSelectata);
 
             // The selected item button is set back to the normal colour before the reference is

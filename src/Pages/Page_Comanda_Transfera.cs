@@ -35,7 +35,9 @@ namespace RentaRia.Pages
                     int counter = 1;
                     for (int I = 0; I < arrayArticole.Length; I++)
                     {
-                        DataRow dr = arrayArticole[I];
+                        // A copy, as in the target list, so the moves leave the table's lines as they are.
+                        DataRow dr = _dtArticoleMasa.NewRow();
+                        dr.ItemArray = arrayArticole[I].ItemArray.Clone() as object[];
                         Grid grid = GetGridArticolComanda(dr, Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture), "ArticoleComanda");
                         grid.SetValue(AttachedProperties.ListPositionProperty, counter);
                         counter++;

@@ -400,6 +400,24 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void Declining_to_save_an_item_transfer_keeps_both_orders_as_they_were()
+    {
+        SeedOrder();
+        Masa1("update comenzi_detalii set cantitate = 2, total = 30 where id_comanda in (select id from comenzi where cod_masa = @masa)");
+        Masa1("update comenzi set total = 30 where cod_masa = @masa");
+
+        var output = Run("tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", "tap #buttonPickerComanda", "tap Comanda 1 - 30.00",
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Limonada", "tap Jos", "tap Renunt", "tap Nu", "tap #buttonPickerComanda");
+
+        var declined = output.After("tap Nu");
+        Assert.Contains("\"Salon | Masa 1 | 30.00\"", declined);
+        Assert.Contains("Label \"Limonada\"\n    Label \"2.00\"\n    Label \"30.00\"", declined);
+        Assert.Contains("Button \"Comanda 2 - 0.00\"", output.After("tap #buttonPickerComanda", 2));
+        Assert.Equal("30.00 0.00", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
+        Assert.Equal("Limonada 2.000", Masa1("select list(d.denumire_articol || ' ' || d.cantitate) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa").ToString());
+    }
+
+    [Fact]
     public void The_order_moves_to_another_table()
     {
         SeedOrder();
