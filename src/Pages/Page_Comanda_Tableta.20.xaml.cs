@@ -62,6 +62,8 @@ public partial class Page_Comanda_Tableta : ContentPage
                     return;
                 }
 
+                // The moves changed the order's lines in place, so the saved ones are read back first.
+                IncarcaArticoleMasa();
                 ActualizeazaValoareComanda(IndexComandaSelectata);
 
                 SwitchUIGeneral(true);

@@ -427,13 +427,16 @@ public class TabletOrderTests
     public void Declining_to_save_a_transfer_keeps_both_orders() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
-            "tap #buttonPickerComanda", "tap Comanda 1 - 18.00", "tap Operatii speciale", "tap Transfera produse",
+            "type #entryCantitateAdaugare 2", "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
+            "tap #buttonPickerComanda", "tap Comanda 1 - 36.00", "tap Operatii speciale", "tap Transfera produse",
             "tap Ciorba de burta", "tap arrowright.png", "tap #buttonTransferRenunta", "tap Nu");
 
         Assert.Contains("Doriti sa salvati modificarile?", output.After("tap #buttonTransferRenunta"));
-        Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", output.After("tap Nu"));
-        Assert.Equal("18.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        // One of the two moved and taken back: the order shows and keeps both.
+        Assert.Contains("\"Salon  |  Masa 3  |  36.00\"", output.After("tap Nu"));
+        Assert.Contains("Label \"Ciorba de burta\"\n      Label \"2.00\"\n      Label \"36.00\"", output.After("tap Nu"));
+        Assert.Equal("36.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("2.00", Db("select cantitate from comenzi_detalii where cod_articol = '101' and id_comanda = (select min(id) from comenzi where cod_masa = @masa)"));
         Assert.Equal("304", Db("select cod_articol from comenzi_detalii where id_comanda = @comanda"));
     });
 
