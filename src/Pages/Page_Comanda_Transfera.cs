@@ -305,9 +305,10 @@ namespace RentaRia.Pages
                     }
                     else
                     {
-                        // A line outside the catalogue (a discount, a tip) is written back as it is,
-                        // on this order. One made on this screen has no preparat yet, which the
-                        // column needs.
+                        // A line outside the catalogue (a discount, a tip) is written back on this
+                        // order with a new id, as the catalogue lines are, which may have taken its
+                        // old one. One made on this screen has no preparat yet, which the column needs.
+                        drArticolComanda["id"] = Global.GetNextID("id", "comenzi_detalii");
                         drArticolComanda["id_comanda"] = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
                         if (drArticolComanda["preparat"] == DBNull.Value) drArticolComanda["preparat"] = 0;
                         IncarcaArticolInBazaDeDate(drArticolComanda);
@@ -336,6 +337,7 @@ namespace RentaRia.Pages
                     }
                     else
                     {
+                        drArticolComanda["id"] = Global.GetNextID("id", "comenzi_detalii");
                         drArticolComanda["id_comanda"] = transferaArticol_ComandaSelectata;
                         if (drArticolComanda["preparat"] == DBNull.Value) drArticolComanda["preparat"] = 0;
                         IncarcaArticolInBazaDeDate(drArticolComanda);

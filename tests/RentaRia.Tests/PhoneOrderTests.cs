@@ -386,17 +386,20 @@ public sealed class PhoneOrderTests : IDisposable
         var output = Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Cafea espresso"),
             "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
             "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 5", "tap #buttonBacsisAccepta",
-            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Cafea espresso", "tap Jos", "tap #buttonTPAccepta"]);
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Cafea espresso", "tap Jos", "tap BACSIS", "tap Jos", "tap #buttonTPAccepta"]);
 
+        // The tip goes with the coffee; the discount stays.
         var saved = output.After("tap #buttonTPAccepta");
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", saved);
-        Assert.Contains("Label \"BACSIS\"", saved);
+        Assert.DoesNotContain("BACSIS", saved);
         Assert.DoesNotContain("Cafea", saved);
-        Assert.Equal("24.00 14.90", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
-        Assert.Equal("24.00 14.90", Masa1("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t " +
+        Assert.DoesNotContain("A aparut o eroare", saved);
+        Assert.Equal("29.00 9.90", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
+        Assert.Equal("29.00 9.90", Masa1("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t " +
             "from comenzi c where cod_masa = @masa order by nr_comanda)").ToString());
-        Assert.Equal("BACSIS 1.000, Bere 0.5l 1.000, DISCOUNT CLIENT 10% -1.000", Masa1("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
-            "join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa and c.nr_comanda = 2 order by d.denumire_articol)").ToString());
+        Assert.Equal("BACSIS 1.000, Cafea espresso 1.000, Limonada 1.000 | Bere 0.5l 1.000, DISCOUNT CLIENT 10% -1.000", Masa1("select list(l, ' | ') from (select " +
+            "(select list(denumire_articol || ' ' || cantitate, ', ') from (select * from comenzi_detalii where id_comanda = c.id order by denumire_articol)) l " +
+            "from comenzi c where cod_masa = @masa order by nr_comanda)").ToString());
     }
 
     [Fact]
