@@ -337,7 +337,8 @@ public partial class Page_Comanda_Tableta : ContentPage
             if (x.GetValue(AttachedProperties.DataRowProperty) is DataRow row && Convert.ToDecimal(row["cantitate"], CultureInfo.InvariantCulture) != 0)
             {
                 // Each on-screen row is matched to the article catalogue by code. A row whose code
-                // is not in DtArticole (a discount, a tip) is written back as it is, on this order.
+                // is not in DtArticole (a discount, a tip) is written back on this order, as a copy
+                // with a new id: the catalogue lines written before it may have taken its old one.
                 DataRow rowArticol = DatabaseCache.DtArticole.Select("cod = '" + row["cod_articol"].ToString().Trim() + "'").FirstOrDefault();
                 if (rowArticol != null)
                 {
@@ -349,7 +350,10 @@ public partial class Page_Comanda_Tableta : ContentPage
                     // A line made on this screen has no preparat yet, and the column takes no null.
                     row["id_comanda"] = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"];
                     if (row["preparat"] == DBNull.Value) row["preparat"] = 0;
-                    IncarcaArticolInBazaDeDate(row);
+                    DataRow rowNou = _dtArticoleMasa.NewRow();
+                    rowNou.ItemArray = (object[])row.ItemArray.Clone();
+                    rowNou["id"] = Global.GetNextID("id", "comenzi_detalii");
+                    IncarcaArticolInBazaDeDate(rowNou);
                 }
             }
         }
@@ -378,7 +382,10 @@ public partial class Page_Comanda_Tableta : ContentPage
                 {
                     row["id_comanda"] = transferaArticol_ComandaSelectata;
                     if (row["preparat"] == DBNull.Value) row["preparat"] = 0;
-                    IncarcaArticolInBazaDeDate(row);
+                    DataRow rowNou = _dtArticoleMasa.NewRow();
+                    rowNou.ItemArray = (object[])row.ItemArray.Clone();
+                    rowNou["id"] = Global.GetNextID("id", "comenzi_detalii");
+                    IncarcaArticolInBazaDeDate(rowNou);
                 }
             }
         }

@@ -409,18 +409,20 @@ public class TabletOrderTests
         var output = OnMasa3(Waiter,
             "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
             "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 5", "tap Accept",
-            "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap #buttonTransferAcceptare",
-            "tap #buttonPickerComanda", "tap Comanda 1 - 20.00");
+            "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap BACSIS", "tap arrowright.png",
+            "tap #buttonTransferAcceptare", "tap #buttonPickerComanda", "tap Comanda 1 - 15.00");
 
-        var first = output.After("tap Comanda 1 - 20.00").Split("#gridExtraTools")[0];
+        // The tip goes with the beer; the discount stays.
+        Assert.DoesNotContain("A aparut o eroare", output.After("tap #buttonTransferAcceptare"));
+        var first = output.After("tap Comanda 1 - 15.00").Split("#gridExtraTools")[0];
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", first);
-        Assert.Contains("Label \"BACSIS\"", first);
+        Assert.DoesNotContain("BACSIS", first);
         Assert.DoesNotContain("Bere", first);
 
-        Assert.Equal("20.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
-        Assert.Equal("BACSIS 1.000, Ciorba de burta 1.000, DISCOUNT CLIENT 10% -1.000", Db("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
-            "where d.id_comanda = (select min(id) from comenzi where cod_masa = @masa) order by d.denumire_articol)"));
-        Assert.Equal("20.00 12.00", Db("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t from comenzi c where cod_masa = @masa order by id)"));
+        Assert.Equal("15.00 17.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("Ciorba de burta 1.000, DISCOUNT CLIENT 10% -1.000 | BACSIS 1.000, Bere 0.5l 1.000", Db("select list(l, ' | ') from (select (select list(denumire_articol || ' ' || cantitate, ', ') " +
+            "from (select * from comenzi_detalii where id_comanda = c.id order by denumire_articol)) l from comenzi c where cod_masa = @masa order by id)"));
+        Assert.Equal("15.00 17.00", Db("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t from comenzi c where cod_masa = @masa order by id)"));
     });
 
     [Fact]
