@@ -362,11 +362,16 @@ public sealed class PhoneOrderTests : IDisposable
         SeedOrder();
 
         var output = Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Bere 0.5l", "Cafea espresso"),
-            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Bere 0.5l", "tap Jos", "tap #buttonTPAccepta"]);
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Bere 0.5l", "tap Jos", "tap #buttonTPAccepta",
+            "tap Cafea espresso", "tap Operatii speciale", "tap #buttonOSComandaNoua"]);
 
         var saved = output.After("tap #buttonTPAccepta");
         Assert.Contains("Comanda 2 - 21.00", saved);
         Assert.Contains("Label \"Cafea espresso\"", saved);
+        // After the save the order screen works again: a tapped line gets its edit bar, and a new order is made.
+        Assert.Contains("Grid #BaraEditare_Normal", output.After("tap Cafea espresso", 2));
+        Assert.Contains("Button \"Comanda 3 - 0.00\" #buttonPickerComanda", output.After("tap #buttonOSComandaNoua", 2));
+        Assert.Equal(3, Convert.ToInt32(Masa1("select count(*) from comenzi where cod_masa = @masa")));
         Assert.Equal(27.00m, Convert.ToDecimal(Masa1("select total from comenzi where cod_masa = @masa and nr_comanda = 1")));
         Assert.Equal(21.00m, Convert.ToDecimal(Masa1("select total from comenzi where cod_masa = @masa and nr_comanda = 2")));
         Assert.Equal("Bere 0.5l 1.000", Masa1("select d.denumire_articol || ' ' || d.cantitate from comenzi_detalii d join comenzi c on c.id = d.id_comanda " +
@@ -381,17 +386,38 @@ public sealed class PhoneOrderTests : IDisposable
         var output = Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Cafea espresso"),
             "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
             "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 5", "tap #buttonBacsisAccepta",
-            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Cafea espresso", "tap Jos", "tap #buttonTPAccepta"]);
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Cafea espresso", "tap Jos", "tap BACSIS", "tap Jos", "tap #buttonTPAccepta"]);
 
+        // The tip goes with the coffee; the discount stays.
         var saved = output.After("tap #buttonTPAccepta");
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", saved);
-        Assert.Contains("Label \"BACSIS\"", saved);
+        Assert.DoesNotContain("BACSIS", saved);
         Assert.DoesNotContain("Cafea", saved);
-        Assert.Equal("24.00 14.90", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
-        Assert.Equal("24.00 14.90", Masa1("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t " +
+        Assert.DoesNotContain("A aparut o eroare", saved);
+        Assert.Equal("29.00 9.90", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
+        Assert.Equal("29.00 9.90", Masa1("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t " +
             "from comenzi c where cod_masa = @masa order by nr_comanda)").ToString());
-        Assert.Equal("BACSIS 1.000, Bere 0.5l 1.000, DISCOUNT CLIENT 10% -1.000", Masa1("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
-            "join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa and c.nr_comanda = 2 order by d.denumire_articol)").ToString());
+        Assert.Equal("BACSIS 1.000, Cafea espresso 1.000, Limonada 1.000 | Bere 0.5l 1.000, DISCOUNT CLIENT 10% -1.000", Masa1("select list(l, ' | ') from (select " +
+            "(select list(denumire_articol || ' ' || cantitate, ', ') from (select * from comenzi_detalii where id_comanda = c.id order by denumire_articol)) l " +
+            "from comenzi c where cod_masa = @masa order by nr_comanda)").ToString());
+    }
+
+    [Fact]
+    public void Declining_to_save_an_item_transfer_keeps_both_orders_as_they_were()
+    {
+        SeedOrder();
+        Masa1("update comenzi_detalii set cantitate = 2, total = 30 where id_comanda in (select id from comenzi where cod_masa = @masa)");
+        Masa1("update comenzi set total = 30 where cod_masa = @masa");
+
+        var output = Run("tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", "tap #buttonPickerComanda", "tap Comanda 1 - 30.00",
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Limonada", "tap Jos", "tap Renunt", "tap Nu", "tap #buttonPickerComanda");
+
+        var declined = output.After("tap Nu");
+        Assert.Contains("\"Salon | Masa 1 | 30.00\"", declined);
+        Assert.Contains("Label \"Limonada\"\n    Label \"2.00\"\n    Label \"30.00\"", declined);
+        Assert.Contains("Button \"Comanda 2 - 0.00\"", output.After("tap #buttonPickerComanda", 2));
+        Assert.Equal("30.00 0.00", Masa1("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by nr_comanda)").ToString());
+        Assert.Equal("Limonada 2.000", Masa1("select list(d.denumire_articol || ' ' || d.cantitate) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa").ToString());
     }
 
     [Fact]

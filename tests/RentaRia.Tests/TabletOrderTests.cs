@@ -452,31 +452,36 @@ public class TabletOrderTests
         var output = OnMasa3(Waiter,
             "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
             "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 5", "tap Accept",
-            "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap #buttonTransferAcceptare",
-            "tap #buttonPickerComanda", "tap Comanda 1 - 20.00");
+            "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap BACSIS", "tap arrowright.png",
+            "tap #buttonTransferAcceptare", "tap #buttonPickerComanda", "tap Comanda 1 - 15.00");
 
-        var first = output.After("tap Comanda 1 - 20.00").Split("#gridExtraTools")[0];
+        // The tip goes with the beer; the discount stays.
+        Assert.DoesNotContain("A aparut o eroare", output.After("tap #buttonTransferAcceptare"));
+        var first = output.After("tap Comanda 1 - 15.00").Split("#gridExtraTools")[0];
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", first);
-        Assert.Contains("Label \"BACSIS\"", first);
+        Assert.DoesNotContain("BACSIS", first);
         Assert.DoesNotContain("Bere", first);
 
-        Assert.Equal("20.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
-        Assert.Equal("BACSIS 1.000, Ciorba de burta 1.000, DISCOUNT CLIENT 10% -1.000", Db("select list(denumire_articol || ' ' || cantitate, ', ') from (select d.* from comenzi_detalii d " +
-            "where d.id_comanda = (select min(id) from comenzi where cod_masa = @masa) order by d.denumire_articol)"));
-        Assert.Equal("20.00 12.00", Db("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t from comenzi c where cod_masa = @masa order by id)"));
+        Assert.Equal("15.00 17.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("Ciorba de burta 1.000, DISCOUNT CLIENT 10% -1.000 | BACSIS 1.000, Bere 0.5l 1.000", Db("select list(l, ' | ') from (select (select list(denumire_articol || ' ' || cantitate, ', ') " +
+            "from (select * from comenzi_detalii where id_comanda = c.id order by denumire_articol)) l from comenzi c where cod_masa = @masa order by id)"));
+        Assert.Equal("15.00 17.00", Db("select list(t, ' ') from (select (select sum(total) from comenzi_detalii where id_comanda = c.id and anulat = 0) t from comenzi c where cod_masa = @masa order by id)"));
     });
 
     [Fact]
     public void Declining_to_save_a_transfer_keeps_both_orders() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
-            "tap #buttonPickerComanda", "tap Comanda 1 - 18.00", "tap Operatii speciale", "tap Transfera produse",
+            "type #entryCantitateAdaugare 2", "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
+            "tap #buttonPickerComanda", "tap Comanda 1 - 36.00", "tap Operatii speciale", "tap Transfera produse",
             "tap Ciorba de burta", "tap arrowright.png", "tap #buttonTransferRenunta", "tap Nu");
 
         Assert.Contains("Doriti sa salvati modificarile?", output.After("tap #buttonTransferRenunta"));
-        Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", output.After("tap Nu"));
-        Assert.Equal("18.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        // One of the two moved and taken back: the order shows and keeps both.
+        Assert.Contains("\"Salon  |  Masa 3  |  36.00\"", output.After("tap Nu"));
+        Assert.Contains("Label \"Ciorba de burta\"\n      Label \"2.00\"\n      Label \"36.00\"", output.After("tap Nu"));
+        Assert.Equal("36.00 12.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+        Assert.Equal("2.00", Db("select cantitate from comenzi_detalii where cod_articol = '101' and id_comanda = (select min(id) from comenzi where cod_masa = @masa)"));
         Assert.Equal("304", Db("select cod_articol from comenzi_detalii where id_comanda = @comanda"));
     });
 
