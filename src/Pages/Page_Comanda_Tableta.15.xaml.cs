@@ -196,27 +196,25 @@ namespace RentaRia.Pages
                                 if (row["mod_plata"].ToString() == "NUMERAR")
                                 {
                                     _viewIncasare.EntryIncasareValoareNumerar.Text = Convert.ToDecimal(row["valoare"]).ToString("0.00");
-                                    // "hh" is the 12-hour clock with no AM/PM marker, so 14:30
-                                    // shows as 02:30.
-                                    _viewIncasare.LayoutIncasareDataNumerar.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy hh:mm");
+                                    _viewIncasare.LayoutIncasareDataNumerar.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy HH:mm");
                                     modPlataNumerar = true;
                                 }
                                 if (row["mod_plata"].ToString() == "CARD")
                                 {
                                     _viewIncasare.EntryIncasareValoareCard.Text = Convert.ToDecimal(row["valoare"]).ToString("0.00");
-                                    _viewIncasare.LayoutIncasareDataCard.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy hh:mm");
+                                    _viewIncasare.LayoutIncasareDataCard.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy HH:mm");
                                     modPlataCard = true;
                                 }
                                 if (row["mod_plata"].ToString() == "BONURI")
                                 {
                                     _viewIncasare.EntryIncasareValoareBonuri.Text = Convert.ToDecimal(row["valoare"]).ToString("0.00");
-                                    _viewIncasare.LayoutIncasareDataBonuri.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy hh:mm");
+                                    _viewIncasare.LayoutIncasareDataBonuri.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy HH:mm");
                                     modPlataBonuri = true;
                                 }
                                 if (row["mod_plata"].ToString() == "CEC")
                                 {
                                     _viewIncasare.EntryIncasareValoareCEC.Text = Convert.ToDecimal(row["valoare"]).ToString("0.00");
-                                    _viewIncasare.LayoutIncasareDataCEC.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy hh:mm");
+                                    _viewIncasare.LayoutIncasareDataCEC.Text = Convert.ToDateTime(row["data"]).ToString("dd.MM.yyyy HH:mm");
                                     modPlataCEC = true;
                                 }
                             }
@@ -292,7 +290,7 @@ namespace RentaRia.Pages
                             _viewIncasare.LayoutIncasareDataNumerar.Text =
                             _viewIncasare.LayoutIncasareDataCard.Text =
                             _viewIncasare.LayoutIncasareDataBonuri.Text =
-                            _viewIncasare.LayoutIncasareDataCEC.Text = incasareData.ToString("dd.MM.yyyy hh:mm");
+                            _viewIncasare.LayoutIncasareDataCEC.Text = incasareData.ToString("dd.MM.yyyy HH:mm");
 
                             // By default the whole order total goes to cash. Total to pay, total
                             // collected and the cash field all start equal, so the change shown is

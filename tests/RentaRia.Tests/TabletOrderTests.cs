@@ -305,16 +305,19 @@ public class TabletOrderTests
     {
         OnMasa3(Waiter, "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAccepta");
         Assert.Equal("I", Db("select stare_comanda from comenzi where id = @comanda"));
+        Db("update comenzi_incasari set data = dateadd(1192 minute to cast(current_date as timestamp)) where id_comanda = @comanda");
 
         var waiter = OnMasa3(Waiter, "tap Istoric masa");
         Assert.Contains("nu are dreptul de a efectua aceasta actiune!", waiter.After("tap Istoric masa"));
 
-        var output = OnMasa3(Admin, "tap Istoric masa", "tap 18.00", "tap Deschide comanda", "tap Tiparire bon");
+        var output = OnMasa3(Admin, "tap Istoric masa", "tap 18.00", "tap Deschide comanda", "tap Incasare", "tap Tiparire bon");
         var history = output.After("tap Istoric masa");
         Assert.Contains("Label \"18.00\"\n        Label \"I\"", history);
         var opened = output.After("tap Deschide comanda").Split("#gridExtraTools")[0];
         Assert.Contains("Button \"Comanda 1 - 18.00\" #buttonPickerComanda", opened);
         Assert.Contains("Label \"Ciorba de burta\"", opened);
+        // The payment panel shows the payment's time on the 24-hour clock.
+        Assert.Contains("Label \"" + DateTime.Today.ToString("dd.MM.yyyy") + " 19:52\" #layoutIncasare_Data_Numerar", output.After("tap Incasare"));
         Assert.Equal("1", Db("select b_tiparit from comenzi where id = @comanda"));
     });
 
