@@ -211,7 +211,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
 		// Recomputes the order value now that the tip line has changed.
 		ActualizeazaValoareComanda(IndexComandaSelectata);
-		Bacsis = Bacsis + bacsisInput;
+		Bacsis = bacsisInput;
 		if (mod_Incasare)
 		{
 			// In payment mode the amount to collect is the order total, which already holds the tip

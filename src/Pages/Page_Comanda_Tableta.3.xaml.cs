@@ -124,6 +124,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             // The discount line of the order shown before went with its lines; this order's own,
             // if any, is found again below.
             gridDiscountTotal = null;
+            Bacsis = 0;
             // Both flags start as true and are cleared by any item still in the "Normal" state
             // (not transmitted) or in the "Normal" or "Comandat" state (not served). An order with
             // no items leaves both false.
@@ -153,8 +154,6 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
                     if (state == "Bacsis" && row["anulat"].ToString() != "1")
                     {
-                        // Bacsis is added to and never reset here, so showing the same order again
-                        // adds its tips a second time unless the caller resets it first.
                         Bacsis += Convert.ToDouble(row["total"]);
                     }
 

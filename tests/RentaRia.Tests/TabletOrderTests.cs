@@ -367,6 +367,20 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void The_payment_panel_shows_the_tip_set_last_after_switching_orders() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 2", "tap Accept",
+            "tap Incasare", "tap Adauga bacsis", "type #entryBacsis 5", "tap Accept", "tap #buttonIncasareRenunta",
+            "tap Operatii speciale", "tap Comanda noua", "tap #buttonPickerComanda", "tap Comanda 1 - 23.00", "tap Incasare");
+
+        Assert.Contains("Label \"5.00\" #labelBacsis", output.After("tap Accept", 2));
+        Assert.Contains("Label \"5.00 RON\" #labelBacsis", output.After("tap Incasare", 2));
+        Assert.Equal("5.00", Db("select list(total) from comenzi_detalii where denumire_articol = 'BACSIS' and id_comanda = (select min(id) from comenzi where cod_masa = @masa)"));
+        Assert.Equal("23.00", Db("select total from comenzi where id = (select min(id) from comenzi where cod_masa = @masa)"));
+    });
+
+    [Fact]
     public void Change_waiter_checks_the_password() => WithTables(() =>
     {
         var output = OnMasa3(Admin,
