@@ -315,6 +315,9 @@ public partial class Page_Comanda : ContentPage
             await this.ShowPopupAsyncEx("Cantitate nevalida!", EDialogButtons.Accept, "Vanzare nepermisa");
             return;
         }
+        // A tap on a tile does not take the focus from the quantity box, so the box's rule is applied here.
+        entryCantitateAdaugare_Unfocused(entryCantitateAdaugare, null);
+        cantitate = Convert.ToDecimal(entryCantitateAdaugare.Text.Replace(",", "."), CultureInfo.InvariantCulture);
 
         try
         {

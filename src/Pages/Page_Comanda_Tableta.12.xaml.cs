@@ -210,6 +210,9 @@ public partial class Page_Comanda_Tableta : ContentPage
                 await this.ShowPopupAsyncEx("Cantitatea introdusa nu este valida!", EDialogButtons.Accept, "");
                 return;
             }
+            // A tap on a tile does not take the focus from the quantity box, so the box's rule is applied here.
+            entryCantitateAdaugare_Unfocused(entryCantitateAdaugare, EventArgs.Empty);
+            addCantitate = Convert.ToDecimal(entryCantitateAdaugare.Text.Replace(",", "."), CultureInfo.InvariantCulture);
 
             try
             {

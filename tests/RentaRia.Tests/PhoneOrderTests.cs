@@ -79,12 +79,16 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
-    public void A_quantity_that_is_not_a_number_is_refused_and_nothing_is_added()
+    public void A_quantity_that_is_not_a_number_is_refused_and_a_negative_one_adds_one()
     {
-        var output = Run("tap Masa 1", "tap Adauga articol", "type #entryCantitateAdaugare abc", "tap Limonada");
+        var output = Run("tap Masa 1", "tap Adauga articol", "type #entryCantitateAdaugare abc", "tap Limonada", "tap Accept",
+            "type #entryCantitateAdaugare -2", "tap Limonada", "tap Inapoi la comanda");
 
         Assert.Contains("Cantitate nevalida!", output.After("tap Limonada"));
-        Assert.Equal(0, Convert.ToInt32(Masa1("select count(*) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa")));
+        Assert.Contains("Salon | Masa 1 | 15.00", output.After("tap Limonada", 2));
+        Assert.Contains("Label \"Limonada\"\n    Label \"1.00\"\n    Label \"15.00\"", output.After("tap Inapoi la comanda"));
+        Assert.Equal("1.000 15.00", Masa1("select list(d.cantitate || ' ' || d.total) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa"));
+        Assert.Equal(15.00m, Total());
     }
 
     [Fact]

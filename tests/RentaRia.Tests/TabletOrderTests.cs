@@ -64,12 +64,17 @@ public class TabletOrderTests
     });
 
     [Fact]
-    public void A_quantity_that_is_not_a_number_is_refused() => WithTables(() =>
+    public void A_quantity_that_is_not_a_number_is_refused_and_a_negative_one_adds_one() => WithTables(() =>
     {
-        var output = OnMasa3(Waiter, "type #entryCantitateAdaugare abc", "tap Ciorba de burta");
+        var output = OnMasa3(Waiter, "type #entryCantitateAdaugare abc", "tap Ciorba de burta", "tap Accept",
+            "type #entryCantitateAdaugare -2", "tap Ciorba de burta");
 
         Assert.Contains("Cantitatea introdusa nu este valida!", output.After("tap Ciorba de burta"));
-        Assert.Equal("0", Db("select count(*) from comenzi_detalii where id_comanda = @comanda"));
+        var added = output.After("tap Ciorba de burta", 2);
+        Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", added);
+        Assert.Contains("Label \"Ciorba de burta\"\n        Label \"1.00\"\n        Label \"18.00\"", added);
+        Assert.Equal("1.000 18.00", Db("select list(cantitate || ' ' || total) from comenzi_detalii where id_comanda = @comanda"));
+        Assert.Equal("18.00", Db("select total from comenzi where id = @comanda"));
     });
 
     [Fact]
