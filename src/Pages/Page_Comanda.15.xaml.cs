@@ -327,6 +327,7 @@ public partial class Page_Comanda : ContentPage
                 await Task.Run(() => IncarcaArticoleMasa());
                 
                 await PickerComanda_UpdateComanda(IndexComandaSelectata, true, false);
+                ActualizeazaValoareComanda(IndexComandaSelectata);
             }
 
             if (drSelectedArticol != null)

@@ -71,6 +71,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     IncarcaArticoleMasa();
                 });
                 PickerComanda_UpdateComanda(IndexComandaSelectata, actualizeazaArticole: true, refreshUpdateEvent: false);
+                ActualizeazaValoareComanda(IndexComandaSelectata);
             }
 
             //Reselectare articol

@@ -193,15 +193,25 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
-    public void A_reopened_order_shows_a_line_that_another_device_changes()
+    public void A_reopened_order_shows_a_line_that_another_device_changes_and_collects_its_new_total()
     {
         SeedOrder();
 
         var output = new HostSession(tablet: false).RunAround([.. HostSession.Login("1111"), "tap Masa 1", "wait 2"],
-            () => Masa1("update comenzi_detalii set cantitate = 3, total = 45 where id_comanda in (select id from comenzi where cod_masa = @masa)"), ["wait 4", "screen"]);
+            () =>
+            {
+                Masa1("update comenzi set total = 45 where cod_masa = @masa");
+                Masa1("update comenzi_detalii set cantitate = 3, total = 45 where id_comanda in (select id from comenzi where cod_masa = @masa)");
+            }, ["wait 4", "screen", .. Pay, "tap Accept fara tiparire bon"]);
 
         Assert.Contains("Label \"Limonada\"\n    Label \"1.00\"", output.After("wait 2"));
-        Assert.Contains("Label \"Limonada\"\n    Label \"3.00\"", output.After("screen", 2));
+        var refreshed = output.After("screen", 2);
+        Assert.Contains("Label \"Limonada\"\n    Label \"3.00\"", refreshed);
+        Assert.Contains("Salon | Masa 1 | 45.00", refreshed);
+        Assert.Contains("Comanda 1 - 45.00", refreshed);
+        Assert.Contains("Label \"45.00\" #labelIncasareTotalDePlata", output.After("tap #buttonIncasare"));
+        Assert.Equal("I", Masa1("select stare_comanda from comenzi where cod_masa = @masa").ToString());
+        Assert.Equal("45.00/45.00", Payment("NUMERAR"));
     }
 
     [Fact]

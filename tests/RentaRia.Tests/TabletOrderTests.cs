@@ -372,6 +372,25 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void A_line_that_another_device_changes_updates_the_total_that_is_collected() => WithTables(() =>
+    {
+        var output = new HostSession(tablet: true).RunAround([.. HostSession.Login(Waiter), "tap Masa 3", "tap Ciorba de burta", "wait 2"],
+            () =>
+            {
+                Db("update comenzi set total = 54 where id = @comanda");
+                Db("update comenzi_detalii set cantitate = 3, total = 54 where id_comanda = @comanda");
+            }, ["wait 4", "screen", "tap Incasare", "tap #buttonIncasareAccepta"]);
+
+        var refreshed = output.After("screen", 2);
+        Assert.Contains("Label \"Ciorba de burta\"\n        Label \"3.00\"\n        Label \"54.00\"", refreshed);
+        Assert.Contains("\"Salon  |  Masa 3  |  54.00\"", refreshed);
+        Assert.Contains("Comanda 1 - 54.00", refreshed);
+        Assert.Contains("Label \"54.00\" #labelIncasare_TotalDePlata", output.After("tap Incasare"));
+        Assert.Equal("I", Db("select stare_comanda from comenzi where id = @comanda"));
+        Assert.Equal("NUMERAR 54.00 54.00", Db("select mod_plata || ' ' || valoare || ' ' || incasat from comenzi_incasari where id_comanda = @comanda"));
+    });
+
+    [Fact]
     public void The_payment_panel_shows_the_tip_set_last_after_switching_orders() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
