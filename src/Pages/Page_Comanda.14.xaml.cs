@@ -322,6 +322,7 @@ public partial class Page_Comanda : ContentPage
         try
         {
             await AdaugaButonArticolComanda(drArticol, cantitate);
+            ActualizeazaDiscountClient();
 
             // Stock is adjusted only after the item has been placed on the order.
             await ActualizeazaStoc(drArticol, cantitate);

@@ -43,6 +43,7 @@ namespace RentaRia.Pages
                 // unit.
                 await ActualizeazaButonArticolComanda(drSelectat, stacklayoutArticoleComanda, true, false, gridBaraEditare == null);
                 await ActualizeazaStoc(drArticol, 1);
+                ActualizeazaDiscountClient();
             }
             catch (Exception ex)
             {
@@ -83,6 +84,7 @@ namespace RentaRia.Pages
                     var drArticol = (selectedArticoleComanda.Parent as Grid).GetValue(AttachedProperties.SecondaryDataRowProperty) as DataRow;
                     // Passing -1 gives back the stock unit that the earlier increase took.
                     await ActualizeazaStoc(drArticol, -1);
+                    ActualizeazaDiscountClient();
                 }
                 catch (Exception ex)
                 {

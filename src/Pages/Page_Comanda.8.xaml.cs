@@ -107,7 +107,7 @@ public partial class Page_Comanda : ContentPage
                 var discountRow = row.GetValue(AttachedProperties.DataRowProperty) as DataRow;
 
                 // Rows with id_leg "-1" or anulat "-1" are handled as order-level discounts in the
-                // else branch.
+                // else branch, when they are a client's or hold a percentage.
                 if (discountRow["id_leg"].ToString() != "-1" && discountRow["anulat"].ToString() != "-1")
                 {
                     // The parent is the item currently selected on screen
@@ -171,7 +171,7 @@ public partial class Page_Comanda : ContentPage
                     }
 
                 }
-                else
+                else if (DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["denumire_client"].ToString() != "" || !discountRow["p_discount"].Equals(DBNull.Value))
                 {
                     ResetTimer_UpdateComanda();
 
@@ -186,7 +186,7 @@ public partial class Page_Comanda : ContentPage
                     }
                     else
                     {
-                        procent_discount = ProcentDiscountTotal / 100 * (Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                        procent_discount = Convert.ToDecimal(discountRow["p_discount"]) / 100 * (Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
                     }
 
                     

@@ -217,6 +217,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             try
             {
                 await AdaugaButonArticolComanda(drArticol, addCantitate);
+                await ActualizeazaDiscountClient();
                 // Stock is adjusted only after the line has been added. If adding the line throws,
                 // stock is left as it was and the error is shown.
                 await ActualizeazaStoc(drArticol, addCantitate);

@@ -208,7 +208,6 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
 
                     //gasire discount client la mese cu client
-                    if (mod_Client)
                     {
                         foreach (DataRow row in DatabaseCache.DtClienti.Rows)
                         {

@@ -196,6 +196,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             if (gridDiscountClient != null)
             {
                 HasDiscountArticol = true;
+                await ActualizeazaDiscountClient();
             }
         }
         catch (Exception ex)
@@ -251,6 +252,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 if (gridDiscountClient != null)
                 {
                     HasDiscountArticol = true;
+                    await ActualizeazaDiscountClient();
                 }
             }
             catch (Exception ex)

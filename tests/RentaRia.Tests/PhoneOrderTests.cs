@@ -299,14 +299,21 @@ public sealed class PhoneOrderTests : IDisposable
     {
         SeedOrder();
 
-        var output = Run("tap Masa 1", "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta");
+        var output = Run(["tap Masa 1", "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
+            .. Articles("Cafea espresso"), "tap Cafea espresso", "tap plus_add"]);
 
         var screen = output.After("tap #buttonClientAccepta");
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", screen);
         Assert.Contains("Label \"-1.50\"", screen);
+        // The discount follows the lines that are added or changed after it.
+        Assert.Contains("Salon | Masa 1 | 21.60", output.After("tap Inapoi la comanda"));
+        var plus = output.After("tap plus_add");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n    Label \"-1.00\"\n    Label \"-3.30\"", plus);
+        Assert.Contains("Salon | Masa 1 | 29.70", plus);
         Assert.Equal("1", Masa1("select cod_client from comenzi where cod_masa = @masa").ToString()!.Trim());
         Assert.Equal("SC Alfa Impex SRL", Masa1("select denumire_client from comenzi where cod_masa = @masa").ToString()!.Trim());
-        Assert.Equal(13.50m, Total());
+        Assert.Equal(-3.30m, Convert.ToDecimal(Line("total", "DISCOUNT CLIENT 10%")));
+        Assert.Equal(29.70m, Total());
     }
 
     [Fact]

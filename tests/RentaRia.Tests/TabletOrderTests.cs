@@ -272,16 +272,22 @@ public class TabletOrderTests
     public void Client_is_set_with_its_discount() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept");
+            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
+            "tap Cafea espresso", "tap Ciorba de burta", "tap plus_add");
 
         var screen = output.After("tap Accept");
         Assert.Contains("== Page_Comanda_Tableta \"Ion Popescu  |  SC Alfa Impex SRL\"", screen);
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", screen);
         Assert.Contains("\"Salon  |  Masa 3  |  27.00\"", screen);
+        // The discount follows the lines that are added or changed after it.
+        Assert.Contains("\"Salon  |  Masa 3  |  35.10\"", output.After("tap Cafea espresso"));
+        var plus = output.After("tap plus_add");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n        Label \"-1.00\"\n        Label \"-5.70\"", plus);
+        Assert.Contains("\"Salon  |  Masa 3  |  51.30\"", plus);
 
         Assert.Equal("1 SC Alfa Impex SRL 4111.1", Db("select trim(cod_client) || ' ' || trim(denumire_client) || ' ' || trim(cont_client) from comenzi where id = @comanda"));
-        Assert.Equal("-3.00", Db("select total from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'DISCOUNT CLIENT 10%'"));
-        Assert.Equal("27.00", Db("select total from comenzi where id = @comanda"));
+        Assert.Equal("-5.70", Db("select total from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'DISCOUNT CLIENT 10%'"));
+        Assert.Equal("51.30", Db("select total from comenzi where id = @comanda"));
     });
 
     [Fact]
