@@ -210,10 +210,14 @@ public partial class Page_Comanda_Tableta : ContentPage
                 await this.ShowPopupAsyncEx("Cantitatea introdusa nu este valida!", EDialogButtons.Accept, "");
                 return;
             }
+            // A tap on a tile does not take the focus from the quantity box, so the box's rule is applied here.
+            entryCantitateAdaugare_Unfocused(entryCantitateAdaugare, EventArgs.Empty);
+            addCantitate = Convert.ToDecimal(entryCantitateAdaugare.Text.Replace(",", "."), CultureInfo.InvariantCulture);
 
             try
             {
                 await AdaugaButonArticolComanda(drArticol, addCantitate);
+                await ActualizeazaDiscountClient();
                 // Stock is adjusted only after the line has been added. If adding the line throws,
                 // stock is left as it was and the error is shown.
                 await ActualizeazaStoc(drArticol, addCantitate);

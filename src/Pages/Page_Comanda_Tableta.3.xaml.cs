@@ -71,6 +71,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     IncarcaArticoleMasa();
                 });
                 PickerComanda_UpdateComanda(IndexComandaSelectata, actualizeazaArticole: true, refreshUpdateEvent: false);
+                ActualizeazaValoareComanda(IndexComandaSelectata);
             }
 
             //Reselectare articol
@@ -124,6 +125,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             // The discount line of the order shown before went with its lines; this order's own,
             // if any, is found again below.
             gridDiscountTotal = null;
+            Bacsis = 0;
             // Both flags start as true and are cleared by any item still in the "Normal" state
             // (not transmitted) or in the "Normal" or "Comandat" state (not served). An order with
             // no items leaves both false.
@@ -153,8 +155,6 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
                     if (state == "Bacsis" && row["anulat"].ToString() != "1")
                     {
-                        // Bacsis is added to and never reset here, so showing the same order again
-                        // adds its tips a second time unless the caller resets it first.
                         Bacsis += Convert.ToDouble(row["total"]);
                     }
 
@@ -208,7 +208,6 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
 
                     //gasire discount client la mese cu client
-                    if (mod_Client)
                     {
                         foreach (DataRow row in DatabaseCache.DtClienti.Rows)
                         {

@@ -79,12 +79,16 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
-    public void A_quantity_that_is_not_a_number_is_refused_and_nothing_is_added()
+    public void A_quantity_that_is_not_a_number_is_refused_and_a_negative_one_adds_one()
     {
-        var output = Run("tap Masa 1", "tap Adauga articol", "type #entryCantitateAdaugare abc", "tap Limonada");
+        var output = Run("tap Masa 1", "tap Adauga articol", "type #entryCantitateAdaugare abc", "tap Limonada", "tap Accept",
+            "type #entryCantitateAdaugare -2", "tap Limonada", "tap Inapoi la comanda");
 
         Assert.Contains("Cantitate nevalida!", output.After("tap Limonada"));
-        Assert.Equal(0, Convert.ToInt32(Masa1("select count(*) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa")));
+        Assert.Contains("Salon | Masa 1 | 15.00", output.After("tap Limonada", 2));
+        Assert.Contains("Label \"Limonada\"\n    Label \"1.00\"\n    Label \"15.00\"", output.After("tap Inapoi la comanda"));
+        Assert.Equal("1.000 15.00", Masa1("select list(d.cantitate || ' ' || d.total) from comenzi_detalii d join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa"));
+        Assert.Equal(15.00m, Total());
     }
 
     [Fact]
@@ -189,15 +193,25 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
-    public void A_reopened_order_shows_a_line_that_another_device_changes()
+    public void A_reopened_order_shows_a_line_that_another_device_changes_and_collects_its_new_total()
     {
         SeedOrder();
 
         var output = new HostSession(tablet: false).RunAround([.. HostSession.Login("1111"), "tap Masa 1", "wait 2"],
-            () => Masa1("update comenzi_detalii set cantitate = 3, total = 45 where id_comanda in (select id from comenzi where cod_masa = @masa)"), ["wait 4", "screen"]);
+            () =>
+            {
+                Masa1("update comenzi set total = 45 where cod_masa = @masa");
+                Masa1("update comenzi_detalii set cantitate = 3, total = 45 where id_comanda in (select id from comenzi where cod_masa = @masa)");
+            }, ["wait 4", "screen", .. Pay, "tap Accept fara tiparire bon"]);
 
         Assert.Contains("Label \"Limonada\"\n    Label \"1.00\"", output.After("wait 2"));
-        Assert.Contains("Label \"Limonada\"\n    Label \"3.00\"", output.After("screen", 2));
+        var refreshed = output.After("screen", 2);
+        Assert.Contains("Label \"Limonada\"\n    Label \"3.00\"", refreshed);
+        Assert.Contains("Salon | Masa 1 | 45.00", refreshed);
+        Assert.Contains("Comanda 1 - 45.00", refreshed);
+        Assert.Contains("Label \"45.00\" #labelIncasareTotalDePlata", output.After("tap #buttonIncasare"));
+        Assert.Equal("I", Masa1("select stare_comanda from comenzi where cod_masa = @masa").ToString());
+        Assert.Equal("45.00/45.00", Payment("NUMERAR"));
     }
 
     [Fact]
@@ -285,14 +299,21 @@ public sealed class PhoneOrderTests : IDisposable
     {
         SeedOrder();
 
-        var output = Run("tap Masa 1", "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta");
+        var output = Run(["tap Masa 1", "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
+            .. Articles("Cafea espresso"), "tap Cafea espresso", "tap plus_add"]);
 
         var screen = output.After("tap #buttonClientAccepta");
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", screen);
         Assert.Contains("Label \"-1.50\"", screen);
+        // The discount follows the lines that are added or changed after it.
+        Assert.Contains("Salon | Masa 1 | 21.60", output.After("tap Inapoi la comanda"));
+        var plus = output.After("tap plus_add");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n    Label \"-1.00\"\n    Label \"-3.30\"", plus);
+        Assert.Contains("Salon | Masa 1 | 29.70", plus);
         Assert.Equal("1", Masa1("select cod_client from comenzi where cod_masa = @masa").ToString()!.Trim());
         Assert.Equal("SC Alfa Impex SRL", Masa1("select denumire_client from comenzi where cod_masa = @masa").ToString()!.Trim());
-        Assert.Equal(13.50m, Total());
+        Assert.Equal(-3.30m, Convert.ToDecimal(Line("total", "DISCOUNT CLIENT 10%")));
+        Assert.Equal(29.70m, Total());
     }
 
     [Fact]

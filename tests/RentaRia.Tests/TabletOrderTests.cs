@@ -64,12 +64,17 @@ public class TabletOrderTests
     });
 
     [Fact]
-    public void A_quantity_that_is_not_a_number_is_refused() => WithTables(() =>
+    public void A_quantity_that_is_not_a_number_is_refused_and_a_negative_one_adds_one() => WithTables(() =>
     {
-        var output = OnMasa3(Waiter, "type #entryCantitateAdaugare abc", "tap Ciorba de burta");
+        var output = OnMasa3(Waiter, "type #entryCantitateAdaugare abc", "tap Ciorba de burta", "tap Accept",
+            "type #entryCantitateAdaugare -2", "tap Ciorba de burta");
 
         Assert.Contains("Cantitatea introdusa nu este valida!", output.After("tap Ciorba de burta"));
-        Assert.Equal("0", Db("select count(*) from comenzi_detalii where id_comanda = @comanda"));
+        var added = output.After("tap Ciorba de burta", 2);
+        Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", added);
+        Assert.Contains("Label \"Ciorba de burta\"\n        Label \"1.00\"\n        Label \"18.00\"", added);
+        Assert.Equal("1.000 18.00", Db("select list(cantitate || ' ' || total) from comenzi_detalii where id_comanda = @comanda"));
+        Assert.Equal("18.00", Db("select total from comenzi where id = @comanda"));
     });
 
     [Fact]
@@ -310,16 +315,22 @@ public class TabletOrderTests
     public void Client_is_set_with_its_discount() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept");
+            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
+            "tap Cafea espresso", "tap Ciorba de burta", "tap plus_add");
 
         var screen = output.After("tap Accept");
         Assert.Contains("== Page_Comanda_Tableta \"Ion Popescu  |  SC Alfa Impex SRL\"", screen);
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", screen);
         Assert.Contains("\"Salon  |  Masa 3  |  27.00\"", screen);
+        // The discount follows the lines that are added or changed after it.
+        Assert.Contains("\"Salon  |  Masa 3  |  35.10\"", output.After("tap Cafea espresso"));
+        var plus = output.After("tap plus_add");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n        Label \"-1.00\"\n        Label \"-5.70\"", plus);
+        Assert.Contains("\"Salon  |  Masa 3  |  51.30\"", plus);
 
         Assert.Equal("1 SC Alfa Impex SRL 4111.1", Db("select trim(cod_client) || ' ' || trim(denumire_client) || ' ' || trim(cont_client) from comenzi where id = @comanda"));
-        Assert.Equal("-3.00", Db("select total from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'DISCOUNT CLIENT 10%'"));
-        Assert.Equal("27.00", Db("select total from comenzi where id = @comanda"));
+        Assert.Equal("-5.70", Db("select total from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'DISCOUNT CLIENT 10%'"));
+        Assert.Equal("51.30", Db("select total from comenzi where id = @comanda"));
     });
 
     [Fact]
@@ -348,16 +359,19 @@ public class TabletOrderTests
     {
         OnMasa3(Waiter, "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAccepta");
         Assert.Equal("I", Db("select stare_comanda from comenzi where id = @comanda"));
+        Db("update comenzi_incasari set data = dateadd(1192 minute to cast(current_date as timestamp)) where id_comanda = @comanda");
 
         var waiter = OnMasa3(Waiter, "tap Istoric masa");
         Assert.Contains("nu are dreptul de a efectua aceasta actiune!", waiter.After("tap Istoric masa"));
 
-        var output = OnMasa3(Admin, "tap Istoric masa", "tap 18.00", "tap Deschide comanda", "tap Tiparire bon");
+        var output = OnMasa3(Admin, "tap Istoric masa", "tap 18.00", "tap Deschide comanda", "tap Incasare", "tap Tiparire bon");
         var history = output.After("tap Istoric masa");
         Assert.Contains("Label \"18.00\"\n        Label \"I\"", history);
         var opened = output.After("tap Deschide comanda").Split("#gridExtraTools")[0];
         Assert.Contains("Button \"Comanda 1 - 18.00\" #buttonPickerComanda", opened);
         Assert.Contains("Label \"Ciorba de burta\"", opened);
+        // The payment panel shows the payment's time on the 24-hour clock.
+        Assert.Contains("Label \"" + DateTime.Today.ToString("dd.MM.yyyy") + " 19:52\" #layoutIncasare_Data_Numerar", output.After("tap Incasare"));
         Assert.Equal("1", Db("select b_tiparit from comenzi where id = @comanda"));
     });
 
@@ -404,6 +418,39 @@ public class TabletOrderTests
         Assert.Equal("1", Db("select count(*) from comenzi_detalii where id_comanda = @comanda and denumire_articol starting 'DISCOUNT'"));
         Assert.Equal("5.00 1 1", Db("select total || ' ' || comandat || ' ' || servit from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'BACSIS'"));
         Assert.Equal("32.00", Db("select total from comenzi where id = @comanda"));
+    });
+
+    [Fact]
+    public void A_line_that_another_device_changes_updates_the_total_that_is_collected() => WithTables(() =>
+    {
+        var output = new HostSession(tablet: true).RunAround([.. HostSession.Login(Waiter), "tap Masa 3", "tap Ciorba de burta", "wait 2"],
+            () =>
+            {
+                Db("update comenzi set total = 54 where id = @comanda");
+                Db("update comenzi_detalii set cantitate = 3, total = 54 where id_comanda = @comanda");
+            }, ["wait 4", "screen", "tap Incasare", "tap #buttonIncasareAccepta"]);
+
+        var refreshed = output.After("screen", 2);
+        Assert.Contains("Label \"Ciorba de burta\"\n        Label \"3.00\"\n        Label \"54.00\"", refreshed);
+        Assert.Contains("\"Salon  |  Masa 3  |  54.00\"", refreshed);
+        Assert.Contains("Comanda 1 - 54.00", refreshed);
+        Assert.Contains("Label \"54.00\" #labelIncasare_TotalDePlata", output.After("tap Incasare"));
+        Assert.Equal("I", Db("select stare_comanda from comenzi where id = @comanda"));
+        Assert.Equal("NUMERAR 54.00 54.00", Db("select mod_plata || ' ' || valoare || ' ' || incasat from comenzi_incasari where id_comanda = @comanda"));
+    });
+
+    [Fact]
+    public void The_payment_panel_shows_the_tip_set_last_after_switching_orders() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter,
+            "tap Ciorba de burta", "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 2", "tap Accept",
+            "tap Incasare", "tap Adauga bacsis", "type #entryBacsis 5", "tap Accept", "tap #buttonIncasareRenunta",
+            "tap Operatii speciale", "tap Comanda noua", "tap #buttonPickerComanda", "tap Comanda 1 - 23.00", "tap Incasare");
+
+        Assert.Contains("Label \"5.00\" #labelBacsis", output.After("tap Accept", 2));
+        Assert.Contains("Label \"5.00 RON\" #labelBacsis", output.After("tap Incasare", 2));
+        Assert.Equal("5.00", Db("select list(total) from comenzi_detalii where denumire_articol = 'BACSIS' and id_comanda = (select min(id) from comenzi where cod_masa = @masa)"));
+        Assert.Equal("23.00", Db("select total from comenzi where id = (select min(id) from comenzi where cod_masa = @masa)"));
     });
 
     [Fact]
