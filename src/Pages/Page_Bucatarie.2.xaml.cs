@@ -23,7 +23,7 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
     /// <summary>
     /// Reloads open orders for the selected stock point and reconciles the ticket cards with those
     /// already shown. Cards whose items did not change keep their existing view, so only new or
-    /// grown tickets are redrawn.
+    /// changed tickets are redrawn.
     /// </summary>
     private async Task ActualizeazaDateSelectivAsync()
     {
@@ -91,7 +91,7 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
             foreach (CardComanda NewCard in tempAfisCards)
             {
                 // Here true means "needs drawing". It starts true for tickets not shown before, is
-                // cleared when an old card matches, and is set again if that card gained items.
+                // cleared when an old card matches, and is set again if that card changed.
                 bool cardFound = true;
                 bool cardChanged = false;
                 StackLayout stackLayout = new StackLayout();
@@ -174,8 +174,8 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
     }
 
     /// <summary>
-    /// Returns true only when cc1 has an item id that cc2 lacks, and marks that item "Nou" in cc1.
-    /// Removed items alone do not count as a change.
+    /// Returns true when cc1 has an item id that cc2 lacks, and marks that item "Nou" in cc1, or
+    /// when cc1 has lost items (it holds fewer than cc2).
     /// </summary>
     private bool HasCardChanged(CardComanda cc1, CardComanda cc2)
     {
@@ -202,7 +202,7 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
             i++;
         }
 
-        return changed;
+        return changed || cc1.drArticole.Count < cc2.drArticole.Count;
     }
 
     /// <summary>

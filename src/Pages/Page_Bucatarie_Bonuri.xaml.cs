@@ -156,8 +156,9 @@ public partial class Page_Bucatarie
             reloadInCurs = true;
             while (reloadCerut)
             {
-                if (swEvent.Elapsed.TotalSeconds < 3)
-                    await Task.Delay(TimeSpan.FromSeconds(3) - swEvent.Elapsed);
+                var elapsed = swEvent.Elapsed;
+                if (elapsed.TotalSeconds < 3)
+                    await Task.Delay(TimeSpan.FromSeconds(3) - elapsed);
                 reloadCerut = false;
                 if (eCurrentMod == EMods.Comenzi || eCurrentMod == EMods.Articole)
                 {

@@ -331,6 +331,7 @@ namespace RentaRia.Pages
                 ActualizeazaValoareComanda(IndexComandaSelectata);
                 gridBaraEditare = null;
                 selectedArticoleComanda = null;
+                ActualizeazaDiscountClient();
                 // Positions are renumbered from 1 in layout order to close the gaps left by the
                 // removed grids.
                 for (int i = 0; i < stacklayoutArticoleComanda.Children.Count; i++)

@@ -24,9 +24,7 @@ public partial class Page_Comanda : ContentPage
 
         if (transferaArticol_EfectuatModificari)
         {
-            // Only the DA and NU results are handled. Any other result skips both branches but
-            // still reloads the order and closes the panel, so the moves are dropped without
-            // being saved, while the totals they changed stay.
+            // Any other answer (Renunt) goes back to the transfer panel with the moves kept.
             switch (await this.ShowPopupAsyncEx("Doriti sa salvati modificarile?", EDialogButtons.DaNuRenunt, "Au fost efectuate modificari!"))
             {
                 case EDialogResult.DA:
@@ -43,6 +41,8 @@ public partial class Page_Comanda : ContentPage
                     this.ActualizeazaValoareComanda(DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata).First()));
                     this.EnableOrDisableMainUI(true);
                     break;
+                default:
+                    return;
             }
 
             // The list of the current order is redrawn in both cases, from the saved lines or from

@@ -112,10 +112,10 @@ public partial class Page_Comanda : ContentPage
                 {
                     // The parent is the item currently selected on screen
                     // (selectedArticoleComanda), not the item named by id_leg. A discount linked
-                    // to any other item fails the id check below and is left unchanged.
-                    var parentRow = ((Grid)selectedArticoleComanda.Parent).GetValue(AttachedProperties.DataRowProperty) as DataRow;
+                    // to any other item, or any item when none is selected, is left unchanged.
+                    var parentRow = (selectedArticoleComanda?.Parent as Grid)?.GetValue(AttachedProperties.DataRowProperty) as DataRow;
 
-                    if (discountRow["id_leg"].ToString().Trim() != parentRow["id"].ToString().Trim())
+                    if (parentRow == null || discountRow["id_leg"].ToString().Trim() != parentRow["id"].ToString().Trim())
                     {
                         continue;
                     }
@@ -147,9 +147,7 @@ public partial class Page_Comanda : ContentPage
                     {
                         var command = Global.GetCommand();
 
-                        // The row is matched by denumire_articol among lines with anulat = 0, so
-                        // every such line with the same name gets these values.
-                        command.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total, id_leg = @id_leg, p_discount = @p_discount where denumire_articol = @denumire_articol and anulat = 0";
+                        command.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total, id_leg = @id_leg, p_discount = @p_discount where denumire_articol = @denumire_articol and anulat = 0 and id = @id";
                         command.Parameters.Add("@pret", FbDbType.Numeric).Value = discountRow["pret"];
                         command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = discountRow["pret_tva"];
                         command.Parameters.Add("@valoare", FbDbType.Numeric).Value = discountRow["valoare"];
@@ -157,6 +155,7 @@ public partial class Page_Comanda : ContentPage
                         command.Parameters.Add("@denumire_articol", FbDbType.Numeric).Value = discountRow["denumire_articol"];
                         command.Parameters.Add("@id_leg", FbDbType.Integer).Value = discountRow["id_leg"];
                         command.Parameters.Add("@p_discount", FbDbType.Numeric).Value = discountRow["p_discount"];
+                        command.Parameters.Add("@id", FbDbType.Integer).Value = discountRow["id"];
 
                         Functions.OpenConnection(command);
 
@@ -171,7 +170,7 @@ public partial class Page_Comanda : ContentPage
                     }
 
                 }
-                else if (DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["denumire_client"].ToString() != "" || !discountRow["p_discount"].Equals(DBNull.Value))
+                else if (discountRow["denumire_articol"].ToString().Contains("DISCOUNT CLIENT") || !discountRow["p_discount"].Equals(DBNull.Value))
                 {
                     ResetTimer_UpdateComanda();
 
@@ -208,12 +207,13 @@ public partial class Page_Comanda : ContentPage
                         var command = Global.GetCommand();
 
                         // Unlike the linked case, id_leg and p_discount are not written here.
-                        command.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total where denumire_articol = @denumire_articol and anulat = 0";
+                        command.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total where denumire_articol = @denumire_articol and anulat = 0 and id = @id";
                         command.Parameters.Add("@pret", FbDbType.Numeric).Value = discountRow["pret"];
                         command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = discountRow["pret_tva"];
                         command.Parameters.Add("@valoare", FbDbType.Numeric).Value = discountRow["valoare"];
                         command.Parameters.Add("@total", FbDbType.Numeric).Value = discountRow["total"];
                         command.Parameters.Add("@denumire_articol", FbDbType.Numeric).Value = discountRow["denumire_articol"];
+                        command.Parameters.Add("@id", FbDbType.Integer).Value = discountRow["id"];
 
                         Functions.OpenConnection(command);
 

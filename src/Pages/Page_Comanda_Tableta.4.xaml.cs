@@ -74,10 +74,7 @@ namespace RentaRia.Pages
                             try
                             {
                                 FirebirdSql.Data.FirebirdClient.FbCommand fBcomanda = Global.GetCommand();
-                                // The row is matched by denumire_articol and anulat = 0, not by
-                                // id. Every non-cancelled row with the same name receives these
-                                // values.
-                                fBcomanda.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total, id_leg = @id_leg, p_discount = @p_discount where denumire_articol = @denumire_articol and anulat = 0";
+                                fBcomanda.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total, id_leg = @id_leg, p_discount = @p_discount where denumire_articol = @denumire_articol and anulat = 0 and id = @id";
                                 fBcomanda.Parameters.Add("@pret", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["pret"];
                                 fBcomanda.Parameters.Add("@pret_tva", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["pret_tva"];
                                 fBcomanda.Parameters.Add("@valoare", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["valoare"];
@@ -85,6 +82,7 @@ namespace RentaRia.Pages
                                 fBcomanda.Parameters.Add("@denumire_articol", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar).Value = dataRowGridArticole["denumire_articol"];
                                 fBcomanda.Parameters.Add("@id_leg", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Value = dataRowGridArticole["id_leg"];
                                 fBcomanda.Parameters.Add("@p_discount", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["p_discount"];
+                                fBcomanda.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Value = dataRowGridArticole["id"];
 
                                 Functions.OpenConnection(fBcomanda);
                                 fBcomanda.ExecuteNonQuery();
@@ -157,12 +155,13 @@ namespace RentaRia.Pages
                         try
                         {
                             FirebirdSql.Data.FirebirdClient.FbCommand fBcomanda = Global.GetCommand();
-                            fBcomanda.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total where denumire_articol = @denumire_articol and anulat = 0";
+                            fBcomanda.CommandText = "UPDATE comenzi_detalii set pret = @pret, pret_tva = @pret_tva, valoare = @valoare, total = @total where denumire_articol = @denumire_articol and anulat = 0 and id = @id";
                             fBcomanda.Parameters.Add("@pret", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["pret"];
                             fBcomanda.Parameters.Add("@pret_tva", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["pret_tva"];
                             fBcomanda.Parameters.Add("@valoare", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["valoare"];
                             fBcomanda.Parameters.Add("@total", FirebirdSql.Data.FirebirdClient.FbDbType.Numeric).Value = dataRowGridArticole["total"];
                             fBcomanda.Parameters.Add("@denumire_articol", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar).Value = dataRowGridArticole["denumire_articol"];
+                            fBcomanda.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Value = dataRowGridArticole["id"];
 
                             Functions.OpenConnection(fBcomanda);
                             fBcomanda.ExecuteNonQuery();

@@ -411,6 +411,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 // selection.
                 gridBaraEditare = null;
                 selectedArticoleComanda = null;
+                await ActualizeazaDiscountClient();
 
                 // Renumbers the remaining lines from 1 so list positions stay contiguous after
                 // removals. Children that are not grids keep no position.

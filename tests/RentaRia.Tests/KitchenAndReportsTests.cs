@@ -101,6 +101,22 @@ public class KitchenAndReportsTests : IDisposable
     }
 
     [Fact]
+    public void Kitchen_cards_mode_redraws_a_card_that_loses_a_line()
+    {
+        int a = Order(1, 71);
+        Line(a, "101", 1);
+        int sarmale = Line(a, "201", 1);
+
+        var output = new HostSession(tablet: true).RunAround([.. Kitchen, "tap BONURI"],
+            () => HostSession.Scalar("update comenzi_detalii set anulat = 1 where id = @id", ("@id", sarmale)), ["wait 6", "screen"]);
+
+        Assert.Contains("Sarmale cu mamaliga", output.After("tap BONURI"));
+        var card = output.After("screen", 2);
+        Assert.Contains("Ciorba de burta", card);
+        Assert.DoesNotContain("Sarmale cu mamaliga", card);
+    }
+
+    [Fact]
     public void Kitchen_filter_and_mode_are_kept_through_log_off_and_the_options_popup_works()
     {
         int a = Order(1, 71), b = Order(2, 72);

@@ -37,14 +37,14 @@ public sealed class PhoneOrderTests : IDisposable
     /// an earlier visit leaves it. An order made and left in one visit races the order's refresh
     /// listener (see the report), so the jobs that leave the page start from this one.
     /// </summary>
-    static void SeedOrder(int ospatar = 2)
+    static void SeedOrder(int ospatar = 2, int masa = 1)
     {
         HostSession.Scalar("insert into comenzi (id, nr_comanda, cod_masa, cod_locatie, denumire_locatie, cod_ospatar, data_comanda, valoare, valoare_tva, total, stare_comanda, preluata, data_preluare, b_tiparit, tip_doc) " +
-            "select coalesce(max(id), 0) + 1, 1, @masa, 1, 'Salon', @ospatar, current_timestamp, 13.76, 1.24, 15.00, 'D', 0, current_timestamp, 0, 'NA' from comenzi", ("@masa", 1), ("@ospatar", ospatar));
+            "select coalesce(max(id), 0) + 1, 1, @masa, 1, 'Salon', @ospatar, current_timestamp, 13.76, 1.24, 15.00, 'D', 0, current_timestamp, 0, 'NA' from comenzi", ("@masa", masa), ("@ospatar", ospatar));
         HostSession.Scalar("insert into comenzi_detalii (id, id_comanda, tip_descarcare, cod_gestiune, denumire_gestiune, cod_articol, denumire_articol, denumire_tip, um, tva, cantitate, pret, pret_tva, " +
             "valoare, valoare_tva, total, cont_ven, cont_che, data_adaugare, comandat, data_comanda, servit, data_servire, anulat, specificatii, n_tiparit, id_meniu, id_grup_meniu, nr_meniuri, categorie) " +
             "select coalesce(max(id), 0) + 1, (select id from comenzi where cod_masa = @masa), '', '2', 'Bar', '303', 'Limonada', 'Marfuri', 'buc', 9, 1, 13.7615, 15, 13.76, 1.24, 15, '707', '607', " +
-            "current_timestamp, 1, current_timestamp, 1, current_timestamp, 0, '', 0, -1, -1, 0, '' from comenzi_detalii", ("@masa", 1));
+            "current_timestamp, 1, current_timestamp, 1, current_timestamp, 0, '', 0, -1, -1, 0, '' from comenzi_detalii", ("@masa", masa));
     }
 
     static readonly string[] Send = ["tap Operatii comanda", "tap #buttonComandaFerma"];
@@ -298,22 +298,48 @@ public sealed class PhoneOrderTests : IDisposable
     public void Choosing_a_client_sets_it_on_the_order_with_its_discount()
     {
         SeedOrder();
+        SeedOrder(masa: 2);
+        string[] client = ["tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta"];
 
-        var output = Run(["tap Masa 1", "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
-            .. Articles("Cafea espresso"), "tap Cafea espresso", "tap plus_add"]);
+        var output = Run(["tap Masa 2", .. Articles("Cafea espresso"), .. client, "back", "tap Masa 1", .. client,
+            .. Articles("Cafea espresso"), "tap Cafea espresso", "tap plus_add", "tap elimina"]);
 
-        var screen = output.After("tap #buttonClientAccepta");
+        var screen = output.After("tap #buttonClientAccepta", 2);
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", screen);
         Assert.Contains("Label \"-1.50\"", screen);
         // The discount follows the lines that are added or changed after it.
-        Assert.Contains("Salon | Masa 1 | 21.60", output.After("tap Inapoi la comanda"));
+        Assert.Contains("Salon | Masa 1 | 21.60", output.After("tap Inapoi la comanda", 2));
         var plus = output.After("tap plus_add");
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n    Label \"-1.00\"\n    Label \"-3.30\"", plus);
         Assert.Contains("Salon | Masa 1 | 29.70", plus);
+        // Deleting the coffee recomputes the discount from the lines that remain.
+        var deleted = output.After("tap elimina");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n    Label \"-1.00\"\n    Label \"-1.50\"", deleted);
+        Assert.Contains("Salon | Masa 1 | 13.50", deleted);
         Assert.Equal("1", Masa1("select cod_client from comenzi where cod_masa = @masa").ToString()!.Trim());
         Assert.Equal("SC Alfa Impex SRL", Masa1("select denumire_client from comenzi where cod_masa = @masa").ToString()!.Trim());
-        Assert.Equal(-3.30m, Convert.ToDecimal(Line("total", "DISCOUNT CLIENT 10%")));
-        Assert.Equal(29.70m, Total());
+        Assert.Equal(-1.50m, Convert.ToDecimal(Line("total", "DISCOUNT CLIENT 10%")));
+        Assert.Equal(13.50m, Total());
+        // The other table's discount line of the same name is left as it was.
+        Assert.Equal(-2.40m, Convert.ToDecimal(HostSession.Scalar("select d.total from comenzi_detalii d join comenzi c on c.id = d.id_comanda " +
+            "where c.cod_masa = @masa and d.denumire_articol = 'DISCOUNT CLIENT 10%'", ("@masa", 2))));
+    }
+
+    [Fact]
+    public void Adding_with_no_line_selected_keeps_an_article_discount_and_a_fixed_total_discount_on_a_client_order()
+    {
+        SeedOrder();
+
+        var output = Run(["tap Masa 1", "tap Limonada", "tap Operatii speciale", "tap #buttonOSDiscount", "tap #buttonDiscountTipArticol",
+            "tap #buttonDiscountModProcentual", "type #entryDiscount 10", "tap #buttonDiscountAccepta", "back", .. Add("Cafea espresso"),
+            "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta", "tap Operatii speciale",
+            "tap #buttonOSDiscount", "tap #buttonDiscountTipTotal", "tap #buttonDiscountModValoric", "type #entryDiscount 5",
+            "tap #buttonDiscountAccepta", "tap Cafea espresso", "tap plus_add"]);
+
+        Assert.DoesNotContain("[crash]", output);
+        Assert.Contains("Label \"DISCOUNT TOTAL\"\n    Label \"-1.00\"\n    Label \"-5.00\"", output.After("tap plus_add"));
+        Assert.Equal(-1.50m, Convert.ToDecimal(Line("total", "DISCOUNT Limonada")));
+        Assert.Equal(-5.00m, Convert.ToDecimal(Line("total", "DISCOUNT TOTAL")));
     }
 
     [Fact]
@@ -431,8 +457,12 @@ public sealed class PhoneOrderTests : IDisposable
         Masa1("update comenzi set total = 30 where cod_masa = @masa");
 
         var output = Run("tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", "tap #buttonPickerComanda", "tap Comanda 1 - 30.00",
-            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Limonada", "tap Jos", "tap Renunt", "tap Nu", "tap #buttonPickerComanda");
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Limonada", "tap Jos", "tap Renunt", "tap Renunt", "tap Renunt", "tap Nu", "tap #buttonPickerComanda");
 
+        // The question's own Renunt goes back to the panel with the move kept.
+        var back = output.After("tap Renunt", 2);
+        Assert.Contains("StackLayout #stacklayoutTPComandaNoua\n    Button\n    Label \"Limonada\"", back);
+        Assert.DoesNotContain("-- popup", back);
         var declined = output.After("tap Nu");
         Assert.Contains("\"Salon | Masa 1 | 30.00\"", declined);
         Assert.Contains("Label \"Limonada\"\n    Label \"2.00\"\n    Label \"30.00\"", declined);

@@ -314,11 +314,12 @@ public class TabletOrderTests
     [Fact]
     public void Client_is_set_with_its_discount() => WithTables(() =>
     {
-        var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
-            "tap Cafea espresso", "tap Ciorba de burta", "tap plus_add");
+        string[] client = ["tap Client", "tap SC Alfa Impex SRL", "tap Accept"];
+        var output = new HostSession(tablet: true).Run([.. HostSession.Login(Waiter), "tap Masa 4", "tap Ciorba de burta", .. client, "back",
+            "tap Masa 3", "tap Ciorba de burta", "tap Bere 0.5l", .. client,
+            "tap Cafea espresso", "tap Ciorba de burta", "tap plus_add", "tap Cafea espresso", "tap elimina.png"]);
 
-        var screen = output.After("tap Accept");
+        var screen = output.After("tap Accept", 2);
         Assert.Contains("== Page_Comanda_Tableta \"Ion Popescu  |  SC Alfa Impex SRL\"", screen);
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"", screen);
         Assert.Contains("\"Salon  |  Masa 3  |  27.00\"", screen);
@@ -327,10 +328,18 @@ public class TabletOrderTests
         var plus = output.After("tap plus_add");
         Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n        Label \"-1.00\"\n        Label \"-5.70\"", plus);
         Assert.Contains("\"Salon  |  Masa 3  |  51.30\"", plus);
+        // Deleting the coffee recomputes the discount from the lines that remain.
+        var deleted = output.After("tap elimina.png");
+        Assert.Contains("Label \"DISCOUNT CLIENT 10%\"\n        Label \"-1.00\"\n        Label \"-4.80\"", deleted);
+        Assert.Contains("\"Salon  |  Masa 3  |  43.20\"", deleted);
 
         Assert.Equal("1 SC Alfa Impex SRL 4111.1", Db("select trim(cod_client) || ' ' || trim(denumire_client) || ' ' || trim(cont_client) from comenzi where id = @comanda"));
-        Assert.Equal("-5.70", Db("select total from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'DISCOUNT CLIENT 10%'"));
-        Assert.Equal("51.30", Db("select total from comenzi where id = @comanda"));
+        const string discount = "select total from comenzi_detalii where id_comanda = @comanda and denumire_articol = 'DISCOUNT CLIENT 10%'";
+        Assert.Equal("-4.80", Db(discount));
+        Assert.Equal("43.20", Db("select total from comenzi where id = @comanda"));
+        // The other table's discount line of the same name is left as it was.
+        Assert.Equal("-1.80", Db(discount, 4));
+        Assert.Equal("16.20", Db("select total from comenzi where id = @comanda", 4));
     });
 
     [Fact]
