@@ -49,6 +49,7 @@ public sealed class PhoneOrderTests : IDisposable
 
     static readonly string[] Send = ["tap Operatii comanda", "tap #buttonComandaFerma"];
     static readonly string[] Pay = ["tap Operatii comanda", "tap #buttonIncasare"];
+    static readonly string[] Client = ["tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta"];
 
     /// <summary>The first value of a query on Masa 1 (its orders or their lines).</summary>
     static object Masa1(string sql) => HostSession.Scalar(sql, ("@masa", 1));
@@ -299,9 +300,8 @@ public sealed class PhoneOrderTests : IDisposable
     {
         SeedOrder();
         SeedOrder(masa: 2);
-        string[] client = ["tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta"];
 
-        var output = Run(["tap Masa 2", .. Articles("Cafea espresso"), .. client, "back", "tap Masa 1", .. client,
+        var output = Run(["tap Masa 2", .. Articles("Cafea espresso"), .. Client, "back", "tap Masa 1", .. Client,
             .. Articles("Cafea espresso"), "tap Cafea espresso", "tap plus_add", "tap elimina"]);
 
         var screen = output.After("tap #buttonClientAccepta", 2);
@@ -332,8 +332,7 @@ public sealed class PhoneOrderTests : IDisposable
 
         var output = Run(["tap Masa 1", "tap Limonada", "tap Operatii speciale", "tap #buttonOSDiscount", "tap #buttonDiscountTipArticol",
             "tap #buttonDiscountModProcentual", "type #entryDiscount 10", "tap #buttonDiscountAccepta", "back", .. Add("Cafea espresso"),
-            "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta", "tap Operatii speciale",
-            "tap #buttonOSDiscount", "tap #buttonDiscountTipTotal", "tap #buttonDiscountModValoric", "type #entryDiscount 5",
+            .. Client, "tap Operatii speciale", "tap #buttonOSDiscount", "tap #buttonDiscountTipTotal", "tap #buttonDiscountModValoric", "type #entryDiscount 5",
             "tap #buttonDiscountAccepta", "tap Cafea espresso", "tap plus_add"]);
 
         Assert.DoesNotContain("[crash]", output);
@@ -431,8 +430,7 @@ public sealed class PhoneOrderTests : IDisposable
         SeedOrder();
 
         var output = Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Cafea espresso"),
-            "tap Operatii comanda", "tap #buttonClient", "tap SC Alfa Impex SRL", "tap #buttonClientAccepta",
-            "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 5", "tap #buttonBacsisAccepta",
+            .. Client, "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 5", "tap #buttonBacsisAccepta",
             "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Cafea espresso", "tap Jos", "tap BACSIS", "tap Jos", "tap #buttonTPAccepta"]);
 
         // The tip goes with the coffee; the discount stays.
