@@ -7,6 +7,7 @@ namespace RentaRia.Tests;
 public class TabletOrderTests
 {
     const string Waiter = "1111", Admin = "1234";
+    static readonly string[] Client = ["tap Client", "tap SC Alfa Impex SRL", "tap Accept"];
 
     /// <summary>Logs in on a tablet, opens Masa 3, runs the commands; the tables are cleared before and after.</summary>
     static string OnMasa3(string password, params string[] commands) =>
@@ -314,9 +315,8 @@ public class TabletOrderTests
     [Fact]
     public void Client_is_set_with_its_discount() => WithTables(() =>
     {
-        string[] client = ["tap Client", "tap SC Alfa Impex SRL", "tap Accept"];
-        var output = new HostSession(tablet: true).Run([.. HostSession.Login(Waiter), "tap Masa 4", "tap Ciorba de burta", .. client, "back",
-            "tap Masa 3", "tap Ciorba de burta", "tap Bere 0.5l", .. client,
+        var output = new HostSession(tablet: true).Run([.. HostSession.Login(Waiter), "tap Masa 4", "tap Ciorba de burta", .. Client, "back",
+            "tap Masa 3", "tap Ciorba de burta", "tap Bere 0.5l", .. Client,
             "tap Cafea espresso", "tap Ciorba de burta", "tap plus_add", "tap Cafea espresso", "tap elimina.png"]);
 
         var screen = output.After("tap Accept", 2);
@@ -387,10 +387,10 @@ public class TabletOrderTests
     [Fact]
     public void A_new_order_on_the_table_and_the_order_picker() => WithTables(() =>
     {
-        var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
+        var output = OnMasa3(Waiter, [
+            "tap Ciorba de burta", .. Client,
             "tap Operatii speciale", "tap Comanda noua", "tap Cafea espresso",
-            "tap #buttonPickerComanda", "tap Comanda 1 - 16.20");
+            "tap #buttonPickerComanda", "tap Comanda 1 - 16.20"]);
 
         Assert.Contains("Button \"Comanda 2 - 0.00\" #buttonPickerComanda", output.After("tap Comanda noua"));
         var added = output.After("tap Cafea espresso");
@@ -505,11 +505,11 @@ public class TabletOrderTests
     [Fact]
     public void Transfer_keeps_the_discount_and_tip_lines_and_drops_the_moved_line() => WithTables(() =>
     {
-        var output = OnMasa3(Waiter,
-            "tap Ciorba de burta", "tap Bere 0.5l", "tap Client", "tap SC Alfa Impex SRL", "tap Accept",
+        var output = OnMasa3(Waiter, [
+            "tap Ciorba de burta", "tap Bere 0.5l", .. Client,
             "tap Operatii speciale", "tap Bacsis", "type #entryBacsis 5", "tap Accept",
             "tap Operatii speciale", "tap Transfera produse", "tap Bere 0.5l", "tap arrowright.png", "tap BACSIS", "tap arrowright.png",
-            "tap #buttonTransferAcceptare", "tap #buttonPickerComanda", "tap Comanda 1 - 15.00");
+            "tap #buttonTransferAcceptare", "tap #buttonPickerComanda", "tap Comanda 1 - 15.00"]);
 
         // The tip goes with the beer; the discount stays.
         Assert.DoesNotContain("A aparut o eroare", output.After("tap #buttonTransferAcceptare"));
