@@ -81,7 +81,7 @@ namespace RentaRia.Classes
                 
                         ", a.cod_gestiune\r\n " +
                         ", a.denumire_gestiune\r\n " +
-                        ", (a.stoc-a.stoc_tmp) as stoc\r\n " +
+                        ", (a.stoc-coalesce(a.stoc_tmp,0)) as stoc\r\n " +
                         ", 0000000001.000 as cantitate\r\n " +
                         ", a.cod_grupa as cod_grupa\r\n "+
                         ", a.cod_bare as cod_bare\r\n " +
