@@ -57,7 +57,7 @@ namespace RentaRia.Classes
             // the collection during iteration.
             List<Microsoft.Maui.Controls.Page> pages = navigation.NavigationStack.ToList();
 
-            foreach (Microsoft.Maui.Controls.Page page in pages)
+            foreach (Microsoft.Maui.Controls.Page page in pages.Take(pages.Count - 1))
             {
                 navigation.RemovePage(page);
             }
