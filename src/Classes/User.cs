@@ -116,14 +116,14 @@ namespace RentaRia.Classes
                 foreach (DataRow row in dtBlocGrupe.Rows)
                     if (row["cod_ospatar"].ToString().Trim() == Cod.ToString())
                     {
-                        BlockedGrupe.Add(row["cod_grupa"].ToString());
+                        BlockedGrupe.Add(row["cod_grupa"].ToString().Trim());
                     }
                 BlockedGestiuni = new List<string>();
 
                 foreach (DataRow row in dtBlocGestiuni.Rows)
                     if (row["cod_ospatar"].ToString().Trim() == Cod.ToString())
                     {
-                        BlockedGestiuni.Add(row["cod_gestiune"].ToString());
+                        BlockedGestiuni.Add(row["cod_gestiune"].ToString().Trim());
                     }
 
                 // With nothing blocked the shared article table is reused as is, so changes to
@@ -142,8 +142,8 @@ namespace RentaRia.Classes
                         bool okToImport = true;
                         foreach (string codGrupa in BlockedGrupe)
                         {
-                            // The article codes are trimmed but the blocked codes are not, so a
-                            // blocked code that has padding never matches.
+                            // Both the article codes and the blocked codes are trimmed, so padding
+                            // does not prevent a match.
                             if (row["cod_grupa"].ToString().Trim() == codGrupa)
                                 okToImport = false;
                         }
@@ -174,9 +174,10 @@ namespace RentaRia.Classes
             }
             catch (Exception ex)
             {
-                // Errors are swallowed, leaving the fields set up to the failing column and the
-                // rest from the previous user.
+                // Errors are passed on to the caller, since the fields are set up to the failing
+                // column and the rest are from the previous user.
                 var msg = ex.Message;
+                throw;
             }              
         }
     }
