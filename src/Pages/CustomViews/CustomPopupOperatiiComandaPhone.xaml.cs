@@ -47,16 +47,16 @@ namespace RentaRia.Pages.CustomViews
             gridClient.HeightRequest = 100 * Global.UIMultiplierHeight;
             gridIstoricMasa.HeightRequest = 100 * Global.UIMultiplierHeight;
 
-            // Row width is scaled by the height multiplier, unlike the cancel row, which uses the
+            // Row width is scaled by the width multiplier, like the cancel row, which also uses the
             // width multiplier. With a multiplier of 0.8 a row asks for 400 wide, inside a
             // 320-wide popup with 25 padding each side.
-            gridComandaFerma.WidthRequest = 500 * Global.UIMultiplierHeight;
-            gridComandaServita.WidthRequest = 500 * Global.UIMultiplierHeight;
-            gridNotaDePlata.WidthRequest = 500 * Global.UIMultiplierHeight;
-            gridIncasare.WidthRequest = 500 * Global.UIMultiplierHeight;
-            gridTiparireBon.WidthRequest = 500 * Global.UIMultiplierHeight;
-            gridClient.WidthRequest = 500 * Global.UIMultiplierHeight;
-            gridIstoricMasa.WidthRequest = 500 * Global.UIMultiplierHeight;
+            gridComandaFerma.WidthRequest = 500 * Global.UIMultiplierWidth;
+            gridComandaServita.WidthRequest = 500 * Global.UIMultiplierWidth;
+            gridNotaDePlata.WidthRequest = 500 * Global.UIMultiplierWidth;
+            gridIncasare.WidthRequest = 500 * Global.UIMultiplierWidth;
+            gridTiparireBon.WidthRequest = 500 * Global.UIMultiplierWidth;
+            gridClient.WidthRequest = 500 * Global.UIMultiplierWidth;
+            gridIstoricMasa.WidthRequest = 500 * Global.UIMultiplierWidth;
 
             // With a height multiplier of 0.6 the cancel row is 60 high, matching its XAML
             // default.
