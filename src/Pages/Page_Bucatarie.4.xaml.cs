@@ -317,7 +317,7 @@ public partial class Page_Bucatarie : ContentPage
 		newGrid.Add(buttonPreparat, 6, 0);
 		newGrid.SetColumnSpan(buttonPreparat, 1);
 		newGrid.Add(specificatiiLabel, 0, 1);
-		newGrid.SetColumnSpan(specificatiiLabel, 1);
+		newGrid.SetColumnSpan(specificatiiLabel, 7);
 
 		newGrid.Add(buline, 0, 0);
 		newGrid.SetColumnSpan(buline, 1);
