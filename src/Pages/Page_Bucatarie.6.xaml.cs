@@ -80,8 +80,16 @@ public partial class Page_Bucatarie : ContentPage
         }
 
         // The location buttons stay disabled until the reload finishes, so a second tap cannot
-        // start an overlapping refresh.
-        await ActualizeazaDateAsync();
+        // start an overlapping refresh. Any error from the reload is swallowed so that they are
+        // re-enabled below.
+        try
+        {
+            await ActualizeazaDateAsync();
+        }
+        catch (Exception exDetails)
+        {
+            string ignore = exDetails.Message;
+        }
 
         // Only the card cover is hidden here; gridCover_Left is left visible after a reload in
         // Comenzi or Articole mode.
@@ -513,9 +521,16 @@ public partial class Page_Bucatarie : ContentPage
         gridCover_Left.IsVisible = true;
         stacklayoutB_Gestiuni.IsEnabled = false;
 
-        // There is no try here, unlike the other mode handlers. If the reload throws, the buttons
-        // and the location list stay disabled.
-        await ActualizeazaDateAsync();
+        // Any error from the reload is swallowed so that the buttons and the location list below
+        // are always re-enabled.
+        try
+        {
+            await ActualizeazaDateAsync();
+        }
+        catch (Exception exDetails)
+        {
+            string ignore = exDetails.Message;
+        }
 
         stacklayoutB_Gestiuni.IsEnabled = true;
         buttonMod_Comenzi.IsEnabled = true;
