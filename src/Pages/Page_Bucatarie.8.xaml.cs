@@ -233,7 +233,8 @@ public partial class Page_Bucatarie : ContentPage
 
     private void UpdateNow()
     {
-        UpdatePageF1();
+        if (AreComponentsLoaded == null)
+            UpdatePageF1();
         Reconnect(connectionString);
     }
 
