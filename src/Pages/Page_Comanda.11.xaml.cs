@@ -54,6 +54,7 @@ public partial class Page_Comanda
 		var boxview = new BoxView { Color = Colors.CornflowerBlue, WidthRequest = 5.5, HorizontalOptions=LayoutOptions.Start, IsVisible =false , CornerRadius=new CornerRadius(3,0,3,0), Margin=new Thickness(0,1,0,1) };
 
 		var lblSpecificatii = new Label { Margin = new Thickness(16, 4, 16, 4) , StyleId = "labelSpecificatii" , TextColor = Colors.Black, VerticalTextAlignment = TextAlignment.Center };
+		lblSpecificatii.Text = drArticolComanda["specificatii"].ToString();
 		// Notes text is one point larger than the default label size.
 		lblSpecificatii.FontSize = lblSpecificatii.FontSize + 1;
 		Grid.SetColumnSpan(lblSpecificatii, 3);
@@ -62,9 +63,8 @@ public partial class Page_Comanda
 			lblSpecificatii.IsVisible = false;
 
 		var boxviewSpecificatii = new BoxView { CornerRadius = new CornerRadius(2, 2, 2, 2), IsVisible = false, Color = Colors.LightGray, HeightRequest = 10, Margin = new Thickness(8, 0, 8, 4), Opacity = 0.4 };
-		// The notes label has no Text assigned in this method, so this branch only runs if Text is
-		// set elsewhere. Its Height is not measured yet at this point, so the copied value is not
-		// a real layout height.
+		// This branch runs when the notes label has text. Its Height is not measured yet at this
+		// point, so the copied value is not a real layout height.
 		if (!string.IsNullOrEmpty(lblSpecificatii.Text))
 		{
 			boxviewSpecificatii.IsVisible = true;
@@ -85,8 +85,8 @@ public partial class Page_Comanda
 		gridArticol.Add(lblName, 0, 0);
 		gridArticol.Add(lblCant, 1, 0);
 		gridArticol.Add(lblPret, 2, 0);
-		// The notes label is added with no row set, so it lands in row 0 like the others.
-		gridArticol.Add(lblSpecificatii);
+		// The notes label goes in the auto-height row under the name, quantity and total.
+		gridArticol.Add(lblSpecificatii, 0, 1);
 		gridArticol.Add(boxview);
 
 		return gridArticol;
