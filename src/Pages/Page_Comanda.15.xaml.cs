@@ -398,8 +398,8 @@ public partial class Page_Comanda : ContentPage
         fcmd.Parameters.Add("@valoare_tva", FbDbType.Decimal).Value = DtComenziMasa.Rows[indexComanda]["valoare_tva"];
         fcmd.Parameters.Add("@total", FbDbType.Decimal).Value = DtComenziMasa.Rows[indexComanda]["total"];
         fcmd.Parameters.Add("@id", FbDbType.Decimal).Value = DtComenziMasa.Rows[indexComanda]["id"];
-        // The parameter is declared as Decimal but is given a char value.
-        fcmd.Parameters.Add("@stare_comanda", FbDbType.Decimal).Value = 'D';
+        // The order state is passed as a one-character string.
+        fcmd.Parameters.Add("@stare_comanda", FbDbType.Char).Value = "D";
         OpenConnectionEx(fcon);
         fcmd.ExecuteNonQuery();
         RentaRia.Classes.Functions.CloseConnection(fcon);
@@ -478,7 +478,7 @@ public partial class Page_Comanda : ContentPage
         {
             // Both fields are read as text with ',' turned into '.', so values stored with either
             // decimal separator parse under the invariant culture.
-            var stoc = Convert.ToDecimal(drArticol["stoc"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture);
+            var stoc = drArticol["stoc"] != DBNull.Value ? Convert.ToDecimal(drArticol["stoc"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture) : default(decimal);
             var stocTmp = Convert.ToDecimal(drArticol["stoc_tmp"].ToString().Replace(',', '.'), CultureInfo.InvariantCulture);
             // The stock before the change, used below to detect the sign crossing.
             var currentStoc = drArticol["stoc"] != DBNull.Value ? stoc : default(decimal);
