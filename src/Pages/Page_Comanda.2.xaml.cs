@@ -89,6 +89,7 @@ public partial class Page_Comanda : ContentPage
 
         double totalComanda = Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]);
         bool adaugaArticol = true;
+        double bacsisAnterior = 0;
 
         for (int i = 0; i < stacklayoutArticoleComanda.Children.Count; i++)
         {
@@ -106,13 +107,14 @@ public partial class Page_Comanda : ContentPage
                     // The grid holds its own DataRow. The matching row in _dtArticoleMasa is
                     // looked up by id so that the table used for totals gets the new amount.
                     var dr = _dtArticoleMasa.Select("id = " + drv["id"].ToString().Trim()).FirstOrDefault();
+                    bacsisAnterior = Convert.ToDouble(dr["total"]);
                     dr["total"] = bacsisInput;
                     dr["pret"] = bacsisInput;
                     dr["pret_tva"] = bacsisInput;
                     dr["valoare"] = bacsisInput;
                     _dtArticoleMasa.AcceptChanges();
                     FbCommand cmdUpdateArticol = Global.GetCommand();
-                    cmdUpdateArticol.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret_tva = @pret_tva, total = @total where id = @id";
+                    cmdUpdateArticol.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret = @pret, pret_tva = @pret_tva, total = @total where id = @id";
                     cmdUpdateArticol.Parameters.Add("@valoare", FbDbType.Numeric).Value = dr["valoare"];
                     cmdUpdateArticol.Parameters.Add("@total", FbDbType.Numeric).Value = dr["total"];
                     cmdUpdateArticol.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = dr["pret_tva"];
@@ -195,9 +197,9 @@ public partial class Page_Comanda : ContentPage
             cmdInsertArticol.Parameters.Add("@cont_che", FbDbType.VarChar).Value = drNew["cont_che"];
             cmdInsertArticol.Parameters.Add("@data_adaugare", FbDbType.TimeStamp).Value = drNew["data_adaugare"];
             cmdInsertArticol.Parameters.Add("@comandat", FbDbType.SmallInt).Value = drNew["comandat"];
-            cmdInsertArticol.Parameters.Add("@data_comanda", FbDbType.SmallInt).Value = drNew["data_comanda"];
+            cmdInsertArticol.Parameters.Add("@data_comanda", FbDbType.TimeStamp).Value = drNew["data_comanda"];
             cmdInsertArticol.Parameters.Add("@servit", FbDbType.SmallInt).Value = drNew["servit"];
-            cmdInsertArticol.Parameters.Add("@data_servire", FbDbType.SmallInt).Value = drNew["data_servire"];
+            cmdInsertArticol.Parameters.Add("@data_servire", FbDbType.TimeStamp).Value = drNew["data_servire"];
             cmdInsertArticol.Parameters.Add("@anulat", FbDbType.SmallInt).Value = drNew["anulat"];
             cmdInsertArticol.Parameters.Add("@specificatii", FbDbType.VarChar).Value = drNew["specificatii"];
             cmdInsertArticol.Parameters.Add("@n_tiparit", FbDbType.SmallInt).Value = drNew["n_tiparit"];
@@ -209,19 +211,18 @@ public partial class Page_Comanda : ContentPage
             ResetTimer_UpdateComanda();
             try
             {
-                // The grid and the table row are added before the insert runs. The insert then
-                // runs off the UI thread, so the page stays responsive while it waits on the
-                // database.
-                Grid articol = GetGridArticolComanda(drNew, 1, "ArticoleComanda");
-                gridArticole.SetValue(AttachedProperties.ListPositionProperty, stacklayoutArticoleComanda.Children.Count + 1);
-                stacklayoutArticoleComanda.Add(articol);
-                _dtArticoleMasa.Rows.Add(drNew);
+                // The insert runs off the UI thread, so the page stays responsive while it waits
+                // on the database. The grid and the table row are added only after it succeeds.
                 await Task.Run(() =>
                 {
                     Functions.OpenConnection(cmdInsertArticol);
                     cmdInsertArticol.ExecuteNonQuery();
                     Functions.CloseConnection(cmdInsertArticol);
                 });
+                Grid articol = GetGridArticolComanda(drNew, 1, "ArticoleComanda");
+                gridArticole.SetValue(AttachedProperties.ListPositionProperty, stacklayoutArticoleComanda.Children.Count + 1);
+                stacklayoutArticoleComanda.Add(articol);
+                _dtArticoleMasa.Rows.Add(drNew);
             }
             catch (Exception ex)
             {
@@ -240,9 +241,9 @@ public partial class Page_Comanda : ContentPage
         // division by 100 below turns it back into 12.50. This relies on the label always being
         // written with two decimals, as on the line below.
         double bacsisInitial = Convert.ToDouble(Regex.Replace(bacsis.Split()[0], "[^0-9a-zA-Z\\ ]+", ""));
-        // The label gets the new input added to its previous value. Since the BACSIS line is
-        // replaced rather than summed, the line and the label follow different rules.
-        labelBacsis.Text = ((bacsisInitial / 100) + bacsisInput).ToString("0.00") + " RON";
+        // The label gets the new input added to its previous value, less the amount the replaced
+        // BACSIS line held before, so the line and the label follow the same rule.
+        labelBacsis.Text = ((bacsisInitial / 100) - bacsisAnterior + bacsisInput).ToString("0.00") + " RON";
 
         // In collection mode the amount due is the order total, which already holds the tip line.
         // Only payment fields that already hold a non-zero value are set to the new amount due.
