@@ -50,6 +50,12 @@ public partial class Page_Comanda : ContentPage
             }
             else
             {
+                if (valoareDiscountParsed > 100)
+                {
+                    await Extensions.ShowPopupAsyncEx(this, "Procentul introdus este invalid!", EDialogButtons.Accept, "");
+                    _customPopupDiscount.EntryDiscount.Focus();
+                    return;
+                }
                 // A percentage is applied to the item's current total. Example: 10 on a total of
                 // 45.00 gives 4.50.
                 valoareDiscount = (valoareDiscountParsed / 100.0) * Convert.ToDouble(dr["total"]);
@@ -158,7 +164,7 @@ public partial class Page_Comanda : ContentPage
                     }
                     else
                     {
-                        dr["p_discount"] = valoareDiscountParsed;
+                        dr["p_discount"] = discountValoric ? (valoareDiscountParsed * 100 / Convert.ToDouble(((selectedArticoleComanda.Parent as Grid).GetValue(AttachedProperties.DataRowProperty) as DataRow)["total"])) : valoareDiscountParsed;
                     }
 
                     // AcceptChanges marks the edited row unchanged in the local table before the
@@ -166,7 +172,7 @@ public partial class Page_Comanda : ContentPage
                     _dtArticoleMasa.AcceptChanges();
 
                     FbCommand fbCommand = Global.GetCommand();
-                    fbCommand.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret_tva = @pret_tva, total = @total, p_discount = @p_discount, id_leg = @id_leg where id = @id";
+                    fbCommand.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret = @pret, pret_tva = @pret_tva, total = @total, p_discount = @p_discount, id_leg = @id_leg where id = @id";
                     fbCommand.Parameters.Add("@valoare", FbDbType.Double).Value = dr["valoare"];
                     fbCommand.Parameters.Add("@total", FbDbType.Double).Value = dr["total"];
                     fbCommand.Parameters.Add("@pret_tva", FbDbType.Double).Value = dr["pret_tva"];
@@ -305,9 +311,10 @@ public partial class Page_Comanda : ContentPage
 
             ResetTimer_UpdateComanda();
 
+            Grid gridArticol = null;
             try
             {
-                Grid gridArticol = GetGridArticolComanda(dr, -1, "ArticoleComanda");
+                gridArticol = GetGridArticolComanda(dr, -1, "ArticoleComanda");
                 if (discountArticol)
                 {
                     // An item discount is inserted directly below its item. Every later grid is
@@ -346,6 +353,23 @@ public partial class Page_Comanda : ContentPage
             }
             catch(Exception ex)
             {
+                if (dr.RowState != DataRowState.Detached)
+                {
+                    _dtArticoleMasa.Rows.Remove(dr);
+                }
+                int pozitieGrid = gridArticol != null ? stacklayoutArticoleComanda.Children.IndexOf(gridArticol) : -1;
+                if (pozitieGrid >= 0)
+                {
+                    stacklayoutArticoleComanda.Children.RemoveAt(pozitieGrid);
+                    for (int i = pozitieGrid; i < stacklayoutArticoleComanda.Children.Count; i++)
+                    {
+                        Grid gridArticolList = (Grid)stacklayoutArticoleComanda.Children[i];
+                        if (gridArticolList != null)
+                        {
+                            gridArticolList.SetValue(AttachedProperties.ListPositionProperty, i);
+                        }
+                    }
+                }
                 await Extensions.ShowPopupAsyncEx(this, "A aparut o eroare la aplicarea discount-ului!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "");
                 return;
             }
