@@ -120,6 +120,7 @@ public partial class Page_Comanda : ContentPage
 
                 // Convert.ToBoolean throws if has_acces is DBNull or not convertible.
                 bool hasAcces = Convert.ToBoolean(dr["has_acces"]);
+                if (!hasAcces) button_masa.StyleId = "NoAccess";
 
                 // An order id of -1 marks the table as free. Any other id, including 0, marks it
                 // as occupied.
@@ -312,6 +313,7 @@ public partial class Page_Comanda : ContentPage
                 bool isFree = true;
 
                 bool hasAcces = Convert.ToBoolean(dr["has_acces"]);
+                if (!hasAcces) button_masa.StyleId = "NoAccess";
 
                 if (id_comanda != -1)
                 {
