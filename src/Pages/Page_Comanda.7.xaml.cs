@@ -34,7 +34,7 @@ public partial class Page_Comanda : ContentPage
 
         // Selecting cheque puts the whole order total on cheque and zeroes the other tenders. Paid
         // total then equals the bill, and rest starts at 0.00.
-        entryIncasareValoareCec.Text = Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString(), CultureInfo.InvariantCulture).ToString("0.00");
+        entryIncasareValoareCec.Text = Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture).ToString("0.00");
 
         entryIncasareValoareNumerar.Text = entryIncasareValoareCard.Text = entryIncasareValoareBonuri.Text = "0.00";
 
@@ -89,11 +89,12 @@ public partial class Page_Comanda : ContentPage
             entryIncasareValoareCec.Text = "0.00";
         }
 
-        // The selected index can point past the last cached order. The list is cleared here, but
-        // the row lookups below still use the same index.
+        // The selected index can point past the last cached order. The list is cleared here and
+        // the method stops before any row lookup uses that index.
         if (DatabaseCacheMasa.DtComenziMasa.Rows.Count - 1 < IndexComandaSelectata)
         {
             _dataComenziMasa.Clear();
+            return;
         }
 
         // Card, vouchers and cheque cannot give change, so together they must not exceed the order
@@ -104,13 +105,6 @@ public partial class Page_Comanda : ContentPage
             return;
         }
 
-        // The cached row is marked collected ("I") before the database write. If the update or an
-        // insert then fails, the catch returns, but the cache and both flags keep the collected
-        // state.
-        DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["stare_comanda"] = "I";
-        mod_Incasare = false;
-        comandaIncasata = true;
-
         // One command is reused for the status update and each tender insert. Its parameters are
         // cleared before every new statement so names from the previous one do not carry over.
         FbCommand cmd;
@@ -118,7 +112,7 @@ public partial class Page_Comanda : ContentPage
         {
             cmd = Global.GetCommand();
             cmd.CommandText = "UPDATE comenzi set stare_comanda = @stare_comanda, tip_doc = @tip_doc where id = @id";
-            cmd.Parameters.Add("@stare_comanda", FbDbType.Char).Value = Convert.ToChar(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["stare_comanda"]);
+            cmd.Parameters.Add("@stare_comanda", FbDbType.Char).Value = Convert.ToChar("I");
             cmd.Parameters.Add("@tip_doc", FbDbType.Char).Value = Convert.ToChar("B");
             // The payment rows are written one by one, with separate connection opens. A failure
             // part-way leaves the order updated with only some of its payment rows.
@@ -247,6 +241,11 @@ public partial class Page_Comanda : ContentPage
             return;
         }
 
+        // The cached row is marked collected ("I") only after the database writes have succeeded.
+        DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["stare_comanda"] = "I";
+        mod_Incasare = false;
+        comandaIncasata = true;
+
         // This runs only after the status update and all tender inserts have succeeded, since the
         // catch returns first.
         await ValideazaComandaFermaAsync(false, false);
@@ -335,6 +334,7 @@ public partial class Page_Comanda : ContentPage
                 catch (Exception ex)
                 {
                     await this.ShowPopupAsyncEx("A aparut o eroare la tiparirea bonului fiscal!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept);
+                    EnableOrDisableMainUI(true);
                     return;
                 }
 
@@ -351,8 +351,8 @@ public partial class Page_Comanda : ContentPage
             await this.ShowPopupAsyncEx("Comanda nu a fost incasata!", EDialogButtons.Accept);
         }
 
-        // The main UI is re-enabled on every path except a print-request failure, which returns
-        // early.
+        // The main UI is re-enabled on every path; a print-request failure re-enables it before
+        // returning early.
         EnableOrDisableMainUI(true);
     }
     #endregion
