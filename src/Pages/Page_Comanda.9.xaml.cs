@@ -84,10 +84,9 @@ public partial class Page_Comanda : ContentPage
 			}
 		}
 
-		// When the selected client has no positive discount, no line is added or removed, so an
-		// existing "DISCOUNT CLIENT" line stays on the order even though the client on the order
-		// has changed.
-		if (Convert.ToDouble(dr["discount"]) > 0)
+		// When the selected client has no positive discount, an existing "DISCOUNT CLIENT" line
+		// is removed and no new line is added.
+		if (Convert.ToDouble(dr["discount"]) > 0 || gridDiscountClient != null)
 		{
 			if (gridDiscountClient != null)
 			{
@@ -125,6 +124,8 @@ public partial class Page_Comanda : ContentPage
 				}
 			}
 
+			if (Convert.ToDouble(dr["discount"]) > 0)
+			{
 			// Discount is a percentage of the order total as it stands in the cached order row,
 			// e.g. 10% on a total of 250 gives 25. The old discount line was already removed and
 			// the total refreshed above, so a previous client discount is not counted into the new
@@ -232,6 +233,7 @@ public partial class Page_Comanda : ContentPage
 				await this.ShowPopupAsyncEx("A aparut o eroare la aplicarea discount-ului selectat in functie de client!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept);
 				return;
 			}
+			}
 		}
 
 		// Client mode is closed only on success. Every error path returns early and leaves the
@@ -265,7 +267,7 @@ public partial class Page_Comanda : ContentPage
                 {
                     //cauta in clienti dupa text in denumire
                     var foundRows = from x in DtClienti.AsEnumerable()
-                                    where Regex.IsMatch(x.Field<string>("denumire"), Regex.Escape(entryClient_Cautare.Text), RegexOptions.IgnoreCase)
+                                    where Regex.IsMatch(x.Field<string>("denumire") ?? string.Empty, Regex.Escape(entryClient_Cautare.Text), RegexOptions.IgnoreCase)
                                     select x;
 
                     if (foundRows.Any())
@@ -307,7 +309,7 @@ public partial class Page_Comanda : ContentPage
 			{
 				//cauta in clienti dupa text in denumire
 				var foundRows = from x in DtClienti.AsEnumerable()
-								where Regex.IsMatch(x.Field<string>("denumire"), Regex.Escape(entryClient_Cautare.Text), RegexOptions.IgnoreCase)
+								where Regex.IsMatch(x.Field<string>("denumire") ?? string.Empty, Regex.Escape(entryClient_Cautare.Text), RegexOptions.IgnoreCase)
 								select x;
 
 				if (foundRows.Any())
