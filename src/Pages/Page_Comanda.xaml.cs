@@ -592,7 +592,7 @@ namespace RentaRia.Pages
                 updateValoareComanda.Parameters.Add("@valoare_tva", FbDbType.Decimal).Value = DatabaseCacheMasa.DtComenziMasa.Rows[indexComanda]["valoare_tva"];
                 updateValoareComanda.Parameters.Add("@total", FbDbType.Decimal).Value = DatabaseCacheMasa.DtComenziMasa.Rows[indexComanda]["total"];
                 updateValoareComanda.Parameters.Add("@id", FbDbType.Decimal).Value = DatabaseCacheMasa.DtComenziMasa.Rows[indexComanda]["id"];
-                updateValoareComanda.Parameters.Add("@stare_comanda", FbDbType.Decimal).Value = 'D';
+                updateValoareComanda.Parameters.Add("@stare_comanda", FbDbType.Char).Value = "D";
                 Functions.OpenConnection(updateValoareComanda);
                 updateValoareComanda.ExecuteNonQuery();
                 Functions.CloseConnection(updateValoareComanda);
