@@ -81,9 +81,9 @@ public partial class Page_Comanda_Tableta
                 _viewClient.GridCoverClient.IsVisible = true;
 
             AdaugaButoanePaginiClienti();
-            // The first page button is marked as current. `SchimbarePaginaClienti` compares
-            // against `selectedButoanePaginaClient` and resets its colours.
-            Button firstSelectedButton = _viewClient.StacklayoutButoaneClienti.Children.FirstOrDefault() as Button;
+            // The button of the stored page (the first one if none matches) is marked as current.
+            // `SchimbarePaginaClienti` compares against `selectedButoanePaginaClient` and resets its colours.
+            Button firstSelectedButton = _viewClient.StacklayoutButoaneClienti.Children.OfType<Button>().FirstOrDefault(b => b.ClassId == Global.PaginaClientiSelectata.ToString()) ?? _viewClient.StacklayoutButoaneClienti.Children.FirstOrDefault() as Button;
             if (firstSelectedButton != null)
             {
                 firstSelectedButton.Background = Global.TryGetColor("Saga");
@@ -280,10 +280,10 @@ public partial class Page_Comanda_Tableta
                 //daca exista un buton selectat
                 if (selectedClient != null)
                 {
-                    // A selected grid that is refilled now shows a different row. Its highlight
-                    // and the selection reference are cleared.
+                    // A selected grid that is refilled with a different row has its highlight
+                    // and the selection reference cleared.
                     Grid gridSelectedClient = (Grid)selectedClient.Parent;
-                    if (gridClient == gridSelectedClient)
+                    if (gridClient == gridSelectedClient && gridClient.GetValue(AttachedProperties.DataRowProperty) != clienti.Rows[intervalStart])
                     {
                         Button button = (Button)gridSelectedClient.Children[0];
                         button.BackgroundColor = Colors.LightGray;
@@ -310,6 +310,15 @@ public partial class Page_Comanda_Tableta
 
                 ((Label)gridClient.Children[5]).Text = clienti.Rows[intervalStart]["delegat"].ToString().Trim();
                 ((Label)gridClient.Children[5]).TextColor = Colors.Black;
+                if (selectedClient != null && selectedClient.Parent == gridClient)
+                {
+                    selectedClient.Background = Global.TryGetColor("Saga");
+                    for (int j = 0; j < gridClient.Children.Count; j++)
+                    {
+                        if (gridClient.Children[j] is Label lbl)
+                            lbl.TextColor = Colors.White;
+                    }
+                }
                 intervalStart++;
             }
         }
