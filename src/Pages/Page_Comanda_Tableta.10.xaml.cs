@@ -156,9 +156,9 @@ namespace RentaRia.Pages
             if (labelStatus.Text == "I")
 
             {
-                // b_tiparit is read only for status "I". A null value there makes Convert.ToInt32
-                // return 0, so the row takes the salmon branch.
-                if (Convert.ToInt32(dr["b_tiparit"]) == 1)
+                // b_tiparit is read only for status "I". A null value there is treated as 0, so the
+                // row takes the salmon branch.
+                if (dr["b_tiparit"] != DBNull.Value && Convert.ToInt32(dr["b_tiparit"]) == 1)
                 {
                     buton.SetValue(AttachedProperties.InitialColorProperty, Color.FromArgb("e5d9a5"));
                     buton.SetValue(AttachedProperties.SelectedColorProperty, Color.FromArgb("d1c490"));
@@ -243,7 +243,7 @@ namespace RentaRia.Pages
         /// </summary>
         private void AdaugaButoanePaginiClienti()
         {
-            _viewClient.StacklayoutButoaneClienti.Children.Clear();
+            List<Button> butoaneClienti = new List<Button>();
 
             // The page count is rounded up by looping while i < a. For example, 25 customers at 10
             // per page gives a = 2.5, which makes pages 0, 1 and 2. With no customers, no buttons
@@ -279,13 +279,17 @@ namespace RentaRia.Pages
 
                 newButton.Clicked += (s, e) => this.buttonSchimbarePaginaClienti_Clicked(s, e);
 
-                // Buttons are added through the main thread, so this method can be called from a
-                // background thread.
-                MainThread.BeginInvokeOnMainThread(() =>
-                {
-                    _viewClient.StacklayoutButoaneClienti.Children.Add(newButton);
-                });
+                butoaneClienti.Add(newButton);
             }
+
+            // Buttons are added through the main thread, so this method can be called from a
+            // background thread.
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                _viewClient.StacklayoutButoaneClienti.Children.Clear();
+                foreach (Button newButton in butoaneClienti)
+                    _viewClient.StacklayoutButoaneClienti.Children.Add(newButton);
+            });
         }
 
         private void buttonSchimbarePaginaClienti_Clicked(object sender, EventArgs e)
