@@ -326,11 +326,15 @@ namespace RentaRia.Pages
                 else
                 {
                     //Comanda contine articole care nu au fost comandate sau servite si nu e permis sa incaseze fara comanda
+                    buttonIncasare.IsEnabled = true;
+                    buttonIncasare.TextColor = Colors.White;
                     await this.ShowPopupAsyncEx("Comanda contine articole care nu au fost comandate sau servite!", EDialogButtons.Accept);
                 }
             }
             else
             {
+                buttonIncasare.IsEnabled = true;
+                buttonIncasare.TextColor = Colors.White;
                 await this.ShowPopupAsyncEx(mesajLipsaDrept, EDialogButtons.Accept);
             }
         }
@@ -460,9 +464,9 @@ namespace RentaRia.Pages
                 dtClientiCautare.Clear();
                 await Task.Run(() =>
                 {
-                    // Field<string> returns null for a DBNull name, and Regex.IsMatch throws on a
-                    // null input.
-                    var enumCautareCategorieProdus = DatabaseCache.DtClienti.AsEnumerable().Where(x => Regex.IsMatch(x.Field<string>("denumire"), Regex.Escape(_viewClient.EntryClientCautare.Text), RegexOptions.IgnoreCase));
+                    // Field<string> returns null for a DBNull name, which is matched as an empty
+                    // string.
+                    var enumCautareCategorieProdus = DatabaseCache.DtClienti.AsEnumerable().Where(x => Regex.IsMatch(x.Field<string>("denumire") ?? string.Empty, Regex.Escape(_viewClient.EntryClientCautare.Text), RegexOptions.IgnoreCase));
                     if (enumCautareCategorieProdus.Any())
                     {
                         dtClientiCautare = enumCautareCategorieProdus.CopyToDataTable();
