@@ -258,7 +258,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                     _dtArticoleMasa.AcceptChanges();
 
                     FbCommand command = Global.GetCommand();
-                    command.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret_tva = @pret_tva, total = @total, p_discount = @p_discount, id_leg = @id_leg where id = @id";
+                    command.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret = @pret, pret_tva = @pret_tva, total = @total, p_discount = @p_discount, id_leg = @id_leg where id = @id";
                     command.Parameters.Add("@valoare", FbDbType.Numeric).Value = drArticolBlat["valoare"];
                     command.Parameters.Add("@total", FbDbType.Numeric).Value = drArticolBlat["total"];
                     command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = drArticolBlat["pret_tva"];
@@ -376,9 +376,9 @@ public partial class Page_Comanda_Tableta : ContentPage
                 updateCommand.Parameters.Add("@cont_che", FbDbType.VarChar).Value = dr["cont_che"];
                 updateCommand.Parameters.Add("@data_adaugare", FbDbType.TimeStamp).Value = dr["data_adaugare"];
                 updateCommand.Parameters.Add("@comandat", FbDbType.SmallInt).Value = dr["comandat"];
-                updateCommand.Parameters.Add("@data_comanda", FbDbType.SmallInt).Value = dr["data_comanda"];
+                updateCommand.Parameters.Add("@data_comanda", FbDbType.TimeStamp).Value = dr["data_comanda"];
                 updateCommand.Parameters.Add("@servit", FbDbType.SmallInt).Value = dr["servit"];
-                updateCommand.Parameters.Add("@data_servire", FbDbType.SmallInt).Value = dr["data_servire"];
+                updateCommand.Parameters.Add("@data_servire", FbDbType.TimeStamp).Value = dr["data_servire"];
                 updateCommand.Parameters.Add("@anulat", FbDbType.SmallInt).Value = dr["anulat"];
                 updateCommand.Parameters.Add("@specificatii", FbDbType.VarChar).Value = dr["specificatii"];
                 updateCommand.Parameters.Add("@n_tiparit", FbDbType.SmallInt).Value = dr["n_tiparit"];
@@ -390,9 +390,10 @@ public partial class Page_Comanda_Tableta : ContentPage
                 updateCommand.Parameters.Add("@id_leg", FbDbType.Integer).Value = dr["id_leg"];
                 // ResetTimer_UpdateComanda is called before the new row is shown and saved.
                 ResetTimer_UpdateComanda();
+                Grid gridDiscount = null;
                 try
                 {
-                    Grid gridDiscount = GetGridArticolComanda(dr, -1, "ArticoleComanda");
+                    gridDiscount = GetGridArticolComanda(dr, -1, "ArticoleComanda");
                     if (HasDiscountArticol)
                     {
                         // An item discount goes in the list directly below the item it applies to.
@@ -442,6 +443,15 @@ public partial class Page_Comanda_Tableta : ContentPage
                 }
                 catch (Exception ex)
                 {
+                    if (gridDiscount != null && stacklayoutArticoleComanda.Children.Contains(gridDiscount))
+                    {
+                        int index = stacklayoutArticoleComanda.Children.IndexOf(gridDiscount);
+                        stacklayoutArticoleComanda.Children.Remove(gridDiscount);
+                        for (int i = index; i < stacklayoutArticoleComanda.Children.Count; i++)
+                            ((Grid)stacklayoutArticoleComanda.Children[i]).SetValue(AttachedProperties.ListPositionProperty, i);
+                    }
+                    if (dr.RowState != DataRowState.Detached)
+                        _dtArticoleMasa.Rows.Remove(dr);
                     await this.ShowPopupAsyncEx("A aparut o eroare la aplicarea discount-ului!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "Eroare");
                     return;
                 }
