@@ -410,7 +410,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                             _viewIncasare.LabelIncasareTotalIncasat.Text = (Convert.ToDouble(_viewIncasare.LabelIncasareTotalIncasat.Text, CultureInfo.CurrentCulture) - Convert.ToDouble(drSelectat["total"], CultureInfo.CurrentCulture)).ToString();
                             if (_viewIncasare.EntryIncasareValoareNumerar.Text != "0.00")
                             {
-                                _viewIncasare.EntryIncasareValoareNumerar.Text = (Convert.ToDouble(_viewIncasare.EntryIncasareValoareNumerar.Text, CultureInfo.CurrentCulture) - Convert.ToDouble(drSelectat["total"], CultureInfo.CurrentCulture)).ToString();
+                                _viewIncasare.EntryIncasareValoareNumerar.Text = (Convert.ToDouble(_viewIncasare.EntryIncasareValoareNumerar.Text, CultureInfo.CurrentCulture) - Convert.ToDouble(drSelectat["total"], CultureInfo.CurrentCulture)).ToString("0.00");
                             }
                         }
 
