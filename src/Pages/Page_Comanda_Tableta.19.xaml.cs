@@ -526,8 +526,8 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                         gridDaTransferat.SetValue(AttachedProperties.ListPositionProperty, position);
 
-                        // The insert index is one less than the stored list position.
-                        stacklayoutArticoleComanda.Children.Insert(position - 1, gridDaTransferat);
+                        // The grid is inserted at the chosen list position.
+                        stacklayoutArticoleComanda.Children.Insert(position, gridDaTransferat);
 
                         // The origin is changed so later selection logic treats the grid as part
                         // of the current order.
