@@ -496,7 +496,7 @@ namespace RentaRia.Pages
                 // Values are read through ToString with comma replaced by dot and parsed with the
                 // invariant culture, so both decimal separators are accepted whatever the device
                 // culture is.
-                decimal stoc = Convert.ToDecimal(drArticol["stoc"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+                decimal stoc = drArticol["stoc"] != DBNull.Value ? Convert.ToDecimal(drArticol["stoc"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) : 0;
                 decimal stoc_tmp = Convert.ToDecimal(drArticol["stoc_tmp"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                 // A null stock counts as zero for the icon check, so any positive stock after the
                 // change switches the icon to blue.
