@@ -95,9 +95,9 @@ public partial class Page_Comanda_Tableta : ContentPage
             }
         }
 
-        // When the client's discount is zero or less, any existing discount line is left on the
-        // order untouched.
-        if (Convert.ToDouble(dr["discount"]) > 0)
+        // When the client's discount is zero or less, a previous client's discount line is
+        // removed, any other discount line is left on the order untouched, and no line is added.
+        if (Convert.ToDouble(dr["discount"]) > 0 || (gridDiscountClient?.GetValue(AttachedProperties.DataRowProperty) as DataRow)?["denumire_articol"].ToString().Contains("DISCOUNT CLIENT") == true)
         {
             if (gridDiscountClient != null)
             {
@@ -134,6 +134,8 @@ public partial class Page_Comanda_Tableta : ContentPage
                 }
             }
 
+            if (Convert.ToDouble(dr["discount"]) > 0)
+            {
             //actualizam grid-ul in functie de procent discount
             double rezultat = (Convert.ToDouble(dr["discount"]) / 100) * Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]);
             DataRow newDr = _dtArticoleMasa.NewRow();
@@ -244,6 +246,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 await this.ShowPopupAsyncEx("A aparut o eroare la aplicarea discount-ului pentru clientul selectat!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "Eroare");
                 return;
             }
+            }
         }
 
         // The client panel is closed only when every database step succeeded; each catch returns
@@ -334,6 +337,8 @@ public partial class Page_Comanda_Tableta : ContentPage
         // missing-right message is shown.
         if (User.PrintNotaPlata || User.IsAdmin)
         {
+            try
+            {
             FbCommand cmd = Global.GetCommand();
             cmd.CommandText = "UPDATE comenzi_detalii set nprint_request = 1 where id = @id";            
             cmd.Parameters.Add("@id", FbDbType.Integer);
@@ -440,6 +445,12 @@ public partial class Page_Comanda_Tableta : ContentPage
             Functions.OpenConnection(cmd);
             cmd.ExecuteNonQuery();
             Functions.CloseConnection(cmd);
+            }
+            catch (Exception ex)
+            {
+                await this.ShowPopupAsyncEx("A aparut o eroare la trimiterea notei de plata!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "Eroare");
+                return;
+            }
 
             var source = new CancellationTokenSource();
             var options = new SnackbarOptions
