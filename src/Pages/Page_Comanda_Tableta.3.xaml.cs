@@ -247,12 +247,12 @@ public partial class Page_Comanda_Tableta : ContentPage
             {
                 if (filtreazaGrupa == true && filtreazaGestiune == true)
                 {
-                    // A code matches when it is equal to the filter code or contains the filter
-                    // code followed by a dot. For example, filter "1" matches "1", "1.2" and also
+                    // A code matches when it is equal to the filter code or starts with the filter
+                    // code followed by a dot. For example, filter "1" matches "1" and "1.2" but not
                     // "11.3".
                     var filteredResults = from myRow in User.dtArticoleUser.AsEnumerable()
-                                          where (myRow.Field<string>("cod_grupa").Trim() == filtruCodGrupa || myRow.Field<string>("cod_grupa").Trim().Contains(filtruCodGrupa + ".")) &&
-                                                (myRow.Field<string>("cod_gestiune").Trim() == filtruCodGestiune || myRow.Field<string>("cod_gestiune").Trim().Contains(filtruCodGestiune + "."))
+                                          where (myRow.Field<string>("cod_grupa").Trim() == filtruCodGrupa || myRow.Field<string>("cod_grupa").Trim().StartsWith(filtruCodGrupa + ".")) &&
+                                                (myRow.Field<string>("cod_gestiune").Trim() == filtruCodGestiune || myRow.Field<string>("cod_gestiune").Trim().StartsWith(filtruCodGestiune + "."))
                                           select myRow;
 
                     // CopyToDataTable throws on an empty sequence, so the table is replaced only
@@ -265,7 +265,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 else if (filtreazaGrupa == true)
                 {
                     var filteredResults = from myRow in User.dtArticoleUser.AsEnumerable()
-                                          where myRow.Field<string>("cod_grupa").Trim() == filtruCodGrupa || myRow.Field<string>("cod_grupa").Trim().Contains(filtruCodGrupa + ".")
+                                          where myRow.Field<string>("cod_grupa").Trim() == filtruCodGrupa || myRow.Field<string>("cod_grupa").Trim().StartsWith(filtruCodGrupa + ".")
                                           select myRow;
 
                     if (filteredResults.Any())
@@ -276,7 +276,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 else if (filtreazaGestiune == true)
                 {
                     var filteredResults = from myRow in User.dtArticoleUser.AsEnumerable()
-                                          where myRow.Field<string>("cod_gestiune").Trim() == filtruCodGestiune || myRow.Field<string>("cod_gestiune").Trim().Contains(filtruCodGestiune + ".")
+                                          where myRow.Field<string>("cod_gestiune").Trim() == filtruCodGestiune || myRow.Field<string>("cod_gestiune").Trim().StartsWith(filtruCodGestiune + ".")
                                           select myRow;
 
                     if (filteredResults.Any())
