@@ -127,6 +127,11 @@ public partial class Page_Comanda_Tableta : ContentPage
                         button.IsEnabled = false;
                     }
 
+                    if (labelMesajLipsaRezultatCautare != null)
+                    {
+                        stacklayoutArticole.Children.Remove(labelMesajLipsaRezultatCautare);
+                    }
+
                     labelMesajLipsaRezultatCautare = new()
                     {
                         Text = "Cautarea nu a returnat niciun rezultat!",
@@ -297,34 +302,6 @@ public partial class Page_Comanda_Tableta : ContentPage
         }
         else
         {
-            // Greys out the order actions when the order list is already empty. The check runs
-            // before the delete, so it reflects the state before this removal.
-            if ((stacklayoutArticoleComanda.Children.Count) == 0)
-            {
-                buttonOperatiiSpeciale.IsEnabled = false;
-                buttonOperatiiSpeciale.Opacity = 0.4f;
-
-                buttonComandaFerma.IsEnabled = false;
-                buttonComandaFerma.Opacity = 0.4f;
-                buttonComandaFerma.TextColor = Colors.Black;
-
-                buttonComandaServita.IsEnabled = false;
-                buttonComandaServita.Opacity = 0.4f;
-                buttonComandaServita.TextColor = Colors.Black;
-
-                buttonNotaDePlata.IsEnabled = false;
-                buttonNotaDePlata.Opacity = 0.4f;
-                buttonNotaDePlata.TextColor = Colors.Black;
-
-                buttonIncasare.IsEnabled = false;
-                buttonIncasare.Opacity = 0.4f;
-                buttonIncasare.TextColor = Colors.Black;
-
-                buttonTiparireBon.IsEnabled = false;
-                buttonTiparireBon.Opacity = 0.4f;
-                buttonTiparireBon.TextColor = Colors.Black;
-            }
-
             gridArticole.IsEnabled = false;
 
             // Resets the order update timer before the delete runs, so a periodic refresh does not
@@ -411,6 +388,33 @@ public partial class Page_Comanda_Tableta : ContentPage
                 // selection.
                 gridBaraEditare = null;
                 selectedArticoleComanda = null;
+
+                // Greys out the order actions when the order list is empty after this removal.
+                if ((stacklayoutArticoleComanda.Children.Count) == 0)
+                {
+                    buttonOperatiiSpeciale.IsEnabled = false;
+                    buttonOperatiiSpeciale.Opacity = 0.4f;
+
+                    buttonComandaFerma.IsEnabled = false;
+                    buttonComandaFerma.Opacity = 0.4f;
+                    buttonComandaFerma.TextColor = Colors.Black;
+
+                    buttonComandaServita.IsEnabled = false;
+                    buttonComandaServita.Opacity = 0.4f;
+                    buttonComandaServita.TextColor = Colors.Black;
+
+                    buttonNotaDePlata.IsEnabled = false;
+                    buttonNotaDePlata.Opacity = 0.4f;
+                    buttonNotaDePlata.TextColor = Colors.Black;
+
+                    buttonIncasare.IsEnabled = false;
+                    buttonIncasare.Opacity = 0.4f;
+                    buttonIncasare.TextColor = Colors.Black;
+
+                    buttonTiparireBon.IsEnabled = false;
+                    buttonTiparireBon.Opacity = 0.4f;
+                    buttonTiparireBon.TextColor = Colors.Black;
+                }
                 await ActualizeazaDiscountClient();
 
                 // Renumbers the remaining lines from 1 so list positions stay contiguous after
