@@ -524,9 +524,8 @@ public partial class Page_Mese : ContentPage
             {
                 if (User.IsAdmin == false)
                 {
-                    // This is a substring test on the whole comma list, so a user name contained
-                    // inside another waiter's name also counts as a match.
-                    if (dr["username_ospatar"].ToString().Contains(User.Username) == false)
+                    // Each entry of the comma list is compared whole against the user name.
+                    if (dr["username_ospatar"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries).Any(u => u.Trim() == User.Username) == false)
                     {
                         hasAcces = false;
                     }
@@ -906,7 +905,7 @@ public partial class Page_Mese : ContentPage
             {
                 if (User.IsAdmin == false)
                 {
-                    if (dr["username_ospatar"].ToString().Contains(User.Username) == false)
+                    if (dr["username_ospatar"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries).Any(u => u.Trim() == User.Username) == false)
                     {
                         hasAcces = false;
                     }
