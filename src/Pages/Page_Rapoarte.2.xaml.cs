@@ -58,7 +58,7 @@ public partial class Page_Rapoarte : ContentPage
 
         var lblOspatar = new Label
         {
-            Text = ospatar["nume"].ToString(),
+            Text = ospatar == null ? string.Empty : ospatar["nume"].ToString(),
             InputTransparent = true,
             FontSize = 14,
             TextColor = Colors.Black,
@@ -130,7 +130,7 @@ public partial class Page_Rapoarte : ContentPage
 
         var lblOspatar = new Label
         {
-            Text = ospatar["nume"].ToString(),
+            Text = ospatar == null ? string.Empty : ospatar["nume"].ToString(),
             InputTransparent = true,
             FontSize = 14 * Global.UIMultiplierWidth * Global.SizeMultiplier,
             VerticalTextAlignment = TextAlignment.Center
