@@ -41,7 +41,7 @@ namespace RentaRia.Pages
             FbCommand cmd = Global.GetCommand();
             // The order is read once per payment row, so building N rows means N queries.
             cmd.CommandText = "SELECT * from comenzi where id = @id_comanda";
-            cmd.Parameters.Add("@id_comanda", FbDbType.Date).Value = dr["id_comanda"].ToString();
+            cmd.Parameters.Add("@id_comanda", FbDbType.Integer).Value = dr["id_comanda"];
             var da = new FbDataAdapter();
             da.SelectCommand = cmd;
             ((FbDataAdapter)da).MissingSchemaAction = MissingSchemaAction.Add;
