@@ -13,6 +13,7 @@ namespace RentaRia.Pages;
 public partial class Page_Setari : ContentPage
 {
     private System.Data.DataTable _dtConfig;
+    private bool _entryFontsScaled;
     public Page_Setari()
     {
         InitializeComponent();
@@ -45,13 +46,19 @@ public partial class Page_Setari : ContentPage
         entryIP.IsVisible = true;
         entryPath.IsVisible = true;
         buttonConectare.IsVisible = true;
+        activityIndicator.IsVisible = false;
+        buttonConectare.Text = "Conectare";
 
         // Tablets keep the XAML layout and only scale the entry fonts. Phones replace the wide
         // fixed margins with sizes scaled to the screen.
         if (!Global.IsPhone)
         {
-            entryIP.FontSize *= Global.UIMultiplierWidth * 1.2f;
-            entryPath.FontSize *= Global.UIMultiplierWidth * 1.2f;
+            if (!_entryFontsScaled)
+            {
+                entryIP.FontSize *= Global.UIMultiplierWidth * 1.2f;
+                entryPath.FontSize *= Global.UIMultiplierWidth * 1.2f;
+            }
+            _entryFontsScaled = true;
         }
         else
         {
