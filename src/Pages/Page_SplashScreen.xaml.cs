@@ -76,9 +76,11 @@ public partial class Page_SplashScreen : ContentPage
                 await Navigation.PushAsync(new Page_Setari());
                 return;
             }
-            // Runs only after the connection check succeeds. DtConfig must return at least one row
-            // here, or Rows[0] throws.
-            Global.AllowNegativeStock = Global.ParseBoolObject(DtConfig.Rows[0]["allow_negative_stock"]);
+            // Runs only after the connection check succeeds. The setting is read only when DtConfig
+            // returns at least one row.
+            DataTable dtConfig = DtConfig;
+            if (dtConfig != null && dtConfig.Rows.Count > 0)
+                Global.AllowNegativeStock = Global.ParseBoolObject(dtConfig.Rows[0]["allow_negative_stock"]);
             await progressBar.ProgressTo(1, 1, Easing.Linear);
             await Navigation.PushAsync(new Page_Autentificare());
         }
