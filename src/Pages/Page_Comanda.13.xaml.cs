@@ -355,11 +355,11 @@ public partial class Page_Comanda : ContentPage
             {
                 if (filtreazaGrupa && filtreazaGestiune)
                 {
-                    // A code matches itself or any code containing it followed by a dot, so a
-                    // group also brings in its subgroups. Example: "1" matches "1" and "1.2".
-                    // Contains can also match deeper inside the code, such as "21.3".
-                    var rows = User.dtArticoleUser.AsEnumerable().Where(x => (x.Field<string>("cod_grupa").Trim() == filtruCodGrupa.Trim() || x.Field<string>("cod_grupa").Trim().Contains(filtruCodGrupa.Trim() + ".")) &&
-                                                                            (x.Field<string>("cod_gestiune").Trim() == filtruCodGestiune.Trim() || x.Field<string>("cod_gestiune").Trim().Contains(filtruCodGestiune.Trim() + ".")));
+                    // A code matches itself or any code starting with it followed by a dot, so a
+                    // group also brings in its subgroups. Example: "1" matches "1" and "1.2", but
+                    // not "21.3".
+                    var rows = User.dtArticoleUser.AsEnumerable().Where(x => (x.Field<string>("cod_grupa").Trim() == filtruCodGrupa.Trim() || x.Field<string>("cod_grupa").Trim().StartsWith(filtruCodGrupa.Trim() + ".")) &&
+                                                                            (x.Field<string>("cod_gestiune").Trim() == filtruCodGestiune.Trim() || x.Field<string>("cod_gestiune").Trim().StartsWith(filtruCodGestiune.Trim() + ".")));
                     if (rows.Any())
                     {
                         _dtArticoleCautare = rows.CopyToDataTable();
@@ -367,7 +367,7 @@ public partial class Page_Comanda : ContentPage
                 }
                 else if (filtreazaGrupa)
                 {
-                    var rows = User.dtArticoleUser.AsEnumerable().Where(x => (x.Field<string>("cod_grupa").Trim() == filtruCodGrupa.Trim() || x.Field<string>("cod_grupa").Trim().Contains(filtruCodGrupa.Trim() + ".")));
+                    var rows = User.dtArticoleUser.AsEnumerable().Where(x => (x.Field<string>("cod_grupa").Trim() == filtruCodGrupa.Trim() || x.Field<string>("cod_grupa").Trim().StartsWith(filtruCodGrupa.Trim() + ".")));
                     if (rows.Any())
                     {
                         _dtArticoleCautare = rows.CopyToDataTable();
@@ -375,7 +375,7 @@ public partial class Page_Comanda : ContentPage
                 }
                 else if (filtreazaGestiune)
                 {
-                    var rows = User.dtArticoleUser.AsEnumerable().Where(x => (x.Field<string>("cod_gestiune").Trim() == filtruCodGestiune.Trim() || x.Field<string>("cod_gestiune").Trim().Contains(filtruCodGestiune.Trim() + ".")));
+                    var rows = User.dtArticoleUser.AsEnumerable().Where(x => (x.Field<string>("cod_gestiune").Trim() == filtruCodGestiune.Trim() || x.Field<string>("cod_gestiune").Trim().StartsWith(filtruCodGestiune.Trim() + ".")));
                     if (rows.Any())
                     {
                         _dtArticoleCautare = rows.CopyToDataTable();
