@@ -124,9 +124,8 @@ public partial class Page_Comanda : ContentPage
 		if (lblStareComanda.Text == "I")
 		{
 			// Only "I" rows look at b_tiparit: 1 gives the printed colour pair, any other value
-			// the unprinted pair. A null b_tiparit makes Convert.ToInt32 return 0, so it counts as
-			// unprinted.
-			if (Convert.ToInt32(dr["b_tiparit"]) == 1)
+			// the unprinted pair. A null b_tiparit counts as unprinted.
+			if (dr["b_tiparit"] != DBNull.Value && Convert.ToInt32(dr["b_tiparit"]) == 1)
 			{
 				button.SetValue(AttachedProperties.InitialColorProperty, Color.FromArgb("e5d9a5"));
 				button.SetValue(AttachedProperties.SelectedColorProperty, Color.FromArgb("d1c490"));
