@@ -87,7 +87,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 					_dtArticoleMasa.AcceptChanges();
 
 					FbCommand cmd = Global.GetCommand();
-					cmd.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret_tva = @pret_tva, total = @total where id = @id";
+					cmd.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret = @pret, pret_tva = @pret_tva, total = @total where id = @id";
 
 					cmd.Parameters.Add("@valoare", FbDbType.Numeric).Value = drUpdate["valoare"];
 					cmd.Parameters.Add("@total", FbDbType.Numeric).Value = drUpdate["total"];
@@ -188,19 +188,18 @@ public partial class Page_Comanda_Tableta : ContentPage
 			ResetTimer_UpdateComanda();
 			try
 			{
-				// The row is shown and added to the table before the insert runs.
-				Grid row = GetGridArticolComanda(dr, 1, "ArticoleComanda");
-				gridArticole.SetValue(AttachedProperties.ListPositionProperty, stacklayoutArticoleComanda.Children.Count + 1);
-				stacklayoutArticoleComanda.Add(row);
-				_dtArticoleMasa.Rows.Add(dr);
-
-				// The insert runs off the UI thread so the screen stays responsive.
+				// The insert runs off the UI thread so the screen stays responsive. The row is
+				// shown and added to the table only after it succeeds.
 				await Task.Run(() =>
 				{
 					Functions.OpenConnection(cmd);
 					cmd.ExecuteNonQuery();
 					Functions.CloseConnection(cmd);
 				});
+				Grid row = GetGridArticolComanda(dr, 1, "ArticoleComanda");
+				gridArticole.SetValue(AttachedProperties.ListPositionProperty, stacklayoutArticoleComanda.Children.Count + 1);
+				stacklayoutArticoleComanda.Add(row);
+				_dtArticoleMasa.Rows.Add(dr);
 			}
 			catch (Exception ex)
 			{
