@@ -249,6 +249,19 @@ public class KitchenAndReportsTests : IDisposable
     }
 
     [Fact]
+    public void Reports_on_a_tablet_list_the_order_of_a_waiter_no_longer_on_the_staff()
+    {
+        int a = Order(1, 5, new DateTime(2024, 3, 5, 12, 30, 0), "I");
+        Line(a, "303", 1);
+        HostSession.Scalar("update comenzi set cod_ospatar = 99 where id = @id", ("@id", a));
+
+        var output = new HostSession(tablet: true).Run([.. HostSession.Login("1111"), "tap #toolbaritemOptiuni", "tap Rapoarte",
+            "date #datepickerDataInitiala 05.03.2024", "date #datepickerDataFinala 05.03.2024"]);
+
+        Assert.Contains("Label \"05.03.2024 12:30\"\n        Label \"1\"\n        Label\n        Label \"Bar\"\n        Label \"Limonada\"", output.After("date #datepickerDataFinala 05.03.2024"));
+    }
+
+    [Fact]
     public async Task Updates_are_fetched_from_the_updates_server_and_listed_on_the_tables_screen()
     {
         using var server = UpdatesServer.Start("PM\t1.1.0\t2026-12-01T00:00:00\tMonitorizare comenzi pe gestiuni\t1.0.0");

@@ -326,6 +326,21 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void A_client_without_a_discount_takes_the_previous_client_s_discount_off()
+    {
+        SeedOrder();
+
+        var output = Run(["tap Masa 1", .. Client, "tap Operatii comanda", "tap #buttonClient", "tap SC Beta Trading SRL", "tap #buttonClientAccepta"]);
+
+        var screen = output.After("tap #buttonClientAccepta", 2);
+        Assert.Contains("Salon | Masa 1 | 15.00", screen);
+        Assert.DoesNotContain("DISCOUNT CLIENT", screen);
+        Assert.Equal("2", Masa1("select cod_client from comenzi where cod_masa = @masa").ToString()!.Trim());
+        Assert.Equal("", Line("total", "DISCOUNT CLIENT 10%"));
+        Assert.Equal(15.00m, Total());
+    }
+
+    [Fact]
     public void Adding_with_no_line_selected_keeps_an_article_discount_and_a_fixed_total_discount_on_a_client_order()
     {
         SeedOrder();
@@ -339,6 +354,20 @@ public sealed class PhoneOrderTests : IDisposable
         Assert.Contains("Label \"DISCOUNT TOTAL\"\n    Label \"-1.00\"\n    Label \"-5.00\"", output.After("tap plus_add"));
         Assert.Equal(-1.50m, Convert.ToDecimal(Line("total", "DISCOUNT Limonada")));
         Assert.Equal(-5.00m, Convert.ToDecimal(Line("total", "DISCOUNT TOTAL")));
+    }
+
+    [Fact]
+    public void An_article_discount_changed_to_a_fixed_amount_keeps_its_price_and_percent()
+    {
+        SeedOrder();
+        string[] discount = ["tap Operatii speciale", "tap #buttonOSDiscount", "tap #buttonDiscountTipArticol"];
+
+        Run(["tap Masa 1", "tap Limonada", .. discount, "tap #buttonDiscountModProcentual", "type #entryDiscount 10", "tap #buttonDiscountAccepta",
+            .. discount, "tap #buttonDiscountModValoric", "type #entryDiscount 3", "tap #buttonDiscountAccepta"]);
+
+        // 3.00 off the Limonada's 15.00 is 20%, kept as the insert keeps it.
+        Assert.Equal("-3.00 3.0000 20.00", Line("total || ' ' || d.pret || ' ' || d.p_discount", "DISCOUNT Limonada"));
+        Assert.Equal(12.00m, Total());
     }
 
     [Fact]
@@ -365,13 +394,16 @@ public sealed class PhoneOrderTests : IDisposable
 
         var output = Run(["tap Masa 1",
             "tap Operatii speciale", "tap #buttonOSDiscount", "type #entryDiscount 3", "tap #buttonDiscountAccepta",
+            "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 2", "tap #buttonBacsisAccepta",
             "tap Operatii speciale", "tap #buttonOSBacsis", "type #entryBacsis 5", "tap #buttonBacsisAccepta", .. Pay]);
 
+        // A second tip replaces the first, on its line and in the label.
         var due = output.After("tap #buttonIncasare");
         Assert.Contains("Label \"17.00\" #labelIncasareTotalDePlata", due);
         Assert.Contains("Label \"5.00 RON\" #labelBacsis", due);
         Assert.Equal(-3.00m, Convert.ToDecimal(Line("total", "DISCOUNT TOTAL")));
         Assert.Equal(5.00m, Convert.ToDecimal(Line("total", "BACSIS")));
+        Assert.Equal(5.00m, Convert.ToDecimal(Line("pret", "BACSIS")));
         Assert.Equal(17.00m, Total());
     }
 

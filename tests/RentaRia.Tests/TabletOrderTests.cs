@@ -117,6 +117,18 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void Deleting_the_only_line_greys_out_the_order_actions() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter, "tap Ciorba de burta", "tap elimina.png");
+
+        var deleted = output.After("tap elimina.png");
+        Assert.Contains("Button \"Operatii speciale\" #buttonOperatiiSpeciale [off]", deleted);
+        Assert.Contains("Button \"Trimite comanda\" #buttonComandaFerma [off]", deleted);
+        Assert.Contains("Button \"Incasare\" #buttonIncasare [off]", deleted);
+        Assert.Equal("0", Db("select count(*) from comenzi_detalii where id_comanda = @comanda"));
+    });
+
+    [Fact]
     public void Plus_on_a_line_of_a_dish_without_stock_tracking_adds_one() => WithTables(() =>
     {
         // A filtered tile holds a copy of the article, so the line's article keeps its stock of 0.
@@ -364,6 +376,18 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void A_client_without_a_discount_takes_the_previous_client_s_discount_off() => WithTables(() =>
+    {
+        var output = OnMasa3(Waiter, ["tap Ciorba de burta", .. Client, "tap Client", "tap SC Beta Trading SRL", "tap Accept"]);
+
+        var screen = output.After("tap Accept", 2);
+        Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", screen);
+        Assert.DoesNotContain("DISCOUNT CLIENT", screen);
+        Assert.Equal("2 18.00", Db("select trim(cod_client) || ' ' || total from comenzi where id = @comanda"));
+        Assert.Equal("0", Db("select count(*) from comenzi_detalii where id_comanda = @comanda and denumire_articol starting 'DISCOUNT'"));
+    });
+
+    [Fact]
     public void Table_history_opens_a_paid_order_and_prints_its_receipt() => WithTables(() =>
     {
         OnMasa3(Waiter, "tap Ciorba de burta", "tap Incasare", "tap #buttonIncasareAccepta");
@@ -458,7 +482,7 @@ public class TabletOrderTests
 
         Assert.Contains("Label \"5.00\" #labelBacsis", output.After("tap Accept", 2));
         Assert.Contains("Label \"5.00 RON\" #labelBacsis", output.After("tap Incasare", 2));
-        Assert.Equal("5.00", Db("select list(total) from comenzi_detalii where denumire_articol = 'BACSIS' and id_comanda = (select min(id) from comenzi where cod_masa = @masa)"));
+        Assert.Equal("5.00 5.0000", Db("select list(total || ' ' || pret) from comenzi_detalii where denumire_articol = 'BACSIS' and id_comanda = (select min(id) from comenzi where cod_masa = @masa)"));
         Assert.Equal("23.00", Db("select total from comenzi where id = (select min(id) from comenzi where cod_masa = @masa)"));
     });
 
