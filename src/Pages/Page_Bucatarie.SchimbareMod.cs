@@ -454,7 +454,7 @@ public partial class Page_Bucatarie : ContentPage
             return;
         }
 
-        // 2. schimba modul
+        // schimba modul
 
         buttonMod_Articole.IsEnabled = false;
         buttonMod_ComenziCards.IsEnabled = false;
@@ -463,12 +463,12 @@ public partial class Page_Bucatarie : ContentPage
         // rows for the new mode.
         ChangeMod(EMods.Comenzi);
 
-        // 3. sterge articolele
+        // sterge articolele
 
         stacklayoutListaArticole.Children.Clear();
         labelMod_ComenziCards_Count.Text = string.Empty;
 
-        // 4. reactualizeaza comenzile + articolele
+        // reactualizeaza comenzile + articolele
 
         buttonMod_Comenzi.IsEnabled = false;
         buttonMod_Articole.IsEnabled = false;
@@ -500,19 +500,19 @@ public partial class Page_Bucatarie : ContentPage
             return;
         }
 
-        // 2. schimba modul
+        // schimba modul
 
         buttonMod_Comenzi.IsEnabled = false;
         buttonMod_ComenziCards.IsEnabled = false;
 
         ChangeMod(EMods.Articole);
 
-        // 3. sterge articolele
+        // sterge articolele
 
         stacklayoutListaArticole.Children.Clear();
         labelMod_ComenziCards_Count.Text = string.Empty;
 
-        // 4. reactualizeaza comenzile + articolele
+        // reactualizeaza comenzile + articolele
 
         buttonMod_Comenzi.IsEnabled = false;
         buttonMod_Articole.IsEnabled = false;
@@ -545,14 +545,14 @@ public partial class Page_Bucatarie : ContentPage
             return;
         }
 
-        // 2. schimba modul
+        // schimba modul
 
         buttonMod_Comenzi.IsEnabled = false;
         buttonMod_Articole.IsEnabled = false;
 
         ChangeMod(EMods.Bonuri);
 
-        // 3. reactualizeaza comenzile + articolele
+        // reactualizeaza comenzile + articolele
 
         buttonMod_Comenzi.IsEnabled = false;
         buttonMod_Articole.IsEnabled = false;

@@ -1,5 +1,5 @@
 /* Stand-in for the back office's database: the tables, columns, defaults, procedures and
-   triggers that the app's SQL uses (GAPS.md, section 3), and nothing else. stubs/db/setup runs
+   triggers that the app's SQL uses, and nothing else. stubs/db/setup runs
    it with isql-fb on a new UTF8 database, then seed.sql.
 
    Names are unquoted, so Firebird keeps them in upper case; the app reads them in lower case,

@@ -35,7 +35,7 @@ public sealed class PhoneOrderTests : IDisposable
     /// <summary>
     /// An open order on Masa 1 of the given waiter, with one Limonada (15.00) sent and served, as
     /// an earlier visit leaves it. An order made and left in one visit races the order's refresh
-    /// listener (see the report), so the jobs that leave the page start from this one.
+    /// listener, so the jobs that leave the page start from this one.
     /// </summary>
     static void SeedOrder(int ospatar = 2, int masa = 1)
     {
