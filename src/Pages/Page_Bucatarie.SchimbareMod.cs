@@ -115,7 +115,7 @@ public partial class Page_Bucatarie : ContentPage
         // A reload while the bar marks a whole order line by line can leave no order selected.
         if (gridBaraEditare != null && gridSelectedMaster != null)
         {
-            bool aux = true;
+            bool toateInLucru = true;
 
             // Every child of stacklayoutListaArticole must be a Grid carrying a DataRow attached
             // property, or the cast or the field lookup throws.
@@ -129,13 +129,13 @@ public partial class Page_Bucatarie : ContentPage
                 }
                 else
                 {
-                    aux = false;
+                    toateInLucru = false;
                 }
             }
 
-            // The same all-or-nothing rule holds on an empty list: with no rows, aux stays true
-            // and the order is coloured as in progress.
-            if (aux)
+            // The same all-or-nothing rule holds on an empty list: with no rows, toateInLucru stays
+            // true and the order is coloured as in progress.
+            if (toateInLucru)
             {
                 // toate articolele sunt inlucru
 
@@ -187,8 +187,8 @@ public partial class Page_Bucatarie : ContentPage
     {
         if (gridBaraEditare != null && gridSelectedMaster != null)
         {
-            bool aux1 = true;
-            bool aux2 = true;
+            bool toatePreparate = true;
+            bool toateInLucru = true;
 
             // 'Preparat'
             foreach (Grid gridMaster in stacklayoutListaArticole.Children)
@@ -199,18 +199,18 @@ public partial class Page_Bucatarie : ContentPage
                 // counts as not prepared; null or other values count as prepared.
                 if (drMaster["preparat"].ToString().Trim() == "0")
                 {
-                    aux1 = false;
+                    toatePreparate = false;
                 }
 
                 if (drMaster["data_inlucru"] == DBNull.Value)
                 {
-                    aux2 = false;
+                    toateInLucru = false;
                 }
             }
 
             // Once everything is prepared, the start button at position 1 of the edit bar is
             // disabled, since there is nothing left to start.
-            if (aux1)
+            if (toatePreparate)
             {
                 // toate articolele sunt preparate
                 (gridBaraEditare.Children[2] as Button).TextColor = Colors.Red;
@@ -238,7 +238,7 @@ public partial class Page_Bucatarie : ContentPage
 
                 (gridBaraEditare.Children[1] as Button).IsEnabled = true;
 
-                if (aux2)
+                if (toateInLucru)
                 {
                     (gridSelectedMaster.Children[1] as Label).TextColor = inlucruLabelColor;
                     (gridSelectedMaster.Children[2] as Label).TextColor = inlucruLabelColor;

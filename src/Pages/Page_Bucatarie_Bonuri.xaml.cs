@@ -235,7 +235,7 @@ public partial class Page_Bucatarie
                 {
                     comandaCurenta = Convert.ToInt32(dtArticole.Rows[i]["id_comanda"]);
 
-                    bool comandaExistenta = true;
+                    bool comandaNoua = true;
                     for (int x = 0; x < comenziAdaugate.Count; x++)
                     {
                         if (comenziAdaugate[x] == comandaCurenta)
@@ -243,12 +243,12 @@ public partial class Page_Bucatarie
                             // The flag is true while the order has not been listed yet. Finding
                             // its id in comenziAdaugate sets it to false, so each order gets one
                             // row however many dish rows it has.
-                            comandaExistenta = false;
+                            comandaNoua = false;
                             break;
                         }
                     }
 
-                    if (comandaExistenta)
+                    if (comandaNoua)
                     {
                         string secondaryText = "Nepregatit";
                         // Both flags start true and are cleared by any dish row of this order. One
@@ -380,17 +380,17 @@ public partial class Page_Bucatarie
                 {
                     codArticolCurent = dtArticole.Rows[i]["cod_articol"].ToString().Trim();
 
-                    bool adaugat = true;
+                    bool articolNou = true;
                     for (int x = 0; x < listaArticole.Count; x++)
                     {
                         if (listaArticole[x] == codArticolCurent)
                         {
-                            adaugat = false;
+                            articolNou = false;
                             break;
                         }
                     }
 
-                    if (adaugat)
+                    if (articolNou)
                     {
                         // Per dish code, nrComenzi counts every matching row and
                         // nrComenziToPrepare counts the unprepared ones. For four rows of one dish
@@ -398,7 +398,7 @@ public partial class Page_Bucatarie
                         int nrComenzi = 0;
                         int nrComenziToPrepare = 0;
                         string secondaryText = "Nepreparat";
-                        bool ok = true;
+                        bool toatePreparate = true;
                         bool inLucru = true;
 
                         foreach (DataRow dr in dtArticole.Rows)
@@ -407,7 +407,7 @@ public partial class Page_Bucatarie
                             {
                                 if (dr["preparat"].ToString() == "0")
                                 {
-                                    ok = false;
+                                    toatePreparate = false;
                                     nrComenziToPrepare += 1;
                                 }
 
@@ -418,7 +418,7 @@ public partial class Page_Bucatarie
                             }
                         }
 
-                        if (ok)
+                        if (toatePreparate)
                             secondaryText = "Preparat";
                         else if (inLucru)
                             secondaryText = "InLucru";
@@ -492,19 +492,19 @@ public partial class Page_Bucatarie
                 {
                     // True means no card with this id exists yet. Each new card collects every row
                     // with the same id_comanda, in table order.
-                    bool comandaExistenta = true;
+                    bool comandaNoua = true;
                     int dr_com = Convert.ToInt32(dtArticole.Rows[i]["id_comanda"]);
 
                     foreach (var comanda in listaComenzi)
                     {
                         if (comanda.ID == dr_com)
                         {
-                            comandaExistenta = false;
+                            comandaNoua = false;
                             break;
                         }
                     }
 
-                    if (comandaExistenta)
+                    if (comandaNoua)
                     {
                         CardComanda comanda = new CardComanda { ID = dr_com };
 

@@ -90,19 +90,19 @@ public partial class Page_Comanda : ContentPage
 		{
 			if (gridDiscountClient != null)
 			{
-				DataRow DR_PopulatePickerData_FillData = (gridDiscountClient.GetValue(AttachedProperties.DataRowProperty) as DataRow)!;
+				DataRow drDiscountClientVechi = (gridDiscountClient.GetValue(AttachedProperties.DataRowProperty) as DataRow)!;
 
 				// The same command object is reused, so its parameters must be cleared before each
 				// new statement.
 				fbCommand.Parameters.Clear();
 				fbCommand.CommandText = @"DELETE from comenzi_detalii where denumire_articol = @denumire_articol and id = @id";
-				fbCommand.Parameters.Add("@denumire_articol", FbDbType.VarChar).Value = DR_PopulatePickerData_FillData["denumire_articol"];
-				fbCommand.Parameters.Add("@id", FbDbType.Integer).Value = DR_PopulatePickerData_FillData["id"];
+				fbCommand.Parameters.Add("@denumire_articol", FbDbType.VarChar).Value = drDiscountClientVechi["denumire_articol"];
+				fbCommand.Parameters.Add("@id", FbDbType.Integer).Value = drDiscountClientVechi["id"];
 
 				try
 				{
 					//stergere din baza de date
-					_dtArticoleMasa.Rows.Remove(DR_PopulatePickerData_FillData);
+					_dtArticoleMasa.Rows.Remove(drDiscountClientVechi);
 
 					//stergere gridRand din comanda
 					stacklayoutArticoleComanda.Children.Remove(gridDiscountClient);
@@ -132,82 +132,82 @@ public partial class Page_Comanda : ContentPage
 			// base.
 			double discountClient = Convert.ToDouble(dr["discount"]) / 100 * Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]);
 
-			DataRow DR_PopulatePickerData = _dtArticoleMasa.NewRow();
-			DR_PopulatePickerData["id"] = Global.GetNextID("id", "comenzi_detalii", "");
-			DR_PopulatePickerData["id_comanda"] = Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"]);
-			DR_PopulatePickerData["tip_descarcare"] = "";
-			DR_PopulatePickerData["cod_gestiune"] = string.Empty;
-			DR_PopulatePickerData["denumire_gestiune"] = string.Empty;
-			DR_PopulatePickerData["cod_articol"] = string.Empty;
+			DataRow drDiscountClient = _dtArticoleMasa.NewRow();
+			drDiscountClient["id"] = Global.GetNextID("id", "comenzi_detalii", "");
+			drDiscountClient["id_comanda"] = Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"]);
+			drDiscountClient["tip_descarcare"] = "";
+			drDiscountClient["cod_gestiune"] = string.Empty;
+			drDiscountClient["denumire_gestiune"] = string.Empty;
+			drDiscountClient["cod_articol"] = string.Empty;
 			// The label must keep the "DISCOUNT CLIENT" prefix that the scan above searches for.
 			// The percentage is truncated to an integer for display only.
-			DR_PopulatePickerData["denumire_articol"] = "DISCOUNT CLIENT " + Convert.ToInt32(dr["discount"]) + "%";
-			DR_PopulatePickerData["denumire_tip"] = "Nedefinit";
-			DR_PopulatePickerData["um"] = string.Empty;
-			DR_PopulatePickerData["tva"] = 0;
+			drDiscountClient["denumire_articol"] = "DISCOUNT CLIENT " + Convert.ToInt32(dr["discount"]) + "%";
+			drDiscountClient["denumire_tip"] = "Nedefinit";
+			drDiscountClient["um"] = string.Empty;
+			drDiscountClient["tva"] = 0;
 			// The discount is stored as quantity -1 at a positive price, with valoare and total
 			// negative, so that summing the line totals subtracts the discount from the order.
-			DR_PopulatePickerData["cantitate"] = Convert.ToDecimal("-1");
-			DR_PopulatePickerData["pret"] = discountClient;
-			DR_PopulatePickerData["pret_tva"] = discountClient;
-			DR_PopulatePickerData["valoare"] = -discountClient;
-			DR_PopulatePickerData["valoare_tva"] = 0;
-			DR_PopulatePickerData["total"] = -discountClient;
-			DR_PopulatePickerData["cont_ven"] = "667";
-			DR_PopulatePickerData["cont_che"] = string.Empty;
-			DR_PopulatePickerData["data_adaugare"] = DateTime.Now;
-			DR_PopulatePickerData["comandat"] = 1;
-			DR_PopulatePickerData["data_comanda"] = DateTime.Now;
-			DR_PopulatePickerData["servit"] = 1;
-			DR_PopulatePickerData["data_servire"] = DateTime.Now;
-			DR_PopulatePickerData["anulat"] = 0;
-			DR_PopulatePickerData["specificatii"] = string.Empty;
-			DR_PopulatePickerData["n_tiparit"] = 0;
-			DR_PopulatePickerData["id_meniu"] = -1;
-			DR_PopulatePickerData["id_grup_meniu"] = -1;
-			DR_PopulatePickerData["nr_meniuri"] = 0;
-			DR_PopulatePickerData["categorie"] = string.Empty;
+			drDiscountClient["cantitate"] = Convert.ToDecimal("-1");
+			drDiscountClient["pret"] = discountClient;
+			drDiscountClient["pret_tva"] = discountClient;
+			drDiscountClient["valoare"] = -discountClient;
+			drDiscountClient["valoare_tva"] = 0;
+			drDiscountClient["total"] = -discountClient;
+			drDiscountClient["cont_ven"] = "667";
+			drDiscountClient["cont_che"] = string.Empty;
+			drDiscountClient["data_adaugare"] = DateTime.Now;
+			drDiscountClient["comandat"] = 1;
+			drDiscountClient["data_comanda"] = DateTime.Now;
+			drDiscountClient["servit"] = 1;
+			drDiscountClient["data_servire"] = DateTime.Now;
+			drDiscountClient["anulat"] = 0;
+			drDiscountClient["specificatii"] = string.Empty;
+			drDiscountClient["n_tiparit"] = 0;
+			drDiscountClient["id_meniu"] = -1;
+			drDiscountClient["id_grup_meniu"] = -1;
+			drDiscountClient["nr_meniuri"] = 0;
+			drDiscountClient["categorie"] = string.Empty;
 
 			fbCommand.Parameters.Clear();
 			fbCommand.CommandText = "INSERT into comenzi_detalii (id, id_comanda, tip_descarcare, cod_gestiune, denumire_gestiune, cod_articol, denumire_articol, denumire_tip, um, tva, cantitate,  pret, pret_tva, valoare, valoare_tva, total, cont_ven, cont_che, data_adaugare, comandat, data_comanda, servit, data_servire, anulat, specificatii, n_tiparit, id_meniu, id_grup_meniu, nr_meniuri, categorie) values (@id, @id_comanda, @tip_descarcare, @cod_gestiune, @denumire_gestiune, @cod_articol, @denumire_articol, @denumire_tip, @um, @tva, @cantitate, @pret, @pret_tva, @valoare, @valoare_tva, @total, @cont_ven, @cont_che, @data_adaugare, @comandat, @data_comanda, @servit, @data_servire, @anulat, @specificatii, @n_tiparit, @id_meniu, @id_grup_meniu, @nr_meniuri, @categorie)";
-			fbCommand.Parameters.Add("@id", FbDbType.Integer).Value = DR_PopulatePickerData["id"];
-			fbCommand.Parameters.Add("@id_comanda", FbDbType.Integer).Value = DR_PopulatePickerData["id_comanda"];
-			fbCommand.Parameters.Add("@tip_descarcare", FbDbType.VarChar).Value = DR_PopulatePickerData["tip_descarcare"];
+			fbCommand.Parameters.Add("@id", FbDbType.Integer).Value = drDiscountClient["id"];
+			fbCommand.Parameters.Add("@id_comanda", FbDbType.Integer).Value = drDiscountClient["id_comanda"];
+			fbCommand.Parameters.Add("@tip_descarcare", FbDbType.VarChar).Value = drDiscountClient["tip_descarcare"];
 			// nr_descarcare is not in the INSERT column list and is bound as an extra parameter.
 			// It also requires _dtArticoleMasa to have that column, or the row indexer throws.
-			fbCommand.Parameters.Add("@nr_descarcare", FbDbType.VarChar).Value = DR_PopulatePickerData["nr_descarcare"];
-			fbCommand.Parameters.Add("@cod_gestiune", FbDbType.VarChar).Value = DR_PopulatePickerData["cod_gestiune"];
-			fbCommand.Parameters.Add("@denumire_gestiune", FbDbType.VarChar).Value = DR_PopulatePickerData["denumire_gestiune"];
-			fbCommand.Parameters.Add("@cod_articol", FbDbType.VarChar).Value = DR_PopulatePickerData["cod_articol"];
-			fbCommand.Parameters.Add("@denumire_articol", FbDbType.VarChar).Value = DR_PopulatePickerData["denumire_articol"];
-			fbCommand.Parameters.Add("@denumire_tip", FbDbType.VarChar).Value = DR_PopulatePickerData["denumire_tip"];
-			fbCommand.Parameters.Add("@um", FbDbType.VarChar).Value = DR_PopulatePickerData["um"];
-			fbCommand.Parameters.Add("@tva", FbDbType.Integer).Value = DR_PopulatePickerData["tva"];
-			fbCommand.Parameters.Add("@cantitate", FbDbType.Numeric).Value = DR_PopulatePickerData["cantitate"];
-			fbCommand.Parameters.Add("@pret", FbDbType.Numeric).Value = DR_PopulatePickerData["pret"];
-			fbCommand.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = DR_PopulatePickerData["pret_tva"];
-			fbCommand.Parameters.Add("@valoare", FbDbType.Numeric).Value = DR_PopulatePickerData["valoare"];
-			fbCommand.Parameters.Add("@valoare_tva", FbDbType.Numeric).Value = DR_PopulatePickerData["valoare_tva"];
-			fbCommand.Parameters.Add("@total", FbDbType.Numeric).Value = DR_PopulatePickerData["total"];
-			fbCommand.Parameters.Add("@cont_ven", FbDbType.VarChar).Value = DR_PopulatePickerData["cont_ven"];
-			fbCommand.Parameters.Add("@cont_che", FbDbType.VarChar).Value = DR_PopulatePickerData["cont_che"];
-			fbCommand.Parameters.Add("@data_adaugare", FbDbType.TimeStamp).Value = DR_PopulatePickerData["data_adaugare"];
-			fbCommand.Parameters.Add("@comandat", FbDbType.SmallInt).Value = DR_PopulatePickerData["comandat"];
-			fbCommand.Parameters.Add("@data_comanda", FbDbType.TimeStamp).Value = DR_PopulatePickerData["data_comanda"];
-			fbCommand.Parameters.Add("@servit", FbDbType.SmallInt).Value = DR_PopulatePickerData["servit"];
-			fbCommand.Parameters.Add("@data_servire", FbDbType.TimeStamp).Value = DR_PopulatePickerData["data_servire"];
-			fbCommand.Parameters.Add("@anulat", FbDbType.SmallInt).Value = DR_PopulatePickerData["anulat"];
-			fbCommand.Parameters.Add("@specificatii", FbDbType.VarChar).Value = DR_PopulatePickerData["specificatii"];
-			fbCommand.Parameters.Add("@n_tiparit", FbDbType.SmallInt).Value = DR_PopulatePickerData["n_tiparit"];
-			fbCommand.Parameters.Add("@id_meniu", FbDbType.Integer).Value = DR_PopulatePickerData["id_meniu"];
-			fbCommand.Parameters.Add("@id_grup_meniu", FbDbType.SmallInt).Value = DR_PopulatePickerData["id_grup_meniu"];
-			fbCommand.Parameters.Add("@nr_meniuri", FbDbType.SmallInt).Value = DR_PopulatePickerData["nr_meniuri"];
-			fbCommand.Parameters.Add("@categorie", FbDbType.VarChar).Value = DR_PopulatePickerData["categorie"];
+			fbCommand.Parameters.Add("@nr_descarcare", FbDbType.VarChar).Value = drDiscountClient["nr_descarcare"];
+			fbCommand.Parameters.Add("@cod_gestiune", FbDbType.VarChar).Value = drDiscountClient["cod_gestiune"];
+			fbCommand.Parameters.Add("@denumire_gestiune", FbDbType.VarChar).Value = drDiscountClient["denumire_gestiune"];
+			fbCommand.Parameters.Add("@cod_articol", FbDbType.VarChar).Value = drDiscountClient["cod_articol"];
+			fbCommand.Parameters.Add("@denumire_articol", FbDbType.VarChar).Value = drDiscountClient["denumire_articol"];
+			fbCommand.Parameters.Add("@denumire_tip", FbDbType.VarChar).Value = drDiscountClient["denumire_tip"];
+			fbCommand.Parameters.Add("@um", FbDbType.VarChar).Value = drDiscountClient["um"];
+			fbCommand.Parameters.Add("@tva", FbDbType.Integer).Value = drDiscountClient["tva"];
+			fbCommand.Parameters.Add("@cantitate", FbDbType.Numeric).Value = drDiscountClient["cantitate"];
+			fbCommand.Parameters.Add("@pret", FbDbType.Numeric).Value = drDiscountClient["pret"];
+			fbCommand.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = drDiscountClient["pret_tva"];
+			fbCommand.Parameters.Add("@valoare", FbDbType.Numeric).Value = drDiscountClient["valoare"];
+			fbCommand.Parameters.Add("@valoare_tva", FbDbType.Numeric).Value = drDiscountClient["valoare_tva"];
+			fbCommand.Parameters.Add("@total", FbDbType.Numeric).Value = drDiscountClient["total"];
+			fbCommand.Parameters.Add("@cont_ven", FbDbType.VarChar).Value = drDiscountClient["cont_ven"];
+			fbCommand.Parameters.Add("@cont_che", FbDbType.VarChar).Value = drDiscountClient["cont_che"];
+			fbCommand.Parameters.Add("@data_adaugare", FbDbType.TimeStamp).Value = drDiscountClient["data_adaugare"];
+			fbCommand.Parameters.Add("@comandat", FbDbType.SmallInt).Value = drDiscountClient["comandat"];
+			fbCommand.Parameters.Add("@data_comanda", FbDbType.TimeStamp).Value = drDiscountClient["data_comanda"];
+			fbCommand.Parameters.Add("@servit", FbDbType.SmallInt).Value = drDiscountClient["servit"];
+			fbCommand.Parameters.Add("@data_servire", FbDbType.TimeStamp).Value = drDiscountClient["data_servire"];
+			fbCommand.Parameters.Add("@anulat", FbDbType.SmallInt).Value = drDiscountClient["anulat"];
+			fbCommand.Parameters.Add("@specificatii", FbDbType.VarChar).Value = drDiscountClient["specificatii"];
+			fbCommand.Parameters.Add("@n_tiparit", FbDbType.SmallInt).Value = drDiscountClient["n_tiparit"];
+			fbCommand.Parameters.Add("@id_meniu", FbDbType.Integer).Value = drDiscountClient["id_meniu"];
+			fbCommand.Parameters.Add("@id_grup_meniu", FbDbType.SmallInt).Value = drDiscountClient["id_grup_meniu"];
+			fbCommand.Parameters.Add("@nr_meniuri", FbDbType.SmallInt).Value = drDiscountClient["nr_meniuri"];
+			fbCommand.Parameters.Add("@categorie", FbDbType.VarChar).Value = drDiscountClient["categorie"];
 			try
 			{
 				//adaugare rand articol nou in comanda
-				gridDiscountClient = GetGridArticolComanda(DR_PopulatePickerData, -1, "ArticoleComanda");
-				gridDiscountClient.SetValue(AttachedProperties.DataRowProperty, DR_PopulatePickerData);
+				gridDiscountClient = GetGridArticolComanda(drDiscountClient, -1, "ArticoleComanda");
+				gridDiscountClient.SetValue(AttachedProperties.DataRowProperty, drDiscountClient);
 				// The list position is one past the current child count, taken before the grid is
 				// added.
 				gridDiscountClient.SetValue(AttachedProperties.ListPositionProperty, stacklayoutArticoleComanda.Children.Count + 1);
@@ -218,7 +218,7 @@ public partial class Page_Comanda : ContentPage
 				stacklayoutArticoleComanda.Add(gridDiscountClient);
 
 				//insereaza in baza de date
-				_dtArticoleMasa.Rows.Add(DR_PopulatePickerData);
+				_dtArticoleMasa.Rows.Add(drDiscountClient);
 
 				// The total is recalculated only after the row is in _dtArticoleMasa, so the new
 				// negative line is included.
@@ -500,13 +500,13 @@ public partial class Page_Comanda : ContentPage
 			DatabaseCacheMasa.DtComenziMasa.ImportRow(DR);
 			for (int i = 0; i < dtIstoricArticoleMasa.Rows.Count; i++)
 			{
-				DataRow DR_PopulatePickerData = _dtArticoleMasa.NewRow();
+				DataRow drArticolIstoric = _dtArticoleMasa.NewRow();
 
 				// Column values are copied by position, so comenzi_detalii must return its columns
 				// in the same order as _dtArticoleMasa.
-				DR_PopulatePickerData.ItemArray = (dtIstoricArticoleMasa.Rows[i].ItemArray.Clone() as object[])!;
+				drArticolIstoric.ItemArray = (dtIstoricArticoleMasa.Rows[i].ItemArray.Clone() as object[])!;
 
-				_dtArticoleMasa.Rows.Add(DR_PopulatePickerData);
+				_dtArticoleMasa.Rows.Add(drArticolIstoric);
 			}
 
 			await PickerComanda_UpdateComanda(DatabaseCacheMasa.DtComenziMasa.Rows.Count - 1, true, true);

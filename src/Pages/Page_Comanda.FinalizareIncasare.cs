@@ -133,7 +133,7 @@ public partial class Page_Comanda : ContentPage
                 // Cash is the only tender that may exceed the bill. This is the overpayment, the
                 // change owed: cash + card + vouchers + cheque − total. Example: total 87.50, cash
                 // 100.00, card 0 → 12.50.
-                decimal valori_diferite_de_rest = Convert.ToDecimal(entryIncasareValoareNumerar.Text.Replace(",", "."), CultureInfo.InvariantCulture) + Convert.ToDecimal(entryIncasareValoareCard.Text.Replace(",", "."), CultureInfo.InvariantCulture) +
+                decimal restNumerar = Convert.ToDecimal(entryIncasareValoareNumerar.Text.Replace(",", "."), CultureInfo.InvariantCulture) + Convert.ToDecimal(entryIncasareValoareCard.Text.Replace(",", "."), CultureInfo.InvariantCulture) +
                                                   Convert.ToDecimal(entryIncasareValoareBonuri.Text.Replace(",", "."), CultureInfo.InvariantCulture) + Convert.ToDecimal(entryIncasareValoareCec.Text.Replace(",", "."), CultureInfo.InvariantCulture) -
                                                   Convert.ToDecimal((DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString()).Replace(",", "."), CultureInfo.InvariantCulture);
 
@@ -150,7 +150,7 @@ public partial class Page_Comanda : ContentPage
                 // The cash row stores only the part kept, cash minus change, while "incasat" keeps
                 // the amount handed over. With total 87.50 and cash 100.00, valoare is 87.50 and
                 // incasat is 100.00.
-                cmd.Parameters.Add("@valoare", FbDbType.Decimal).Value = Convert.ToDecimal(entryIncasareValoareNumerar.Text.Replace(",", "."), CultureInfo.InvariantCulture) - valori_diferite_de_rest;
+                cmd.Parameters.Add("@valoare", FbDbType.Decimal).Value = Convert.ToDecimal(entryIncasareValoareNumerar.Text.Replace(",", "."), CultureInfo.InvariantCulture) - restNumerar;
                 cmd.Parameters.Add("@id_nota", FbDbType.Decimal).Value = 0;
                 cmd.Parameters.Add("@ndp", FbDbType.VarChar).Value = string.Empty;
                 cmd.Parameters.Add("@explicatie", FbDbType.VarChar).Value = entryIncasareExplicatieNumerar.Text ?? "";

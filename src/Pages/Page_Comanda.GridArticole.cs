@@ -25,20 +25,20 @@ public partial class Page_Comanda : ContentPage
         {
             return;
         }
-        DataRow drArticol = (((selectedIstoricMasaComanda.Parent as Grid).GetValue(AttachedProperties.DataRowProperty)) as DataRow);
+        DataRow drComandaIstoric = (((selectedIstoricMasaComanda.Parent as Grid).GetValue(AttachedProperties.DataRowProperty)) as DataRow);
 
         //Mai intai trebuie sa verific sa nu aiba comanda deschisa
-        bool gasitInCache = true;
+        bool negasitInCache = true;
         int index = 0;
         for (int i = 0; i < DatabaseCacheMasa.DtComenziMasa.Rows.Count; i++)
         {
-            if (Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[i]["id"]) == Convert.ToInt32(drArticol["id"]))
+            if (Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[i]["id"]) == Convert.ToInt32(drComandaIstoric["id"]))
             {
-                gasitInCache = false;
+                negasitInCache = false;
                 index = i;
             }
         }
-        if (gasitInCache == true)
+        if (negasitInCache == true)
         {
 
 
@@ -46,7 +46,7 @@ public partial class Page_Comanda : ContentPage
             DataTable dtArticoleComanda = new DataTable();
             FbCommand comanda = Global.GetCommand();
             comanda.CommandText = @"SELECT * from comenzi_detalii where id_comanda = @id_comanda";
-            comanda.Parameters.Add("@id_comanda", FbDbType.Integer).Value = drArticol["id"];
+            comanda.Parameters.Add("@id_comanda", FbDbType.Integer).Value = drComandaIstoric["id"];
             FbDataAdapter adapter = new FbDataAdapter()
             {
                 SelectCommand = comanda,
@@ -57,7 +57,7 @@ public partial class Page_Comanda : ContentPage
             Functions.CloseConnection(comanda);
 
             DataRow drNou = DatabaseCacheMasa.DtComenziMasa.NewRow();
-            drNou.ItemArray = drArticol.ItemArray.Clone() as object[];
+            drNou.ItemArray = drComandaIstoric.ItemArray.Clone() as object[];
             _dataComenziMasa.Rows.Add(drNou);
 
             for (int i = 0; i < dtArticoleComanda.Rows.Count; i++)

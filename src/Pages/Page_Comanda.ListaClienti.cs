@@ -96,7 +96,7 @@ public partial class Page_Comanda : ContentPage
     {
         ResetTimer_UpdateComanda();
 
-        decimal procent_discount = 0;
+        decimal valoareDiscount = 0;
 
         foreach (Grid row in stacklayoutArticoleComanda.Children)
         {
@@ -123,21 +123,21 @@ public partial class Page_Comanda : ContentPage
                     // Worked example: p_discount 10 on a parent total of "45,50" gives 10 / 100 *
                     // 45.50 = 4.55. The comma is swapped for a dot so the invariant culture can
                     // parse it.
-                    procent_discount = Convert.ToDecimal(discountRow["p_discount"]) / 100 * Convert.ToDecimal(parentRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+                    valoareDiscount = Convert.ToDecimal(discountRow["p_discount"]) / 100 * Convert.ToDecimal(parentRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                     
                     // Price fields hold the positive amount, while valoare and total hold it
                     // negated, so the line subtracts from the order.
-                    discountRow["pret"] = procent_discount;
-                    discountRow["pret_tva"] = procent_discount;
-                    discountRow["valoare"] = -procent_discount;
-                    discountRow["total"] = -procent_discount;
+                    discountRow["pret"] = valoareDiscount;
+                    discountRow["pret_tva"] = valoareDiscount;
+                    discountRow["valoare"] = -valoareDiscount;
+                    discountRow["total"] = -valoareDiscount;
                     discountRow["id_leg"] = parentRow["id"];
                     discountRow["p_discount"] = Convert.ToDecimal(discountRow["p_discount"]);
 
                     // The fourth child of a discount row is the label that shows its amount.
-                    var deleteButton = (Label)((Grid)row).Children[3];
+                    var labelValoareDiscount = (Label)((Grid)row).Children[3];
                     var value = Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                    deleteButton.Text = value.ToString("0.00");
+                    labelValoareDiscount.Text = value.ToString("0.00");
 
                     // The order total is refreshed before the save, so the screen shows the new
                     // value even when the update below fails.
@@ -181,22 +181,22 @@ public partial class Page_Comanda : ContentPage
                         // The line's own total is negative, so subtracting it adds the discount
                         // back and the percent applies to the order total before this discount.
                         // Example: order total 90, line total -10, 10% gives 10 / 100 * 100 = 10.
-                        procent_discount = ProcentDiscountClient / 100 * (Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                        valoareDiscount = ProcentDiscountClient / 100 * (Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
                     }
                     else
                     {
-                        procent_discount = Convert.ToDecimal(discountRow["p_discount"]) / 100 * (Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                        valoareDiscount = Convert.ToDecimal(discountRow["p_discount"]) / 100 * (Convert.ToDecimal(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
                     }
 
                     
-                    discountRow["pret"] = procent_discount;
-                    discountRow["pret_tva"] = procent_discount;
-                    discountRow["valoare"] = -procent_discount;
-                    discountRow["total"] = -procent_discount;
+                    discountRow["pret"] = valoareDiscount;
+                    discountRow["pret_tva"] = valoareDiscount;
+                    discountRow["valoare"] = -valoareDiscount;
+                    discountRow["total"] = -valoareDiscount;
 
-                    var deleteButton = (Label)((Grid)row).Children[3];
+                    var labelValoareDiscount = (Label)((Grid)row).Children[3];
                     var value = Convert.ToDecimal(discountRow["total"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                    deleteButton.Text = value.ToString("0.00");
+                    labelValoareDiscount.Text = value.ToString("0.00");
 
                     ActualizeazaValoareComanda(IndexComandaSelectata);
 

@@ -256,13 +256,13 @@ public partial class Page_Comanda_Tableta
         Global.PaginaClientiSelectata = pagina;
 
         //itereaza pentru a arata cate butoane sunt necesare
-        int totalGird = intervalEnd - intervalStart;
+        int totalGrid = intervalEnd - intervalStart;
         // There are never more grids than one page. Grids past the row count of the last page are
         // hidden, not removed.
         for (int i = 0; i < _viewClient.StacklayoutClientLista.Children.Count; i++)
         {
             Grid gridClient = (Grid)_viewClient.StacklayoutClientLista.Children[i];
-            if (i < totalGird)
+            if (i < totalGrid)
             {
                 gridClient.IsVisible = true;
             }
@@ -272,7 +272,7 @@ public partial class Page_Comanda_Tableta
             }
         }
 
-        for (int i = 0; i < totalGird; i++)
+        for (int i = 0; i < totalGrid; i++)
         {
             if (intervalStart < clienti.Rows.Count)
             {

@@ -398,10 +398,10 @@ public partial class Page_Comanda_Tableta : ContentPage
         {
             if (lastArticolAdaugat != null)
             {
-                // Child index 6 of an order-line grid is its inline edit bar. The line layout must
+                // Child index 6 of an order-line grid is its state marker. The line layout must
                 // keep that position.
-                Microsoft.Maui.Controls.View lastGridBaraEditare = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
-                lastGridBaraEditare.IsVisible = false;
+                Microsoft.Maui.Controls.View lastBoxViewState = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
+                lastBoxViewState.IsVisible = false;
             }
 
 
@@ -410,17 +410,17 @@ public partial class Page_Comanda_Tableta : ContentPage
             {
                 lastArticolAdaugat = (Grid)selectedButton.Parent;
 
-                Microsoft.Maui.Controls.View gridBaraEditare = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
-                gridBaraEditare.IsVisible = true;
-                gridBaraEditare.Opacity = 0;
+                Microsoft.Maui.Controls.View boxViewState = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
+                boxViewState.IsVisible = true;
+                boxViewState.Opacity = 0;
 
-                _ = gridBaraEditare.FadeTo(1, 350);
+                _ = boxViewState.FadeTo(1, 350);
             }
 
             else
             {
-                Microsoft.Maui.Controls.View lastGridBaraEditare = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
-                lastGridBaraEditare.IsVisible = false; //dca dau in acelasi buton, iar cand e deschis sa il inchida
+                Microsoft.Maui.Controls.View lastBoxViewState = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
+                lastBoxViewState.IsVisible = false; //dca dau in acelasi buton, iar cand e deschis sa il inchida
                 lastArticolAdaugat = null;
             }
         }
@@ -515,9 +515,9 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                     if(lastArticolAdaugat != null)
                     {
-                        Microsoft.Maui.Controls.View lastGridBaraEditare = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
-                        lastGridBaraEditare.IsVisible = false; //dca dau in acelasi buton, iar cand e deschis sa il inchida
-                        lastGridBaraEditare.Opacity = 0;
+                        Microsoft.Maui.Controls.View lastBoxViewState = (Microsoft.Maui.Controls.View)lastArticolAdaugat.Children[6];
+                        lastBoxViewState.IsVisible = false; //dca dau in acelasi buton, iar cand e deschis sa il inchida
+                        lastBoxViewState.Opacity = 0;
                         lastArticolAdaugat = null;
                     }
 

@@ -189,9 +189,9 @@ public partial class Page_Comanda_Tableta : ContentPage
                 }
             }
         }
-        // a stays true when no existing discount line matched. In that case a new discount line is
+        // discountNou stays true when no existing discount line matched. In that case a new discount line is
         // inserted below instead of updating one.
-        bool a = true;
+        bool discountNou = true;
         for (int i = 0; i < stacklayoutArticoleComanda.Children.Count; i++)
         {
             Grid currentGrid = (Grid)stacklayoutArticoleComanda.Children[i];
@@ -280,7 +280,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                     // Only the first matching discount line is updated, and the insert branch is
                     // skipped.
-                    a = false;
+                    discountNou = false;
                     break;
                 }
             }
@@ -288,7 +288,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
         // When no line was updated, executaDiscount tells whether the input passed validation and
         // a new line should be created.
-        if (a)
+        if (discountNou)
         {
             if (executaDiscount)
             {

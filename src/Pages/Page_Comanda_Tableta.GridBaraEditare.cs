@@ -204,7 +204,7 @@ namespace RentaRia.Pages
             // labels are InputTransparent so a tap anywhere on the row selects the customer.
             Button buttonSelecteazaClient = new Button() { BackgroundColor = Colors.LightGray, CornerRadius = 0 };
             buttonSelecteazaClient.Clicked += (s, e) => buttonClientSelecteaza_Clicked(s, e);
-            Label LabelInput = new Label()
+            Label LabelDenumire = new Label()
             {
                 Text = dr["denumire"].ToString(),
                 Margin = new Thickness(10f * Global.UIMultiplierWidth, 00, 0, 0),
@@ -214,8 +214,8 @@ namespace RentaRia.Pages
             };
             // Scales the platform default font size after construction, rather than setting a
             // fixed size.
-            LabelInput.FontSize *= Global.UIMultiplierWidth;
-            Label LabelCoctel = new Label()
+            LabelDenumire.FontSize *= Global.UIMultiplierWidth;
+            Label LabelCodFiscal = new Label()
             {
                 Text = dr["cod_fiscal"].ToString(),
                 Margin = new Thickness(0, 00, 10f, 0),
@@ -224,8 +224,8 @@ namespace RentaRia.Pages
                 InputTransparent = true,
                 LineBreakMode = LineBreakMode.NoWrap
             };
-            LabelCoctel.FontSize *= Global.UIMultiplierWidth;
-            Label LabelDataRedat = new Label()
+            LabelCodFiscal.FontSize *= Global.UIMultiplierWidth;
+            Label LabelDiscount = new Label()
             {
                 Text = Convert.ToDecimal(dr["discount"].ToString().Replace(",", "."), CultureInfo.InvariantCulture).ToString() + "%",
                 Margin = new Thickness(0, 00, 10f, 0),
@@ -234,7 +234,7 @@ namespace RentaRia.Pages
                 InputTransparent = true,
                 LineBreakMode = LineBreakMode.NoWrap
             };
-            LabelDataRedat.FontSize *= Global.UIMultiplierWidth;
+            LabelDiscount.FontSize *= Global.UIMultiplierWidth;
             Label LabelAdresa = new Label()
             {
                 Text = dr["adresa"].ToString(),
@@ -245,7 +245,7 @@ namespace RentaRia.Pages
                 LineBreakMode = LineBreakMode.WordWrap,
             };
             LabelAdresa.FontSize *= Global.UIMultiplierWidth;
-            Label LabelSter = new Label()
+            Label LabelDelegat = new Label()
             {
                 Text = dr["delegat"].ToString(),
                 Margin = new Thickness(0, 00, 10f, 0),
@@ -254,7 +254,7 @@ namespace RentaRia.Pages
                 InputTransparent = true,
                 LineBreakMode = LineBreakMode.WordWrap,
             };
-            LabelSter.FontSize *= Global.UIMultiplierWidth;
+            LabelDelegat.FontSize *= Global.UIMultiplierWidth;
 
             // Attaches the DataRow to the grid so the customer's data stays with this row's
             // visual.
@@ -264,11 +264,11 @@ namespace RentaRia.Pages
             gridClient.Add(buttonSelecteazaClient);
             gridClient.SetColumnSpan(buttonSelecteazaClient, 5);
 
-            gridClient.Add(LabelInput, 0, 0);
-            gridClient.Add(LabelCoctel, 1, 0);
-            gridClient.Add(LabelDataRedat, 2, 0);
+            gridClient.Add(LabelDenumire, 0, 0);
+            gridClient.Add(LabelCodFiscal, 1, 0);
+            gridClient.Add(LabelDiscount, 2, 0);
             gridClient.Add(LabelAdresa, 3, 0);
-            gridClient.Add(LabelSter, 4, 0);
+            gridClient.Add(LabelDelegat, 4, 0);
 
             return gridClient;
         }

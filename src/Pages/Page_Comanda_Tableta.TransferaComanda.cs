@@ -232,19 +232,19 @@ public partial class Page_Comanda_Tableta : ContentPage
 	{
 		_viewIstoricMasa.StacklayoutIstoricMasaLista.Children.Clear();
 
-		DataTable sql = await Task.Run(IncarcaIstoric);
+		DataTable dtIstoric = await Task.Run(IncarcaIstoric);
 
 
-		if (sql.Rows.Count > 0)
+		if (dtIstoric.Rows.Count > 0)
 		{
 			// Newest orders first; the first entry is then selected and its labels are turned
 			// white.
-			sql.DefaultView.Sort = "data_comanda DESC";
-			for (int i = 0; i < sql.DefaultView.Count; i++)
+			dtIstoric.DefaultView.Sort = "data_comanda DESC";
+			for (int i = 0; i < dtIstoric.DefaultView.Count; i++)
 			{
-				var aa = GetGridModIstoricComanda(sql.DefaultView[i].Row);
-				aa.SetValue(AttachedProperties.ListPositionProperty, i);
-				_viewIstoricMasa.StacklayoutIstoricMasaLista.Add(aa);
+				var gridIstoricComanda = GetGridModIstoricComanda(dtIstoric.DefaultView[i].Row);
+				gridIstoricComanda.SetValue(AttachedProperties.ListPositionProperty, i);
+				_viewIstoricMasa.StacklayoutIstoricMasaLista.Add(gridIstoricComanda);
 			}
 
 			Grid selectedGrid = (Grid)_viewIstoricMasa.StacklayoutIstoricMasaLista.Children[0];

@@ -535,17 +535,17 @@ namespace RentaRia.Pages
                     {
                         if(lastArticolAdaugat != null)
                         {
-                            View tiptac1 = (View)lastArticolAdaugat.Children[6];
-                            tiptac1.IsVisible = false;
+                            View boxViewState = (View)lastArticolAdaugat.Children[6];
+                            boxViewState.IsVisible = false;
                         }
                         else
                         {
                             lastArticolAdaugat = (Grid)child;
-                            View tiptac = (View)lastArticolAdaugat.Children[6];
-                            tiptac.IsVisible = true;
+                            View boxViewState = (View)lastArticolAdaugat.Children[6];
+                            boxViewState.IsVisible = true;
 
-                            tiptac.Opacity = 0;
-                            await tiptac.FadeTo(1, 350);
+                            boxViewState.Opacity = 0;
+                            await boxViewState.FadeTo(1, 350);
                         }
                     }
 

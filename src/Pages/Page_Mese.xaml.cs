@@ -1181,10 +1181,10 @@ public partial class Page_Mese : ContentPage
     /// </summary>
     Grid GetUpdateGrid(Actualizare update)
     {
-        Grid updatGrid = new Grid() { RowSpacing = 3 };
-        updatGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((float)(30 * Global.SizeMultiplier * Global.UIMultiplierHeight)) });
-        updatGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((float)(20 * Global.SizeMultiplier * Global.UIMultiplierHeight)) });
-        updatGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+        Grid updateGrid = new Grid() { RowSpacing = 3 };
+        updateGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((float)(30 * Global.SizeMultiplier * Global.UIMultiplierHeight)) });
+        updateGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((float)(20 * Global.SizeMultiplier * Global.UIMultiplierHeight)) });
+        updateGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
         var boxView = new BoxView
         {
@@ -1219,22 +1219,22 @@ public partial class Page_Mese : ContentPage
             FontSize = (float)(16 * Global.SizeMultiplier * Global.UIMultiplierWidth),
         };
 
-        updatGrid.Add(boxView, 0, 0);
-        updatGrid.SetColumnSpan(boxView, 3);
-        updatGrid.SetRowSpan(boxView, 3);
+        updateGrid.Add(boxView, 0, 0);
+        updateGrid.SetColumnSpan(boxView, 3);
+        updateGrid.SetRowSpan(boxView, 3);
 
-        updatGrid.Add(lbVersiune, 0, 0);
-        updatGrid.SetColumnSpan(lbVersiune, 1);
+        updateGrid.Add(lbVersiune, 0, 0);
+        updateGrid.SetColumnSpan(lbVersiune, 1);
 
-        updatGrid.Add(lbData, 0, 1);
+        updateGrid.Add(lbData, 0, 1);
         // lbDetalii's span is set here before it is added to the grid, and lbData keeps the
         // default span.
-        updatGrid.SetColumnSpan(lbDetalii, 1);
+        updateGrid.SetColumnSpan(lbDetalii, 1);
 
-        updatGrid.Add(lbDetalii, 0, 2);
-        updatGrid.SetColumnSpan(lbDetalii, 1);
+        updateGrid.Add(lbDetalii, 0, 2);
+        updateGrid.SetColumnSpan(lbDetalii, 1);
 
-        return updatGrid;
+        return updateGrid;
     }
 
     void SetTitle(string spatiuServire)

@@ -137,7 +137,7 @@ namespace RentaRia.Pages
 
             // All sums start at zero, so an empty list yields a row of zeros: "0.000" for quantity
             // and "0.00" for the amounts.
-            decimal totCanit = 0, totVal = 0, totValTva = 0, totTotal = 0;
+            decimal totCantitate = 0, totVal = 0, totValTva = 0, totTotal = 0;
             // On phone the phone list is summed as well as the tablet list. On tablet only the
             // tablet list is summed.
             if (Global.IsPhone)
@@ -150,7 +150,7 @@ namespace RentaRia.Pages
                     // Children without an attached DataRow add nothing to the sums.
                     if (dr != null)
                     {
-                        totCanit += Convert.ToDecimal(dr["cantitate"], CultureInfo.InvariantCulture);
+                        totCantitate += Convert.ToDecimal(dr["cantitate"], CultureInfo.InvariantCulture);
                         totVal += Convert.ToDecimal(dr["valoare"], CultureInfo.InvariantCulture);
                         totValTva += Convert.ToDecimal(dr["valoare_tva"], CultureInfo.InvariantCulture);
                         totTotal += Convert.ToDecimal(dr["total"], CultureInfo.InvariantCulture);
@@ -162,7 +162,7 @@ namespace RentaRia.Pages
                 var dr = gr.GetValue(AttachedProperties.DataRowProperty) as DataRow;
                 if (dr != null)
                 {
-                    totCanit += Convert.ToDecimal(dr["cantitate"], CultureInfo.InvariantCulture);
+                    totCantitate += Convert.ToDecimal(dr["cantitate"], CultureInfo.InvariantCulture);
                     totVal += Convert.ToDecimal(dr["valoare"], CultureInfo.InvariantCulture);
                     totValTva += Convert.ToDecimal(dr["valoare_tva"], CultureInfo.InvariantCulture);
                     totTotal += Convert.ToDecimal(dr["total"], CultureInfo.InvariantCulture);
@@ -178,8 +178,8 @@ namespace RentaRia.Pages
             BoxView boxView2 = new BoxView() { Color = Colors.DarkGray, Opacity = 0.65f, Margin = new Thickness(1 * Global.UIMultiplierWidth * Global.SizeMultiplier, 5 * Global.UIMultiplierHeight * Global.SizeMultiplier) };
             // Quantity is shown with three decimals and the amounts with two. For example,
             // quantities 1.5 and 2.25 total "3.750".
-            Label lblTotCanit = new Label() { Text = $"{totCanit:0.000}", VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, FontSize = 14 * Global.UIMultiplierWidth * Global.SizeMultiplier, FontAttributes = FontAttributes.Bold };
-            lblTotCanit.InputTransparent = true;
+            Label lblTotCantitate = new Label() { Text = $"{totCantitate:0.000}", VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, FontSize = 14 * Global.UIMultiplierWidth * Global.SizeMultiplier, FontAttributes = FontAttributes.Bold };
+            lblTotCantitate.InputTransparent = true;
             BoxView boxView3 = new BoxView() { Color = Colors.DarkGray, Opacity = 0.65f, Margin = new Thickness(1 * Global.UIMultiplierWidth * Global.SizeMultiplier, 5 * Global.UIMultiplierHeight * Global.SizeMultiplier) };
             Label lblTotVal = new Label() { Text = $"{totVal:0.00}", VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, FontSize = 14 * Global.UIMultiplierWidth * Global.SizeMultiplier, FontAttributes = FontAttributes.Bold };
             lblTotVal.InputTransparent = true;
@@ -199,7 +199,7 @@ namespace RentaRia.Pages
             // Zero-based column indices 5, 7, 8 and 9 put the totals under the quantity, value,
             // VAT and total header columns. Column 6 is left empty.
             gridModel.Add(boxView2, 5, 0);
-            gridModel.Add(lblTotCanit, 5, 0);
+            gridModel.Add(lblTotCantitate, 5, 0);
 
             gridModel.Add(boxView3, 7, 0);
             gridModel.Add(lblTotVal, 7, 0);
