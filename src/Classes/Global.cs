@@ -166,7 +166,7 @@ public static class Global
 				if (_sSettingsModOperareSalvatDefault.IsNullOrEmpty())
 					_sSettingsModOperareSalvatDefault = (EModOperare)Enum.Parse(typeof(EModOperare), GetConnectivityInfo(_sSettingsModOperareSalvatKey));
 
-				return (EModOperare)Enum.Parse(typeof(EModOperare), _sSettingsModOperareSalvatDefault.ToString());
+				return _sSettingsModOperareSalvatDefault;
 			}
 			catch
 			{
@@ -392,8 +392,7 @@ public static class Global
 		object result = command.ExecuteScalar();
 		command.CloseConnection();
 
-		int rez = int.Parse(result.ToString());
-		return rez;
+		return int.Parse(result.ToString());
 	}
 
 	public static string EncryptStringAES(string clearText, string key)
@@ -820,7 +819,7 @@ public static class Global
 
 	public static void CalculeazaNumarPagini(DataTable dt)
 	{
-		NumarPagini = Convert.ToInt32(dt.Rows.Count / NumarArticolePagina);
+		NumarPagini = dt.Rows.Count / NumarArticolePagina;
 		if (dt.Rows.Count - (NumarPagini * NumarArticolePagina) > 0)
 		{
 			NumarPagini++;
@@ -834,7 +833,7 @@ public static class Global
 
 	public static void CalculeazaNumarPaginiClienti(DataTable dt)
 	{
-		NumarPaginiClienti = Convert.ToInt32(dt.Rows.Count / NumarClientiPagina);
+		NumarPaginiClienti = dt.Rows.Count / NumarClientiPagina;
 		if (dt.Rows.Count - (NumarPaginiClienti * NumarClientiPagina) > 0)
 			NumarPaginiClienti++;
 

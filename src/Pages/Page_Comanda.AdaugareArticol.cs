@@ -328,7 +328,7 @@ public partial class Page_Comanda : ContentPage
             await ActualizeazaStoc(drArticol, cantitate);
 
             // Resets the quantity to one unit for the next item.
-            entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+            entryCantitateAdaugare.Text = 1m.ToString("0.000");
         }
         catch (Exception ex)
         {
@@ -530,7 +530,7 @@ public partial class Page_Comanda : ContentPage
         // An empty, unparsable or negative value falls back to "1.000". Zero is kept.
         if (!string.IsNullOrWhiteSpace(entryCantitateAdaugare.Text))
         {
-            if (decimal.TryParse(entryCantitateAdaugare.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out var val))
+            if (decimal.TryParse(entryCantitateAdaugare.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out var val))
             {
                 if (val >= 0)
                 {
@@ -538,17 +538,17 @@ public partial class Page_Comanda : ContentPage
                 }
                 else
                 {
-                    entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+                    entryCantitateAdaugare.Text = 1m.ToString("0.000");
                 }
             }
             else
             {
-                entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+                entryCantitateAdaugare.Text = 1m.ToString("0.000");
             }
         }
         else
         {
-            entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+            entryCantitateAdaugare.Text = 1m.ToString("0.000");
         }
     }
 

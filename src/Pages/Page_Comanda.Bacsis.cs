@@ -63,7 +63,7 @@ public partial class Page_Comanda : ContentPage
         // culture. Empty input, unparsable input, zero and negative values are all refused, and
         // the entry keeps focus.
         if (Functions.IsNullOrEmpty(_customPopupBacsis.EntryBacsis.Text) == true ||
-            double.TryParse(_customPopupBacsis.EntryBacsis.Text.ToString().Replace(",", "."), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out bacsisInput) == false ||
+            double.TryParse(_customPopupBacsis.EntryBacsis.Text.Replace(",", "."), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out bacsisInput) == false ||
             bacsisInput <= 0)
         {
             await this.ShowPopupAsyncEx("Valoarea introdusa nu este valida!", EDialogButtons.Accept);
@@ -153,7 +153,7 @@ public partial class Page_Comanda : ContentPage
             drNew["denumire_tip"] = "Nedefinit";
             drNew["um"] = string.Empty;
             drNew["tva"] = 0;
-            drNew["cantitate"] = Convert.ToDecimal("1");
+            drNew["cantitate"] = 1m;
             drNew["pret"] = bacsisInput;
             drNew["pret_tva"] = bacsisInput;
             drNew["valoare"] = bacsisInput;

@@ -147,7 +147,7 @@ public partial class Page_Comanda : ContentPage
 			drDiscountClient["tva"] = 0;
 			// The discount is stored as quantity -1 at a positive price, with valoare and total
 			// negative, so that summing the line totals subtracts the discount from the order.
-			drDiscountClient["cantitate"] = Convert.ToDecimal("-1");
+			drDiscountClient["cantitate"] = -1m;
 			drDiscountClient["pret"] = discountClient;
 			drDiscountClient["pret_tva"] = discountClient;
 			drDiscountClient["valoare"] = -discountClient;

@@ -28,7 +28,7 @@ public partial class Page_Comanda : ContentPage
         // Commas become dots and parsing uses the invariant culture, so "12,5" and "12.5" both
         // read as 12.5. Empty, unparsable, zero and negative input is rejected and focus returns
         // to the entry.
-        if(Functions.IsNullOrEmpty(_customPopupDiscount.EntryDiscount.Text) || !double.TryParse(_customPopupDiscount.EntryDiscount.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out valoareDiscountParsed) || valoareDiscountParsed <= 0)
+        if(Functions.IsNullOrEmpty(_customPopupDiscount.EntryDiscount.Text) || !double.TryParse(_customPopupDiscount.EntryDiscount.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out valoareDiscountParsed) || valoareDiscountParsed <= 0)
         {
             await Extensions.ShowPopupAsyncEx(this, "Valoarea introdusa nu este valida!", EDialogButtons.Accept, "");
             _customPopupDiscount.EntryDiscount.Focus();
@@ -213,7 +213,7 @@ public partial class Page_Comanda : ContentPage
             dr["um"] = string.Empty;
             dr["tva"] = 0;
             // Discount rows always carry quantity -1.
-            dr["cantitate"] = Convert.ToDecimal("-1");
+            dr["cantitate"] = -1m;
 
             if(!discountArticol)
             {
@@ -250,7 +250,7 @@ public partial class Page_Comanda : ContentPage
                 {
                     // A fixed amount is turned into a percent of the item total. Example: 5.00 off
                     // an item of 50.00 gives 10.
-                    dr["p_discount"] = (valoareDiscountParsed * 100 / Convert.ToDouble(Convert.ToDouble(drParent["total"])));
+                    dr["p_discount"] = (valoareDiscountParsed * 100 / Convert.ToDouble(drParent["total"]));
                 }
             }
             dr["pret"] = valoareDiscount;

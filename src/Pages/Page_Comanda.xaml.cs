@@ -216,7 +216,7 @@ namespace RentaRia.Pages
             labelPretArticol.FontSize = 14 * SizeMultiplier * UIMultiplierWidth;
 
             //StackLayout Articole Adaugate - Customize + Resize
-            entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+            entryCantitateAdaugare.Text = 1m.ToString("0.000");
             // The existing font size grows by a step that scales with the screen instead of being
             // replaced.
             entryCantitateAdaugare.FontSize = entryCantitateAdaugare.FontSize + UIMultiplierWidth * SizeMultiplier;

@@ -95,8 +95,7 @@ public partial class Page_Comanda_Tableta
             // the end.
             if (DatabaseCacheMasa.DtComenziMasa.Rows.Count > 0 && IndexComandaSelectata < DatabaseCacheMasa.DtComenziMasa.Rows.Count)
             {
-                var t = await Task.Run(() => IncarcaNumereFactura());
-                DataTable dtNrFact = t;
+                DataTable dtNrFact = await Task.Run(() => IncarcaNumereFactura());
                 if (dtNrFact.Rows.Count > 0)
                 {
                     // Once the order has an invoice number, the client list ignores taps and

@@ -221,7 +221,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 // Stock is adjusted only after the line has been added. If adding the line throws,
                 // stock is left as it was and the error is shown.
                 await ActualizeazaStoc(drArticol, addCantitate);
-                entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+                entryCantitateAdaugare.Text = 1m.ToString("0.000");
 
                 // After a new item is added, the order counts as neither sent nor served again.
                 comandaTransmisa = false;
@@ -256,13 +256,13 @@ public partial class Page_Comanda_Tableta : ContentPage
         if (!string.IsNullOrWhiteSpace(entryCantitateAdaugare.Text))
         {
             decimal cantitate;
-            if (decimal.TryParse(entryCantitateAdaugare.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out cantitate))
+            if (decimal.TryParse(entryCantitateAdaugare.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out cantitate))
             {
                 // Negative, blank or unparsable input all fall back to one unit. Zero is kept and
                 // shown as "0.000".
                 if (cantitate < 0)
                 {
-                    entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+                    entryCantitateAdaugare.Text = 1m.ToString("0.000");
                 }
                 else
                 {
@@ -271,12 +271,12 @@ public partial class Page_Comanda_Tableta : ContentPage
             }
             else
             {
-                entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+                entryCantitateAdaugare.Text = 1m.ToString("0.000");
             }
         }
         else
         {
-            entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+            entryCantitateAdaugare.Text = 1m.ToString("0.000");
         }
     }
 

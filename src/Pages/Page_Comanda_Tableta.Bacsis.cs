@@ -33,7 +33,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 		double bacsisInput = 0;
 		// Commas become dots so both decimal separators parse under the invariant culture. Empty,
 		// non-numeric, zero or negative input is rejected and focus goes back to the entry.
-		if ((_customPopupBacsis.EntryBacsis.Text.IsNullOrEmpty()) || !double.TryParse(_customPopupBacsis.EntryBacsis.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out bacsisInput) || bacsisInput <= 0)
+		if ((_customPopupBacsis.EntryBacsis.Text.IsNullOrEmpty()) || !double.TryParse(_customPopupBacsis.EntryBacsis.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out bacsisInput) || bacsisInput <= 0)
 		{
 			await this.ShowPopupAsyncEx("Valoarea introdusa nu este valida!", EDialogButtons.Accept);
 			_customPopupBacsis.EntryBacsis.Focus();
@@ -128,7 +128,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 			dr["denumire_tip"] = "Nedefinit";
 			dr["um"] = string.Empty;
 			dr["tva"] = 0;
-			dr["cantitate"] = Convert.ToDecimal("1");
+			dr["cantitate"] = 1m;
 			dr["pret"] = bacsisInput;
 			dr["pret_tva"] = bacsisInput;
 			dr["valoare"] = bacsisInput;

@@ -154,7 +154,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             newDr["tva"] = 0;
             // Quantity -1 with a positive price makes this a negative line, so it reduces the
             // order total instead of adding to it.
-            newDr["cantitate"] = Convert.ToDecimal("-1");
+            newDr["cantitate"] = -1m;
             newDr["pret"] = rezultat;
             newDr["pret_tva"] = rezultat;
             newDr["valoare"] = -rezultat;

@@ -47,7 +47,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             {
                 // A comma is turned into a dot before parsing with the invariant culture, so
                 // "12,5" and "12.5" both read as 12.5.
-                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput))
+                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput))
                 {
                     // The selected item's DataRow is stored on the parent Grid of
                     // selectedArticoleComanda as an attached property.
@@ -94,7 +94,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             else
             {
                 // A percentage is accepted only if it is greater than 0 and at most 100.
-                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput) && discountInput > 0 && discountInput <= 100)
+                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput) && discountInput > 0 && discountInput <= 100)
                 {
                     DataRow drArticol = (selectedArticoleComanda.Parent as Grid).GetValue(AttachedProperties.DataRowProperty) as DataRow;
                     ProcentDiscountArticol = Convert.ToDecimal(discountInput);
@@ -123,7 +123,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
             if (discountValoric)
             {
-                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput))
+                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput))
                 {
                     // An amount discount on the whole order is checked against the order total in
                     // the cached order row at IndexComandaSelectata.
@@ -168,7 +168,7 @@ public partial class Page_Comanda_Tableta : ContentPage
             }
             else
             {
-                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.ToString().Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput) && discountInput > 0 && discountInput <= 100)
+                if (!string.IsNullOrWhiteSpace(_customPopupDiscount.EntryDiscount.Text) && double.TryParse(_customPopupDiscount.EntryDiscount.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out discountInput) && discountInput > 0 && discountInput <= 100)
                 {
                     ProcentDiscountTotal = Convert.ToDecimal(discountInput);
                     // A percentage total discount is turned into an amount on the order total. For
@@ -332,7 +332,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 dr["um"] = string.Empty;
                 dr["tva"] = 0;
                 // A discount line is stored with quantity -1.
-                dr["cantitate"] = Convert.ToDecimal("-1");
+                dr["cantitate"] = -1m;
                 dr["pret"] = discountValoare;
                 dr["pret_tva"] = discountValoare;
                 dr["valoare"] = -discountValoare;

@@ -106,7 +106,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 		labelArticoleTotal.Margin = new((-2 * Global.UIMultiplierWidth), 0, (-2 * Global.UIMultiplierWidth), 0);
 
 		// The default quantity is 1, shown with three decimals as "1.000".
-		entryCantitateAdaugare.Text = Convert.ToDecimal(1).ToString("0.000");
+		entryCantitateAdaugare.Text = 1m.ToString("0.000");
 
 		// The font size is multiplied onto its current value, so running SetupUI a second time
 		// would compound the scaling.
