@@ -465,12 +465,10 @@ public partial class Page_Comanda_Tableta : ContentPage
             return;
 
         Grid selectedGrid = (Grid)selectedArticoleComanda.Parent;
-        Label labelSelectat = new Label();
-        BoxView boxSelectat = new BoxView();
         // Index 5 is the notes label and index 4 is its background box, in the fixed item grid
         // layout.
-        labelSelectat = (Label)selectedGrid.Children[5];
-        boxSelectat = (BoxView)selectedGrid.Children[4];
+        Label labelSelectat = (Label)selectedGrid.Children[5];
+        BoxView boxSelectat = (BoxView)selectedGrid.Children[4];
         if (!string.IsNullOrWhiteSpace(labelSelectat.Text))
         {
             labelSelectat.IsVisible = true;

@@ -207,7 +207,7 @@ namespace RentaRia.Pages
             Label LabelDenumire = new Label()
             {
                 Text = dr["denumire"].ToString(),
-                Margin = new Thickness(10f * Global.UIMultiplierWidth, 00, 0, 0),
+                Margin = new Thickness(10f * Global.UIMultiplierWidth, 0, 0, 0),
                 VerticalOptions = LayoutOptions.Center,
                 InputTransparent = true,
                 FontAttributes = FontAttributes.Bold
@@ -218,7 +218,7 @@ namespace RentaRia.Pages
             Label LabelCodFiscal = new Label()
             {
                 Text = dr["cod_fiscal"].ToString(),
-                Margin = new Thickness(0, 00, 10f, 0),
+                Margin = new Thickness(0, 0, 10f, 0),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
                 InputTransparent = true,
@@ -228,7 +228,7 @@ namespace RentaRia.Pages
             Label LabelDiscount = new Label()
             {
                 Text = Convert.ToDecimal(dr["discount"].ToString().Replace(",", "."), CultureInfo.InvariantCulture).ToString() + "%",
-                Margin = new Thickness(0, 00, 10f, 0),
+                Margin = new Thickness(0, 0, 10f, 0),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
                 InputTransparent = true,
@@ -238,7 +238,7 @@ namespace RentaRia.Pages
             Label LabelAdresa = new Label()
             {
                 Text = dr["adresa"].ToString(),
-                Margin = new Thickness(0, 00, 10f, 0),
+                Margin = new Thickness(0, 0, 10f, 0),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
                 InputTransparent = true,
@@ -248,7 +248,7 @@ namespace RentaRia.Pages
             Label LabelDelegat = new Label()
             {
                 Text = dr["delegat"].ToString(),
-                Margin = new Thickness(0, 00, 10f, 0),
+                Margin = new Thickness(0, 0, 10f, 0),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
                 InputTransparent = true,
