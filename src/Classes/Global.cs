@@ -468,13 +468,13 @@ public static class Global
 		command.Parameters.Add("@stare_comanda", FbDbType.Char).Value = 'D';
 
 		FbDataAdapter adapter = new FbDataAdapter(command);
-		DataTable mylocalTable = new DataTable();
-		adapter.Fill(mylocalTable);
+		DataTable dtComenziMasa = new DataTable();
+		adapter.Fill(dtComenziMasa);
 		command.CloseConnection();
 
-		mylocalTable.PrimaryKey = new DataColumn[] { mylocalTable.Columns["ID"] };
+		dtComenziMasa.PrimaryKey = new DataColumn[] { dtComenziMasa.Columns["ID"] };
 
-		return mylocalTable;
+		return dtComenziMasa;
 	}
 
 	public static DataTable IncarcaDateClienti()

@@ -67,14 +67,14 @@ public partial class Page_Comanda_Tableta : ContentPage
                     // into one that is still pending.
                     foreach (Grid view in _viewTransferaProduse.StacklayoutTransferProduseArticole.Children)
                     {
-                        DataRow aux = view.GetValue(AttachedProperties.DataRowProperty) as DataRow;
+                        DataRow drArticolDestinatie = view.GetValue(AttachedProperties.DataRowProperty) as DataRow;
                         string state = view.GetValue(AttachedProperties.StateProperty) as string;
 
-                        if (aux["cod_articol"].ToString() == dr["cod_articol"].ToString())
+                        if (drArticolDestinatie["cod_articol"].ToString() == dr["cod_articol"].ToString())
                         {
                             // A line with quantity 0 is a leftover placeholder. It is dropped and
                             // the search stops, so no merge target is chosen on this pass.
-                            if (aux["cantitate"].ToString() == "0")  //Efectuam curatarea datelor
+                            if (drArticolDestinatie["cantitate"].ToString() == "0")  //Efectuam curatarea datelor
                             {
                                 _viewTransferaProduse.StacklayoutTransferProduseArticole.Children.Remove(view);
                                 break;
@@ -84,7 +84,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                             {
                                 if (state == "Servit")
                                 {
-                                    drArticolExistent = aux;
+                                    drArticolExistent = drArticolDestinatie;
                                     gridArticolExistent = view;
                                     break;
                                 }
@@ -96,7 +96,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                                 {
                                     if (state == "Preparat")
                                     {
-                                        drArticolExistent = aux;
+                                        drArticolExistent = drArticolDestinatie;
                                         gridArticolExistent = view;
                                         break;
                                     }
@@ -106,7 +106,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                                 {
                                     if (state == "Comandat")
                                     {
-                                        drArticolExistent = aux;
+                                        drArticolExistent = drArticolDestinatie;
                                         gridArticolExistent = view;
                                         break;
                                     }
@@ -117,7 +117,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                             {
                                 if (state == "Normal")
                                 {
-                                    drArticolExistent = aux;
+                                    drArticolExistent = drArticolDestinatie;
                                     gridArticolExistent = view;
                                     break;
                                 }

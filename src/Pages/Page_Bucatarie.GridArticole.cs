@@ -36,7 +36,7 @@ public partial class Page_Bucatarie : ContentPage
 			}
 		};
 
-		BoxView buline = new()
+		BoxView boxSelectat = new()
 		{
 			BackgroundColor = Colors.CornflowerBlue,
 			WidthRequest = 5 * Global.UIMultiplierWidth,
@@ -70,7 +70,7 @@ public partial class Page_Bucatarie : ContentPage
             articolLastSelected = Convert.ToInt32(dr["id"]);
 		};
 
-		BoxView bshine = new()
+		BoxView boxCantitate = new()
 		{
 			BackgroundColor = Colors.White,
 			WidthRequest = 22 * Global.UIMultiplierWidth,
@@ -81,7 +81,7 @@ public partial class Page_Bucatarie : ContentPage
 			Opacity = 0.1
 		};
 
-		Label valoareLabel = new()
+		Label oraLabel = new()
 		{
 			Text = Convert.ToDateTime(dr["data_comanda"]).ToString("HH:mm:ss"),
 			VerticalTextAlignment = TextAlignment.Center,
@@ -117,7 +117,7 @@ public partial class Page_Bucatarie : ContentPage
 			InputTransparent = true,
 		};
 
-		Label locatieLabel = new()
+		Label masaLabel = new()
 		{
 			Text = " ",
 			VerticalTextAlignment = TextAlignment.Center,
@@ -129,7 +129,7 @@ public partial class Page_Bucatarie : ContentPage
 		// The table code is filled only in the Articole mode. Otherwise the cell keeps a single
 		// space.
 		if (eCurrentMod == EMods.Articole)
-			locatieLabel.Text = dr["cod_masa"].ToString().Trim();
+			masaLabel.Text = dr["cod_masa"].ToString().Trim();
 
         Button buttonInLucru = new()
 		{
@@ -235,11 +235,11 @@ public partial class Page_Bucatarie : ContentPage
         if (Global.ParseBoolObject(dr["preparat"]))
 		{
 			buttonMain.BackgroundColor = preparatButtonColor;
-			valoareLabel.TextColor = preparatLabelColor;
+			oraLabel.TextColor = preparatLabelColor;
 			denumireLabel.TextColor = preparatLabelColor;
 			cantitateLabel.TextColor = preparatLabelColor;
 			umLabel.TextColor = preparatLabelColor;
-			locatieLabel.TextColor = preparatLabelColor;
+			masaLabel.TextColor = preparatLabelColor;
 			// A prepared item cannot be put back in progress from this row, so its IN LUCRU button
 			// is both disabled and hidden.
 			buttonInLucru.IsEnabled = false;
@@ -249,20 +249,20 @@ public partial class Page_Bucatarie : ContentPage
 		else if (dr["data_inlucru"] == DBNull.Value)
 		{
 			buttonMain.BackgroundColor = nepreparatButtonColor;
-			valoareLabel.TextColor = nepreparatLabelColor;
+			oraLabel.TextColor = nepreparatLabelColor;
 			denumireLabel.TextColor = nepreparatLabelColor;
 			cantitateLabel.TextColor = nepreparatLabelColor;
 			umLabel.TextColor = nepreparatLabelColor;
-			locatieLabel.TextColor = nepreparatLabelColor;
+			masaLabel.TextColor = nepreparatLabelColor;
 		}
 		else
 		{
 			buttonMain.BackgroundColor = inlucruButtonColor;
-			valoareLabel.TextColor = inlucruLabelColor;
+			oraLabel.TextColor = inlucruLabelColor;
 			denumireLabel.TextColor = inlucruLabelColor;
 			cantitateLabel.TextColor = inlucruLabelColor;
 			umLabel.TextColor = inlucruLabelColor;
-			locatieLabel.TextColor = inlucruLabelColor;
+			masaLabel.TextColor = inlucruLabelColor;
 
 			anuleazaLblInLucru.IsVisible = true;
 			anuleazaLblInLucru.TextColor = Colors.Red;
@@ -272,12 +272,12 @@ public partial class Page_Bucatarie : ContentPage
 		// the highlight square, whatever the state.
 		if (Convert.ToInt32(dr["cantitate"]) > 1)
         {
-			bshine.IsVisible = true;
+			boxCantitate.IsVisible = true;
 			cantitateLabel.TextColor = Colors.Black;
         }
 		else
         {
-			bshine.IsVisible = false;
+			boxCantitate.IsVisible = false;
 		}
 
 		Label specificatiiLabel = new()
@@ -300,18 +300,18 @@ public partial class Page_Bucatarie : ContentPage
 		// top of it. Because they are InputTransparent, taps on them reach the button.
 		newGrid.Add(buttonMain, 0, 0);
 		newGrid.SetColumnSpan(buttonMain, 7);
-		newGrid.Add(bshine, 2, 0);
-		newGrid.SetColumnSpan(bshine, 1);
-		newGrid.Add(valoareLabel, 0, 0);
-		newGrid.SetColumnSpan(valoareLabel, 1);
+		newGrid.Add(boxCantitate, 2, 0);
+		newGrid.SetColumnSpan(boxCantitate, 1);
+		newGrid.Add(oraLabel, 0, 0);
+		newGrid.SetColumnSpan(oraLabel, 1);
 		newGrid.Add(denumireLabel, 1, 0);
 		newGrid.SetColumnSpan(denumireLabel, 1);
 		newGrid.Add(cantitateLabel, 2, 0);
 		newGrid.SetColumnSpan(cantitateLabel, 1);
 		newGrid.Add(umLabel, 3, 0);
 		newGrid.SetColumnSpan(umLabel, 1);
-		newGrid.Add(locatieLabel, 4, 0);
-		newGrid.SetColumnSpan(locatieLabel, 1);
+		newGrid.Add(masaLabel, 4, 0);
+		newGrid.SetColumnSpan(masaLabel, 1);
 		newGrid.Add(buttonInLucru, 5, 0);
 		newGrid.SetColumnSpan(buttonInLucru, 1);
 		newGrid.Add(buttonPreparat, 6, 0);
@@ -319,8 +319,8 @@ public partial class Page_Bucatarie : ContentPage
 		newGrid.Add(specificatiiLabel, 0, 1);
 		newGrid.SetColumnSpan(specificatiiLabel, 7);
 
-		newGrid.Add(buline, 0, 0);
-		newGrid.SetColumnSpan(buline, 1);
+		newGrid.Add(boxSelectat, 0, 0);
+		newGrid.SetColumnSpan(boxSelectat, 1);
 
 		newGrid.Add(anuleazaLblInLucru, 5, 0);
 		newGrid.SetColumnSpan(anuleazaLblInLucru, 1);

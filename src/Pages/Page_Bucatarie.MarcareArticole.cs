@@ -56,19 +56,19 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
             List<CardComanda> tempAfisCards = new List<CardComanda>();
             for (int i = 0; i < dtArticole.Rows.Count; i++)
             {
-                bool passed = true;
+                bool cardNou = true;
                 int iNextId = Convert.ToInt32(dtArticole.Rows[i]["id_comanda"]);
                 // A ticket is skipped if it already has a card, so each id gets exactly one card.
                 foreach (CardComanda listCard in tempAfisCards)
                 {
                     if (listCard.ID == iNextId)
                     {
-                        passed = false;
+                        cardNou = false;
                         break;
                     }
                 }
 
-                if (passed)
+                if (cardNou)
                 {
                     CardComanda newCard = new CardComanda();
                     newCard.ID = iNextId;
@@ -92,7 +92,7 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
             {
                 // Here true means "needs drawing". It starts true for tickets not shown before, is
                 // cleared when an old card matches, and is set again if that card changed.
-                bool cardFound = true;
+                bool trebuieDesenat = true;
                 bool cardChanged = false;
                 StackLayout stackLayout = new StackLayout();
                 foreach (CardComanda OldCard in Bonuri)
@@ -104,7 +104,7 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
                         NewCard.GridBon = OldCard.GridBon;
                         NewCard.VerticalSlice = OldCard.VerticalSlice;
 
-                        cardFound = false;
+                        trebuieDesenat = false;
                         if (HasCardChanged(NewCard, OldCard))
                         {
                             // The old grid leaves the same wrapper that the rebuilt grid goes
@@ -112,12 +112,12 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
                             OldCard.VerticalSlice.Children.Remove(OldCard.GridBon);
                             cardChanged = true;
                             stackLayout = OldCard.VerticalSlice;
-                            cardFound = true;
+                            trebuieDesenat = true;
                         } 
                     }
                 }
 
-                if (cardFound)
+                if (trebuieDesenat)
                 {
                     // Requires dtConfig to hold at least one row, otherwise Rows[0] throws.
                     bool afisSunet = RentaRia.Classes.Global.ParseBoolObject(dtConfig.Rows[0]["enable_sounds"]);
@@ -148,18 +148,18 @@ public partial class Page_Bucatarie : Microsoft.Maui.Controls.ContentPage
             // Removes from the screen any ticket that is no longer in the loaded data.
             foreach (CardComanda OldCard in Bonuri)
             {
-                bool cardFound = true;
+                bool cardDisparut = true;
                 foreach (CardComanda NewCard in tempAfisCards)
                 {
                     if (OldCard.ID == NewCard.ID)
                     {
-                        cardFound = false;
+                        cardDisparut = false;
                         break;
                     }
                 }
                 
 
-                if (cardFound)
+                if (cardDisparut)
                 {
                    // A card with no wrapper was never drawn, so there is nothing to remove.
                    if(OldCard.VerticalSlice != null)  stacklayoutLower_Secondary_List.Children.Remove(OldCard.VerticalSlice);

@@ -32,30 +32,30 @@ public partial class Page_Comanda : ContentPage
     private void DeschideBaraEditare(Button selectedButton)
     {
 
-        View entryBorder;
+        View boxViewSelectat;
         if (lastArticolAdaugat != null)
         {
             // Child 5 of a line grid is the border that marks the last touched line; it is hidden
             // before a different line is marked.
-            entryBorder = (View)lastArticolAdaugat.Children[5];
-            entryBorder.IsVisible = false;
+            boxViewSelectat = (View)lastArticolAdaugat.Children[5];
+            boxViewSelectat.IsVisible = false;
         }
         // Comparing with the tapped button's parent decides between marking a new line and
         // unmarking the same one.
         if (lastArticolAdaugat != (Grid)selectedButton.Parent)
         {
             lastArticolAdaugat = (Grid)selectedButton.Parent;
-            entryBorder = (View)lastArticolAdaugat.Children[5];
-            entryBorder.IsVisible = true;
+            boxViewSelectat = (View)lastArticolAdaugat.Children[5];
+            boxViewSelectat.IsVisible = true;
             // Opacity is forced to 1 before FadeTo, so the fade never starts from a value left at
             // 0.
-            entryBorder.Opacity = 1;
-            entryBorder.FadeTo(1, 350);
+            boxViewSelectat.Opacity = 1;
+            boxViewSelectat.FadeTo(1, 350);
         }
         else
         {
-            entryBorder = (View)lastArticolAdaugat.Children[5];
-            entryBorder.IsVisible = false;
+            boxViewSelectat = (View)lastArticolAdaugat.Children[5];
+            boxViewSelectat.IsVisible = false;
             lastArticolAdaugat = null;
         }
 
@@ -151,10 +151,10 @@ public partial class Page_Comanda : ContentPage
 
                     if (lastArticolAdaugat != null)
                     {
-                        // entryBorder here is the border of the previous line, assigned above,
+                        // boxViewSelectat here is the marker of the previous line, assigned above,
                         // because lastArticolAdaugat was not null.
-                        entryBorder.IsVisible = false;
-                        entryBorder.Opacity = 1;//pentru ca opacity sa nu ramana 0
+                        boxViewSelectat.IsVisible = false;
+                        boxViewSelectat.Opacity = 1;//pentru ca opacity sa nu ramana 0
                         lastArticolAdaugat = null;
                     }
 
@@ -311,7 +311,7 @@ public partial class Page_Comanda : ContentPage
         gridProdus = (Grid)selectedArticoleComanda.Parent;
         drSelectat = (DataRow)gridProdus.GetValue(AttachedProperties.DataRowProperty);
 
-        DataTable desc = new DataTable();
+        DataTable dtArticolActualizat = new DataTable();
         FbConnection connection = Global.GetFirebirdConnection();
         FbCommand comanda = connection.CreateCommand();
 
@@ -321,7 +321,7 @@ public partial class Page_Comanda : ContentPage
             comanda.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Value = Convert.ToInt32(drSelectat["id"]);
 
             FbDataAdapter da = new FbDataAdapter(comanda);
-            da.Fill(desc);
+            da.Fill(dtArticolActualizat);
 
             // The command is closed here but reused for the UPDATE below, so its @id parameter is
             // still in place when that statement runs.
@@ -337,12 +337,12 @@ public partial class Page_Comanda : ContentPage
             Functions.CloseConnection(connection);//merge si aici si in try nu poate fi aici returnul
         }
 
-        if (desc.Rows.Count > 0)
+        if (dtArticolActualizat.Rows.Count > 0)
         {
             bool ok = true;
             // data_inlucru is set but data_preparat is empty, meaning the item is in work and
             // cannot be served yet.
-            if(desc.Rows[0]["data_preparat"] == DBNull.Value && desc.Rows[0]["data_inlucru"] != DBNull.Value)
+            if(dtArticolActualizat.Rows[0]["data_preparat"] == DBNull.Value && dtArticolActualizat.Rows[0]["data_inlucru"] != DBNull.Value)
             {
                 ok = false;
             }

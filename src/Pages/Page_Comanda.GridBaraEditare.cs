@@ -101,17 +101,17 @@ public partial class Page_Comanda
 	{
 		var gridButton = new Grid { HeightRequest = 60 * Global.SizeMultiplier * Global.UIMultiplierHeight };
 
-		var grid1 = new Button { Text = text, Background = Colors.LightGray, TextColor = Colors.Black, ClassId = idComanda.ToString() , Margin = new Thickness(Global.UIMultiplierWidth * 3f, Global.UIMultiplierHeight * 3f), CornerRadius = 0};
-		grid1.FontSize = 14;
-		grid1.Clicked += (s, e) => buttonSchimbareComanda_Clicked(s, e);
+		var buttonComanda = new Button { Text = text, Background = Colors.LightGray, TextColor = Colors.Black, ClassId = idComanda.ToString() , Margin = new Thickness(Global.UIMultiplierWidth * 3f, Global.UIMultiplierHeight * 3f), CornerRadius = 0};
+		buttonComanda.FontSize = 14;
+		buttonComanda.Clicked += (s, e) => buttonSchimbareComanda_Clicked(s, e);
 		if (comandaCurenta)
 		{
-			grid1.Background = Global.TryGetColor("Saga");
-			grid1.TextColor = Colors.White;
+			buttonComanda.Background = Global.TryGetColor("Saga");
+			buttonComanda.TextColor = Colors.White;
 		}
-		gridButton.Add(grid1, 0, 0);
+		gridButton.Add(buttonComanda, 0, 0);
 		if (comandaCurenta)
-			grid1.Margin = new Thickness(Global.UIMultiplierWidth * 7f, Global.UIMultiplierHeight * 7f);
+			buttonComanda.Margin = new Thickness(Global.UIMultiplierWidth * 7f, Global.UIMultiplierHeight * 7f);
 
 		return gridButton;
 	}
@@ -139,30 +139,30 @@ public partial class Page_Comanda
 
 			// Icons are separate InputTransparent images laid over the buttons, so taps go through
 			// to the button under them while the margin controls the icon size.
-			var grid1 = new Button { Background = Colors.LightGray , CornerRadius = 0 };
-			grid1.Clicked += (s, e) => buttonEditAdauga_Clicked(s, e);
-			var grid1Image = new Image() { Source = "plus_add" , Margin=  new Thickness(17 * Global.UIMultiplierWidth * sizeMultiplierLocal, 17 * Global.UIMultiplierHeight * sizeMultiplierLocal), InputTransparent=true };
+			var buttonAdauga = new Button { Background = Colors.LightGray , CornerRadius = 0 };
+			buttonAdauga.Clicked += (s, e) => buttonEditAdauga_Clicked(s, e);
+			var imageAdauga = new Image() { Source = "plus_add" , Margin=  new Thickness(17 * Global.UIMultiplierWidth * sizeMultiplierLocal, 17 * Global.UIMultiplierHeight * sizeMultiplierLocal), InputTransparent=true };
 
-			var grid2 = new Button {Background= Colors.LightGray , CornerRadius = 0 };
-			grid2.Clicked += (s, e) => buttonEditScade_Clicked(s, e);
-			var grid2Image = new Image() { Source = "minus_remove.png" , Margin =  new Thickness(17 * Global.UIMultiplierWidth * sizeMultiplierLocal, 17 * Global.UIMultiplierHeight * sizeMultiplierLocal), InputTransparent = true };
+			var buttonScade = new Button {Background= Colors.LightGray , CornerRadius = 0 };
+			buttonScade.Clicked += (s, e) => buttonEditScade_Clicked(s, e);
+			var imageScade = new Image() { Source = "minus_remove.png" , Margin =  new Thickness(17 * Global.UIMultiplierWidth * sizeMultiplierLocal, 17 * Global.UIMultiplierHeight * sizeMultiplierLocal), InputTransparent = true };
 
-			var grid3 = new Button {Background = Colors.LightGray , CornerRadius = 0, Text = "Specificatii" , TextColor = Colors.Black , FontAttributes=FontAttributes.Bold, Padding = 1 , FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal};
-			grid3.Clicked += (s, e) => buttonEditSpecificatii_Clicked(s, e);
+			var buttonSpecificatii = new Button {Background = Colors.LightGray , CornerRadius = 0, Text = "Specificatii" , TextColor = Colors.Black , FontAttributes=FontAttributes.Bold, Padding = 1 , FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal};
+			buttonSpecificatii.Clicked += (s, e) => buttonEditSpecificatii_Clicked(s, e);
 
 			// The delete button sets its own ImageSource and also has an image overlay with the
 			// same file.
-			var grid4 = new Button {Background = Colors.LightGray , CornerRadius = 0, ImageSource = "elimina.png" };
-			grid4.Clicked += (s, e) => buttonEditStergere_Clicked(s, e);
-			var grid4Image = new Image() { Source = "elimina.png" , Margin = new Thickness(22 * Global.UIMultiplierWidth * sizeMultiplierLocal, 22 * Global.UIMultiplierHeight * sizeMultiplierLocal), InputTransparent = true };
+			var buttonSterge = new Button {Background = Colors.LightGray , CornerRadius = 0, ImageSource = "elimina.png" };
+			buttonSterge.Clicked += (s, e) => buttonEditStergere_Clicked(s, e);
+			var imageSterge = new Image() { Source = "elimina.png" , Margin = new Thickness(22 * Global.UIMultiplierWidth * sizeMultiplierLocal, 22 * Global.UIMultiplierHeight * sizeMultiplierLocal), InputTransparent = true };
 
-			gridBaraEdit.Add(grid1, 0, 0);
-			gridBaraEdit.Add(grid1Image, 0, 0);
-			gridBaraEdit.Add(grid2, 1, 0);
-			gridBaraEdit.Add(grid2Image, 1, 0);
-			gridBaraEdit.Add(grid3, 2, 0);
-			gridBaraEdit.Add(grid4, 3, 0);
-			gridBaraEdit.Add(grid4Image, 3, 0);
+			gridBaraEdit.Add(buttonAdauga, 0, 0);
+			gridBaraEdit.Add(imageAdauga, 0, 0);
+			gridBaraEdit.Add(buttonScade, 1, 0);
+			gridBaraEdit.Add(imageScade, 1, 0);
+			gridBaraEdit.Add(buttonSpecificatii, 2, 0);
+			gridBaraEdit.Add(buttonSterge, 3, 0);
+			gridBaraEdit.Add(imageSterge, 3, 0);
 
 			return gridBaraEdit;
 		}
@@ -174,18 +174,18 @@ public partial class Page_Comanda
 			gridBaraEdit.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.34, GridUnitType.Star) });
 			gridBaraEdit.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(.32, GridUnitType.Star) });
 
-			var grid1 = new Button { Text = "Servit", Background = Colors.LightGray , FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , CornerRadius = 0 , TextColor = Colors.Green };
-			grid1.Clicked += (s, e) => buttonEditServire_Clicked(s, e);
+			var buttonServit = new Button { Text = "Servit", Background = Colors.LightGray , FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , CornerRadius = 0 , TextColor = Colors.Green };
+			buttonServit.Clicked += (s, e) => buttonEditServire_Clicked(s, e);
 
-			var grid2 = new Button { Text = "Specificatii", Background = Colors.LightGray, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, Padding = 1, CornerRadius = 0, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal };
-			grid2.Clicked += (s, e) => buttonEditSpecificatii_Clicked(s, e);
+			var buttonSpecificatii = new Button { Text = "Specificatii", Background = Colors.LightGray, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, Padding = 1, CornerRadius = 0, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal };
+			buttonSpecificatii.Clicked += (s, e) => buttonEditSpecificatii_Clicked(s, e);
 
-			var grid3 = new Button { Text = "Anuleaza", Background = Colors.LightGray, TextColor = Colors.Red , CornerRadius = 0, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal };
-			grid3.Clicked += (s, e) => buttonEditAnulare_Clicked(s, e);
+			var buttonAnuleaza = new Button { Text = "Anuleaza", Background = Colors.LightGray, TextColor = Colors.Red , CornerRadius = 0, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal };
+			buttonAnuleaza.Clicked += (s, e) => buttonEditAnulare_Clicked(s, e);
 
-			gridBaraEdit.Add(grid1, 0, 0);
-			gridBaraEdit.Add(grid2, 1, 0);
-			gridBaraEdit.Add(grid3, 2, 0);
+			gridBaraEdit.Add(buttonServit, 0, 0);
+			gridBaraEdit.Add(buttonSpecificatii, 1, 0);
+			gridBaraEdit.Add(buttonAnuleaza, 2, 0);
 			return gridBaraEdit;
 		}
 
@@ -197,14 +197,14 @@ public partial class Page_Comanda
 
 			// The green fill marks an item that is already served; tapping it calls the de-serve
 			// handler rather than the serve one.
-			var grid1 = new Button { Text = "Servit", TextColor = Colors.WhiteSmoke, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , Background = Color.FromArgb("678D58") , CornerRadius = 0};
-			grid1.Clicked += (s, e) => buttonEditDeServire_Clicked(s, e);
+			var buttonServit = new Button { Text = "Servit", TextColor = Colors.WhiteSmoke, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , Background = Color.FromArgb("678D58") , CornerRadius = 0};
+			buttonServit.Clicked += (s, e) => buttonEditDeServire_Clicked(s, e);
 
-			var grid2 = new Button {Text = "Specificatii", Background = Colors.LightGray , TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, Padding = 1 , FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , CornerRadius = 0};
-			grid2.Clicked += (s, e) => buttonEditSpecificatii_Clicked(s, e);
+			var buttonSpecificatii = new Button {Text = "Specificatii", Background = Colors.LightGray , TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, Padding = 1 , FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , CornerRadius = 0};
+			buttonSpecificatii.Clicked += (s, e) => buttonEditSpecificatii_Clicked(s, e);
 
-			gridBaraEdit.Add(grid1, 0, 0);
-			gridBaraEdit.Add(grid2, 1, 0);
+			gridBaraEdit.Add(buttonServit, 0, 0);
+			gridBaraEdit.Add(buttonSpecificatii, 1, 0);
 			return gridBaraEdit;
 		}
 
@@ -214,11 +214,11 @@ public partial class Page_Comanda
 			gridBaraEdit.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
 
-			var grid5 = new Button { Text = "Anuleaza", Background = Colors.LightGray, TextColor = Colors.Red, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , CornerRadius = 0};
-			grid5.Clicked += (s, e) => buttonEditAnulare_Clicked(s, e);
+			var buttonAnuleaza = new Button { Text = "Anuleaza", Background = Colors.LightGray, TextColor = Colors.Red, FontSize = 13 * Global.UIMultiplierWidth * sizeMultiplierLocal , CornerRadius = 0};
+			buttonAnuleaza.Clicked += (s, e) => buttonEditAnulare_Clicked(s, e);
 
 
-			gridBaraEdit.Add(grid5, 0, 0);
+			gridBaraEdit.Add(buttonAnuleaza, 0, 0);
 
 			return gridBaraEdit;
 		}

@@ -279,21 +279,21 @@ namespace RentaRia.Pages
                 var id = drSelectat["id"].ToString();
                 if (drSelectat["denumire_articol"].ToString().Trim().Contains("BACSIS"))
                 {
-                    var val = labelBacsis.Text;
+                    var textBacsis = labelBacsis.Text;
                     // Only the first word of the tip label is used, with every character other
                     // than letters, digits and spaces stripped. "12,50 RON" becomes 1250, and
                     // dividing by 100 gives 12.50 again.
-                    var valValidat = System.Convert.ToDouble(System.Text.RegularExpressions.Regex.Replace(val.Split()[0],
+                    var bacsisAfisat = System.Convert.ToDouble(System.Text.RegularExpressions.Regex.Replace(textBacsis.Split()[0],
                         "[^0-9a-zA-Z\\ ]+", ""));
                     // The deleted tip line's total is subtracted from the shown tip. For example,
                     // 12.50 minus 5.00 shows "7.50 RON".
-                    labelBacsis.Text = ((valValidat / 100) - System.Convert.ToDouble(drSelectat["total"])).ToString("0.00") + " RON";
+                    labelBacsis.Text = ((bacsisAfisat / 100) - System.Convert.ToDouble(drSelectat["total"])).ToString("0.00") + " RON";
                     if (mod_Incasare)
                     {
                         // In payment mode, the collected and due amounts are set to the order
                         // total minus this tip line.
-                        var val2 = (System.Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]) - System.Convert.ToDouble(drSelectat["total"]));
-                        labelIncasareTotalIncasat.Text = val2.ToString("0.00");
+                        var totalFaraBacsis = (System.Convert.ToDouble(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["total"]) - System.Convert.ToDouble(drSelectat["total"]));
+                        labelIncasareTotalIncasat.Text = totalFaraBacsis.ToString("0.00");
                         labelIncasareTotalDePlata.Text = labelIncasareTotalIncasat.Text;
                     }
                 }

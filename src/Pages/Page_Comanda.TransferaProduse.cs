@@ -244,21 +244,21 @@ public partial class Page_Comanda : ContentPage
             // overwritten by the list position of a zero-quantity placeholder removed below.
             int currentChildren = stacklayoutTPComandaCurenta.Children.Count;
 
-            foreach (var artc in stacklayoutTPComandaCurenta.Children)
+            foreach (var gridArticolDestinatie in stacklayoutTPComandaCurenta.Children)
             {
-                DataRow dr1 = (artc as Grid).GetValue(AttachedProperties.DataRowProperty) as DataRow;
-                string state = (artc as Grid).GetValue(AttachedProperties.StateProperty) as string;
+                DataRow drArticolDestinatie = (gridArticolDestinatie as Grid).GetValue(AttachedProperties.DataRowProperty) as DataRow;
+                string state = (gridArticolDestinatie as Grid).GetValue(AttachedProperties.StateProperty) as string;
 
                 // A zero-quantity grid for the same article is a placeholder left by an earlier
                 // move. It is removed so that its slot can be reused.
-                if (dr1["cod_articol"].ToString() == dr["cod_articol"].ToString())
+                if (drArticolDestinatie["cod_articol"].ToString() == dr["cod_articol"].ToString())
                 {
-                    if (dr1["cantitate"].ToString() == "0")
+                    if (drArticolDestinatie["cantitate"].ToString() == "0")
                     {
                         // The loop breaks right after the removal, so the collection is never
                         // enumerated after it changes.
-                        stacklayoutTPComandaCurenta.Children.Remove(artc);
-                        currentChildren = (int)(artc as Grid).GetValue(AttachedProperties.ListPositionProperty);
+                        stacklayoutTPComandaCurenta.Children.Remove(gridArticolDestinatie);
+                        currentChildren = (int)(gridArticolDestinatie as Grid).GetValue(AttachedProperties.ListPositionProperty);
                         break;
                     }
 
@@ -269,8 +269,8 @@ public partial class Page_Comanda : ContentPage
                     {
                         if (state == "Servit")
                         {
-                            drArticolExistent = dr1;
-                            gridArticolExistent = (Grid)artc;
+                            drArticolExistent = drArticolDestinatie;
+                            gridArticolExistent = (Grid)gridArticolDestinatie;
                             break;
                         }
                     }
@@ -280,8 +280,8 @@ public partial class Page_Comanda : ContentPage
                         {
                             if (state == "Preparat")
                             {
-                                drArticolExistent = dr1;
-                                gridArticolExistent = (Grid)artc;
+                                drArticolExistent = drArticolDestinatie;
+                                gridArticolExistent = (Grid)gridArticolDestinatie;
                                 break;
                             }
                         }
@@ -289,8 +289,8 @@ public partial class Page_Comanda : ContentPage
                         {
                             if (state == "Comandat")
                             {
-                                drArticolExistent = dr1;
-                                gridArticolExistent = (Grid)artc;
+                                drArticolExistent = drArticolDestinatie;
+                                gridArticolExistent = (Grid)gridArticolDestinatie;
                                 break;
                             }
                         }
@@ -299,8 +299,8 @@ public partial class Page_Comanda : ContentPage
                     {
                         if (state == "Normal")
                         {
-                            drArticolExistent = dr1;
-                            gridArticolExistent = (Grid)artc;
+                            drArticolExistent = drArticolDestinatie;
+                            gridArticolExistent = (Grid)gridArticolDestinatie;
                             break;
                         }
                     }
@@ -318,15 +318,15 @@ public partial class Page_Comanda : ContentPage
                     // When the last unit (or a fraction of one) leaves, a zero-quantity
                     // placeholder with cleared state flags replaces the item in its list. This
                     // keeps the article visible there.
-                    DataRow dr3 = _dtArticoleMasa.NewRow();
-                    dr3.ItemArray = dr.ItemArray.Clone() as object[];
-                    dr3["cantitate"] = 0;
-                    dr3["comandat"] = dr3["servit"] = dr3["preparat"] = 0;
-                    dr3["data_inlucru"] = DBNull.Value;
+                    DataRow drArticolRamas = _dtArticoleMasa.NewRow();
+                    drArticolRamas.ItemArray = dr.ItemArray.Clone() as object[];
+                    drArticolRamas["cantitate"] = 0;
+                    drArticolRamas["comandat"] = drArticolRamas["servit"] = drArticolRamas["preparat"] = 0;
+                    drArticolRamas["data_inlucru"] = DBNull.Value;
                     // All of the remaining quantity moves, for example 0.5, so the totals change
                     // by price × 0.5 and not by price × 1.
                     cantitateExacta = Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                    var grid = GetGridArticolComanda(dr3, 0, "ModTransferProdus");
+                    var grid = GetGridArticolComanda(drArticolRamas, 0, "ModTransferProdus");
                     stacklayoutTPComandaNoua.Children.Add(grid);
 
                     stacklayoutTPComandaNoua.Children.Remove(gridArticol);
@@ -372,11 +372,11 @@ public partial class Page_Comanda : ContentPage
                 // and inserted there, and the source keeps the rest.
                 if (Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) > 1)
                 {
-                    DataRow dr2 = _dtArticoleMasa.NewRow();
-                    dr2.ItemArray = dr.ItemArray.Clone() as object[];
-                    dr2["cantitate"] = 1;
+                    DataRow drArticolMutat = _dtArticoleMasa.NewRow();
+                    drArticolMutat.ItemArray = dr.ItemArray.Clone() as object[];
+                    drArticolMutat["cantitate"] = 1;
 
-                    var grid = GetGridArticolComanda(dr2, Convert.ToDecimal(dr2["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture), "ArticoleComanda");
+                    var grid = GetGridArticolComanda(drArticolMutat, Convert.ToDecimal(drArticolMutat["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture), "ArticoleComanda");
                     // The stored list position is one less than the index the grid is inserted at.
                     // The zero-quantity branch below stores the index and inserts one lower, so
                     // the two are offset in opposite directions.
@@ -395,12 +395,12 @@ public partial class Page_Comanda : ContentPage
                     // The whole grid is moved into the destination list and a zero-quantity
                     // placeholder stays behind in the source. The grid's origin is retagged so
                     // that later moves treat it as a destination item.
-                    DataRow dr3 = _dtArticoleMasa.NewRow();
-                    dr3.ItemArray = dr.ItemArray.Clone() as object[];
-                    dr3["cantitate"] = 0;
-                    dr3["comandat"] = dr3["servit"] = dr3["preparat"] = 0;
-                    dr3["data_inlucru"] = DBNull.Value;
-                    var grid = GetGridArticolComanda(dr3, 0, "ModTransferProdus");
+                    DataRow drArticolRamas = _dtArticoleMasa.NewRow();
+                    drArticolRamas.ItemArray = dr.ItemArray.Clone() as object[];
+                    drArticolRamas["cantitate"] = 0;
+                    drArticolRamas["comandat"] = drArticolRamas["servit"] = drArticolRamas["preparat"] = 0;
+                    drArticolRamas["data_inlucru"] = DBNull.Value;
+                    var grid = GetGridArticolComanda(drArticolRamas, 0, "ModTransferProdus");
                     stacklayoutTPComandaNoua.Children.Add(grid);
 
                     cantitateExacta = Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
@@ -471,19 +471,19 @@ public partial class Page_Comanda : ContentPage
                 TransferaProduse_AdaugaButoaneComenzi(false);
             }
 
-            foreach (var artc in stacklayoutTPComandaNoua.Children)
+            foreach (var gridArticolDestinatie in stacklayoutTPComandaNoua.Children)
             {
-                DataRow dr1 = (artc as Grid).GetValue(AttachedProperties.DataRowProperty) as DataRow;
-                string state = (artc as Grid).GetValue(AttachedProperties.StateProperty) as string;
+                DataRow drArticolDestinatie = (gridArticolDestinatie as Grid).GetValue(AttachedProperties.DataRowProperty) as DataRow;
+                string state = (gridArticolDestinatie as Grid).GetValue(AttachedProperties.StateProperty) as string;
 
                 // Only zero-quantity placeholders for the article are removed from the target
                 // list. drArticolExistent is never set in this loop, so this method always takes
                 // the no-match path below.
-                if (dr1["cod_articol"].ToString() == dr["cod_articol"].ToString())
+                if (drArticolDestinatie["cod_articol"].ToString() == dr["cod_articol"].ToString())
                 {
-                    if (dr1["cantitate"].ToString() == "0")
+                    if (drArticolDestinatie["cantitate"].ToString() == "0")
                     {
-                        stacklayoutTPComandaNoua.Children.Remove(artc);
+                        stacklayoutTPComandaNoua.Children.Remove(gridArticolDestinatie);
                         break;
                     }
                 }
@@ -495,11 +495,11 @@ public partial class Page_Comanda : ContentPage
             {
                 if (Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) <= 1)
                 {
-                    DataRow dr3 = _dtArticoleMasa.NewRow();
-                    dr3.ItemArray = dr.ItemArray.Clone() as object[];
-                    dr3["cantitate"] = 0;
+                    DataRow drArticolRamas = _dtArticoleMasa.NewRow();
+                    drArticolRamas.ItemArray = dr.ItemArray.Clone() as object[];
+                    drArticolRamas["cantitate"] = 0;
                     cantitateExacta = Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                    var grid = GetGridArticolComanda(dr3, 0, "ArticoleComanda");
+                    var grid = GetGridArticolComanda(drArticolRamas, 0, "ArticoleComanda");
                     // The placeholder takes over the moved grid's list position, so the source
                     // list keeps its order.
                     grid.SetValue(AttachedProperties.ListPositionProperty, (int)gridParent.GetValue(AttachedProperties.ListPositionProperty));
@@ -543,13 +543,13 @@ public partial class Page_Comanda : ContentPage
             {
                 if (Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) > 1)
                 {
-                    DataRow dr2 = _dtArticoleMasa.NewRow();
-                    dr2.ItemArray = dr.ItemArray.Clone() as object[];
-                    dr2["cantitate"] = 1;
+                    DataRow drArticolMutat = _dtArticoleMasa.NewRow();
+                    drArticolMutat.ItemArray = dr.ItemArray.Clone() as object[];
+                    drArticolMutat["cantitate"] = 1;
 
                     // The new one-unit row gets the source grid's position and is appended to the
                     // target list.
-                    var grid = GetGridArticolComanda(dr2, Convert.ToDecimal(dr2["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture), "ModTransferProdus");
+                    var grid = GetGridArticolComanda(drArticolMutat, Convert.ToDecimal(drArticolMutat["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture), "ModTransferProdus");
                     grid.SetValue(AttachedProperties.ListPositionProperty, (int)gridParent.GetValue(AttachedProperties.ListPositionProperty));
 
                     stacklayoutTPComandaNoua.Add(grid);
@@ -564,12 +564,12 @@ public partial class Page_Comanda : ContentPage
                 {
                     // The whole grid moves to the target list and a zero-quantity placeholder with
                     // cleared state flags takes its slot in the source list.
-                    DataRow dr3 = _dtArticoleMasa.NewRow();
-                    dr3.ItemArray = dr.ItemArray.Clone() as object[];
-                    dr3["cantitate"] = 0;
-                    dr3["comandat"] = dr3["servit"] = dr3["preparat"] = 0;
-                    dr3["data_inlucru"] = DBNull.Value;
-                    var grid = GetGridArticolComanda(dr3, 0, "ArticoleComanda");
+                    DataRow drArticolRamas = _dtArticoleMasa.NewRow();
+                    drArticolRamas.ItemArray = dr.ItemArray.Clone() as object[];
+                    drArticolRamas["cantitate"] = 0;
+                    drArticolRamas["comandat"] = drArticolRamas["servit"] = drArticolRamas["preparat"] = 0;
+                    drArticolRamas["data_inlucru"] = DBNull.Value;
+                    var grid = GetGridArticolComanda(drArticolRamas, 0, "ArticoleComanda");
                     grid.SetValue(AttachedProperties.ListPositionProperty, (int)gridParent.GetValue(AttachedProperties.ListPositionProperty));
 
                     stacklayoutTPComandaCurenta.Children.Insert((int)grid.GetValue(AttachedProperties.ListPositionProperty), grid);

@@ -57,7 +57,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
 		// Stays true when the order has no active BACSIS line, which means a new line is inserted
 		// below.
-		bool boolBacsis = true;
+		bool bacsisNou = true;
 		for (int i = 0; i < stacklayoutArticoleComanda.Children.Count; i++)
 		{
 			Grid row = (Grid)stacklayoutArticoleComanda.Children[i];
@@ -107,13 +107,13 @@ public partial class Page_Comanda_Tableta : ContentPage
 						return;
 					}
 					// Only the first active tip line is updated.
-					boolBacsis = false;
+					bacsisNou = false;
 					break;
 				}
 			}
 		}
 
-		if (boolBacsis)
+		if (bacsisNou)
 		{
 			// The tip is stored as a single line with quantity 1 and VAT 0. Price, value and total
 			// all equal the tip, and the line is marked as already ordered and served.

@@ -229,28 +229,28 @@ public partial class Page_Comanda_Tableta : ContentPage
                     labelValoareDiscount.Text = discountValoare.ToString("0.00");
                     // The cached row in _dtArticoleMasa is looked up by id and overwritten with
                     // the new amount.
-                    DataRow drArticolBlat = _dtArticoleMasa.Select("id = " + drArticol["id"].ToString().Trim()).FirstOrDefault();
+                    DataRow drDiscount = _dtArticoleMasa.Select("id = " + drArticol["id"].ToString().Trim()).FirstOrDefault();
                     // Discount lines keep pret and pret_tva positive and total and valoare
                     // negative, so adding them up lowers the order total.
-                    drArticolBlat["total"] = -discountValoare;
-                    drArticolBlat["pret"] = discountValoare;
-                    drArticolBlat["pret_tva"] = discountValoare;
-                    drArticolBlat["valoare"] = -discountValoare;
+                    drDiscount["total"] = -discountValoare;
+                    drDiscount["pret"] = discountValoare;
+                    drDiscount["pret_tva"] = discountValoare;
+                    drDiscount["valoare"] = -discountValoare;
 
 
                     if (hasTotal)
                     {
                         // An id_leg of -1 marks a discount on the whole order rather than on one
                         // item.
-                        drArticolBlat["id_leg"] = "-1";
+                        drDiscount["id_leg"] = "-1";
                         if (hasDiscountValoricTotal)
-                            drArticolBlat["p_discount"] = DBNull.Value;
+                            drDiscount["p_discount"] = DBNull.Value;
                         else
-                            drArticolBlat["p_discount"] = ProcentDiscountTotal;
+                            drDiscount["p_discount"] = ProcentDiscountTotal;
                     }
                     else
                     {
-                        drArticolBlat["p_discount"] = ProcentDiscountArticol;
+                        drDiscount["p_discount"] = ProcentDiscountArticol;
                     }
 
                     // AcceptChanges marks the cached rows as unchanged, since the change is
@@ -259,13 +259,13 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                     FbCommand command = Global.GetCommand();
                     command.CommandText = "UPDATE comenzi_detalii set valoare = @valoare, pret = @pret, pret_tva = @pret_tva, total = @total, p_discount = @p_discount, id_leg = @id_leg where id = @id";
-                    command.Parameters.Add("@valoare", FbDbType.Numeric).Value = drArticolBlat["valoare"];
-                    command.Parameters.Add("@total", FbDbType.Numeric).Value = drArticolBlat["total"];
-                    command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = drArticolBlat["pret_tva"];
-                    command.Parameters.Add("@pret", FbDbType.Numeric).Value = drArticolBlat["pret"];
-                    command.Parameters.Add("@p_discount", FbDbType.Numeric).Value = drArticolBlat["p_discount"];
-                    command.Parameters.Add("@id_leg", FbDbType.Integer).Value = drArticolBlat["id_leg"];
-                    command.Parameters.Add("@id", FbDbType.Integer).Value = drArticolBlat["id"];
+                    command.Parameters.Add("@valoare", FbDbType.Numeric).Value = drDiscount["valoare"];
+                    command.Parameters.Add("@total", FbDbType.Numeric).Value = drDiscount["total"];
+                    command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = drDiscount["pret_tva"];
+                    command.Parameters.Add("@pret", FbDbType.Numeric).Value = drDiscount["pret"];
+                    command.Parameters.Add("@p_discount", FbDbType.Numeric).Value = drDiscount["p_discount"];
+                    command.Parameters.Add("@id_leg", FbDbType.Integer).Value = drDiscount["id_leg"];
+                    command.Parameters.Add("@id", FbDbType.Integer).Value = drDiscount["id"];
                     try
                     {
                         Functions.OpenConnection(command);

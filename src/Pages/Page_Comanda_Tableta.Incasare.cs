@@ -466,10 +466,10 @@ namespace RentaRia.Pages
                 {
                     // Field<string> returns null for a DBNull name, which is matched as an empty
                     // string.
-                    var enumCautareCategorieProdus = DatabaseCache.DtClienti.AsEnumerable().Where(x => Regex.IsMatch(x.Field<string>("denumire") ?? string.Empty, Regex.Escape(_viewClient.EntryClientCautare.Text), RegexOptions.IgnoreCase));
-                    if (enumCautareCategorieProdus.Any())
+                    var clientiGasiti = DatabaseCache.DtClienti.AsEnumerable().Where(x => Regex.IsMatch(x.Field<string>("denumire") ?? string.Empty, Regex.Escape(_viewClient.EntryClientCautare.Text), RegexOptions.IgnoreCase));
+                    if (clientiGasiti.Any())
                     {
-                        dtClientiCautare = enumCautareCategorieProdus.CopyToDataTable();
+                        dtClientiCautare = clientiGasiti.CopyToDataTable();
                     }
                 });
 

@@ -90,7 +90,7 @@ public partial class Page_Comanda_Tableta : ContentPage
 
 		var row = ((Grid)this.selectedIstoricMasaComanda.Parent).GetValue(AttachedProperties.DataRowProperty) as DataRow;
 
-		var cda_nexista = true;
+		var comandaNeincarcata = true;
 		// If the history order's id is already among the current orders, that order is selected by
 		// its index instead of being loaded a second time; with duplicate ids, the last match
 		// wins.
@@ -99,29 +99,29 @@ public partial class Page_Comanda_Tableta : ContentPage
 		{
 			if (Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[i]["id"]) == Convert.ToInt32(row["id"]))
 			{
-				cda_nexista = false;
+				comandaNeincarcata = false;
 				index_pozitionare = i;
 			}
 		}
 
-		if (cda_nexista)
+		if (comandaNeincarcata)
 		{
-			var dtArticoleInApasate = new DataTable();
+			var dtIstoricArticoleMasa = new DataTable();
 			var cmd = Global.GetCommand();
 			cmd.CommandText = @"SELECT * from comenzi_detalii where id_comanda = @id_comanda";
 			cmd.Parameters.Add("@id_comanda", FbDbType.Integer).Value = row["id"];
 			var fbAdapter = new FbDataAdapter(cmd);
-			fbAdapter.Fill(dtArticoleInApasate);
+			fbAdapter.Fill(dtIstoricArticoleMasa);
 			Functions.CloseConnection(cmd);
 
 			DatabaseCacheMasa.DtComenziMasa.ImportRow(row);
 
-			for (int i = 0; i < dtArticoleInApasate.Rows.Count; i++)
+			for (int i = 0; i < dtIstoricArticoleMasa.Rows.Count; i++)
 			{
 				var r = this._dtArticoleMasa.NewRow();
 				// The detail rows are copied by position, so comenzi_detalii must have the same
 				// column order as _dtArticoleMasa.
-				r.ItemArray = dtArticoleInApasate.Rows[i].ItemArray.Clone() as object[];
+				r.ItemArray = dtIstoricArticoleMasa.Rows[i].ItemArray.Clone() as object[];
 				this._dtArticoleMasa.Rows.Add(r);
 			}
 
