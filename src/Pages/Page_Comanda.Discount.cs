@@ -311,10 +311,18 @@ public partial class Page_Comanda : ContentPage
 
             ResetTimer_UpdateComanda();
 
-            Grid gridArticol = null;
             try
             {
-                gridArticol = GetGridArticolComanda(dr, -1, "ArticoleComanda");
+                // The insert runs on a worker thread so the UI stays responsive. The grid and the
+                // local row are added only after it succeeds.
+                await Task.Run(() =>
+                {
+                    Functions.OpenConnection(fbCommand);
+                    fbCommand.ExecuteNonQuery();
+                    Functions.CloseConnection(fbCommand);
+                });
+
+                Grid gridArticol = GetGridArticolComanda(dr, -1, "ArticoleComanda");
                 if (discountArticol)
                 {
                     // An item discount is inserted directly below its item. Every later grid is
@@ -339,37 +347,10 @@ public partial class Page_Comanda : ContentPage
                     stacklayoutArticoleComanda.Add(gridArticol);
                 }
 
-                // The row joins the local table before the insert runs. If the insert throws, the
-                // method returns before the order total is recalculated.
                 _dtArticoleMasa.Rows.Add(dr);
-
-                // The insert runs on a worker thread so the UI stays responsive.
-                await Task.Run(() =>
-                {
-                    Functions.OpenConnection(fbCommand);
-                    fbCommand.ExecuteNonQuery();
-                    Functions.CloseConnection(fbCommand);
-                });
             }
             catch(Exception ex)
             {
-                if (dr.RowState != DataRowState.Detached)
-                {
-                    _dtArticoleMasa.Rows.Remove(dr);
-                }
-                int pozitieGrid = gridArticol != null ? stacklayoutArticoleComanda.Children.IndexOf(gridArticol) : -1;
-                if (pozitieGrid >= 0)
-                {
-                    stacklayoutArticoleComanda.Children.RemoveAt(pozitieGrid);
-                    for (int i = pozitieGrid; i < stacklayoutArticoleComanda.Children.Count; i++)
-                    {
-                        Grid gridArticolList = (Grid)stacklayoutArticoleComanda.Children[i];
-                        if (gridArticolList != null)
-                        {
-                            gridArticolList.SetValue(AttachedProperties.ListPositionProperty, i);
-                        }
-                    }
-                }
                 await Extensions.ShowPopupAsyncEx(this, "A aparut o eroare la aplicarea discount-ului!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "");
                 return;
             }

@@ -390,10 +390,18 @@ public partial class Page_Comanda_Tableta : ContentPage
                 updateCommand.Parameters.Add("@id_leg", FbDbType.Integer).Value = dr["id_leg"];
                 // ResetTimer_UpdateComanda is called before the new row is shown and saved.
                 ResetTimer_UpdateComanda();
-                Grid gridDiscount = null;
                 try
                 {
-                    gridDiscount = GetGridArticolComanda(dr, -1, "ArticoleComanda");
+                    // The INSERT runs on a worker thread; the UI and the cached table show the new
+                    // line only after it succeeds.
+                    await Task.Run(() =>
+                    {
+                        Functions.OpenConnection(updateCommand);
+                        updateCommand.ExecuteNonQuery();
+                        Functions.CloseConnection(updateCommand);
+                    });
+
+                    Grid gridDiscount = GetGridArticolComanda(dr, -1, "ArticoleComanda");
                     if (HasDiscountArticol)
                     {
                         // An item discount goes in the list directly below the item it applies to.
@@ -432,26 +440,9 @@ public partial class Page_Comanda_Tableta : ContentPage
 
                     // gridDiscountClient keeps the grid of the discount just added.
                     gridDiscountClient = gridDiscount;
-                    // The INSERT runs on a worker thread after the UI and the cached table already
-                    // show the new line.
-                    await Task.Run(() =>
-                    {
-                        Functions.OpenConnection(updateCommand);
-                        updateCommand.ExecuteNonQuery();
-                        Functions.CloseConnection(updateCommand);
-                    });
                 }
                 catch (Exception ex)
                 {
-                    if (gridDiscount != null && stacklayoutArticoleComanda.Children.Contains(gridDiscount))
-                    {
-                        int index = stacklayoutArticoleComanda.Children.IndexOf(gridDiscount);
-                        stacklayoutArticoleComanda.Children.Remove(gridDiscount);
-                        for (int i = index; i < stacklayoutArticoleComanda.Children.Count; i++)
-                            ((Grid)stacklayoutArticoleComanda.Children[i]).SetValue(AttachedProperties.ListPositionProperty, i);
-                    }
-                    if (dr.RowState != DataRowState.Detached)
-                        _dtArticoleMasa.Rows.Remove(dr);
                     await this.ShowPopupAsyncEx("A aparut o eroare la aplicarea discount-ului!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "Eroare");
                     return;
                 }
