@@ -378,9 +378,10 @@ public class TabletOrderTests
     [Fact]
     public void A_client_without_a_discount_takes_the_previous_client_s_discount_off() => WithTables(() =>
     {
-        var output = OnMasa3(Waiter, ["tap Ciorba de burta", .. Client, "tap Client", "tap SC Beta Trading SRL", "tap Accept"]);
+        OnMasa3(Waiter, ["tap Ciorba de burta", .. Client]);
+        var output = OnMasa3(Waiter, "tap Client", "tap SC Beta Trading SRL", "tap Accept");
 
-        var screen = output.After("tap Accept", 2);
+        var screen = output.After("tap Accept");
         Assert.Contains("\"Salon  |  Masa 3  |  18.00\"", screen);
         Assert.DoesNotContain("DISCOUNT CLIENT", screen);
         Assert.Equal("2 18.00", Db("select trim(cod_client) || ' ' || total from comenzi where id = @comanda"));
