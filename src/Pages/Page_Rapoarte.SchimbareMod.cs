@@ -154,7 +154,7 @@ public partial class Page_Rapoarte : ContentPage
             var cmd_incasare = Global.GetCommand();
             cmd_incasare.CommandText = @"SELECT * from comenzi where id = @id_comanda";
             // The order is read from the database by its id, taken from the payment row.
-            cmd_incasare.Parameters.Add("@id_comanda", FirebirdSql.Data.FirebirdClient.FbDbType.BigInt).Value = Convert.ToInt64(drIncasare["id_comanda"], CultureInfo.InvariantCulture);
+            cmd_incasare.Parameters.Add("@id_comanda", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Value = drIncasare["id_comanda"];
             FirebirdSql.Data.FirebirdClient.FbDataAdapter da_incasare = new FirebirdSql.Data.FirebirdClient.FbDataAdapter();
             da_incasare.SelectCommand = cmd_incasare;
             // The table starts empty, so its columns are created from the query result.
