@@ -398,8 +398,8 @@ namespace RentaRia.Pages
             // This removes a new lambda instance, which is not the delegate added in OnAppearing,
             // so the handler stays attached.
             Connectivity.ConnectivityChanged -= (s, e) => this.Connectivity_ConnectivityChanged(s, e);
-            // The order monitor is left running, as on the tablet: cancelling it right after the
-            // page's own writes posted refresh_bon_<id> races the client's re-queue and hangs.
+            // The order monitor is left running, as on the tablet: a later appearance does not
+            // start it again.
         }
 
         private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
@@ -483,7 +483,9 @@ namespace RentaRia.Pages
                     // As above, the removed lambda is a new instance and does not match the one
                     // added in UpdateComanda_StartMonitorizare.
                     fbEvent_UpdateComanda.RemoteEventCounts -= async (object sender, FbRemoteEventCountsEventArgs e) => await ExecuteUpdateComanda();
-                    fbEvent_UpdateComanda.CancelEvents();
+                    // Disposing ends the listener's own attachment. A cancelled one kept its interest,
+                    // so the next listener on the order fired at once and raced its own queue.
+                    fbEvent_UpdateComanda.Dispose();
                 }
 
             }

@@ -205,14 +205,15 @@ namespace RentaRia.Pages
                 if (fbEvent_UpdateComanda != null)
                 {
                     // This removes a new lambda instance, not the one added in StartMonitorizare,
-                    // so the original handler stays attached. Only CancelEvents stops the
-                    // notifications.
+                    // so the original handler stays attached. Only Dispose stops the notifications;
+                    // it also ends the listener's attachment, whose kept interest made the next
+                    // listener on the order fire at once and race its own queue.
                     fbEvent_UpdateComanda.RemoteEventCounts -= async (sender, e) =>
                     {
                         await ExecuteUpdateComanda();
                     };
 
-                    fbEvent_UpdateComanda.CancelEvents();
+                    fbEvent_UpdateComanda.Dispose();
                 }
             }
             catch (Exception ex)
