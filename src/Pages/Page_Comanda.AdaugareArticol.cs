@@ -21,7 +21,7 @@ public partial class Page_Comanda : ContentPage
     DataTable _dtArticoleSubCautare;
     Button buttonToSelect;
 
-    private async Task AdaugaButonArticolComanda(DataRow drArticol, decimal cantitate)
+    private async Task<bool> AdaugaButonArticolComanda(DataRow drArticol, decimal cantitate)
     {
         gridArticole.IsEnabled = false;
 
@@ -133,7 +133,7 @@ public partial class Page_Comanda : ContentPage
                 catch (Exception ex)
                 {
                     await this.ShowPopupAsyncEx("A aparut o eroare la creearea comenzii noi!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "");
-                    return;
+                    return false;
                 }
             }
 
@@ -163,7 +163,7 @@ public partial class Page_Comanda : ContentPage
             drArticolAdaugat = CreeazaRowArticol(drArticol, null, cantitate, IndexComandaSelectata, true);
             if (drArticolAdaugat == null)
             {
-                return;
+                return false;
             }
             gridArticol.SetValue(AttachedProperties.DataRowProperty, drArticolAdaugat);
 
@@ -174,6 +174,7 @@ public partial class Page_Comanda : ContentPage
         }
 
         gridArticole.IsEnabled = true;
+        return true;
     }
 
     // salveaza articolul in baza de date
@@ -247,7 +248,7 @@ public partial class Page_Comanda : ContentPage
                     if (drGrupa["cod_gestiune"].ToString().Trim() != string.Empty)
                     {
                         codGestiuneImplicita = drGrupa["cod_gestiune"].ToString().Trim();
-                        denumireGestiuneImplicita = drArticol["denumire_gestiune"].ToString().Trim();
+                        denumireGestiuneImplicita = drGrupa["denumire_gestiune"].ToString().Trim();
                         areGestiuneImplicita = true;
                     }
                     else
@@ -262,10 +263,10 @@ public partial class Page_Comanda : ContentPage
                 }
             }
 
-            // The sale is refused when the group code was shortened or found missing, when the
-            // item has no group, or when the resulting warehouse is not among the known
-            // warehouses. Items exempt from the warehouse requirement pass.
-            if (dataGrupaArticol.Trim() != drArticol["cod_grupa"].ToString().Trim() || drArticol["cod_grupa"].ToString().Trim() == string.Empty || DtGestiuni.AsEnumerable().Where(a => a["COD_GESTIUNE"].ToString().Trim() == codGestiuneImplicita).Count() == 0)
+            // The sale is refused when no group up the hierarchy has a warehouse or a group was
+            // found missing, when the item has no group, or when the resulting warehouse is not
+            // among the known warehouses. Items exempt from the warehouse requirement pass.
+            if (dataGrupaArticol.Trim() == string.Empty || drArticol["cod_grupa"].ToString().Trim() == string.Empty || DtGestiuni.AsEnumerable().Where(a => a["COD_GESTIUNE"].ToString().Trim() == codGestiuneImplicita).Count() == 0)
             {
                 if (!articolIsExcludedGestiune)
                 {
@@ -321,10 +322,12 @@ public partial class Page_Comanda : ContentPage
 
         try
         {
-            await AdaugaButonArticolComanda(drArticol, cantitate);
+            if (!await AdaugaButonArticolComanda(drArticol, cantitate))
+                return;
             ActualizeazaDiscountClient();
 
-            // Stock is adjusted only after the item has been placed on the order.
+            // Stock is adjusted only after the item has been placed on the order; an item that was
+            // not placed leaves it as it was.
             await ActualizeazaStoc(drArticol, cantitate);
 
             // Resets the quantity to one unit for the next item.

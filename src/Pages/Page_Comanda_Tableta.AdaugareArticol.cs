@@ -142,11 +142,11 @@ public partial class Page_Comanda_Tableta : ContentPage
                     }
                 }
 
-                // The article is refused when the climb had to leave the article's own group, when
-                // it has no group at all, or when the location that was found is not in
-                // DtGestiuni. An empty location code matches no row in DtGestiuni, so this branch
-                // is also taken when nothing was found.
-                if (codGrupa.Trim() != drArticol["cod_grupa"].ToString().Trim() || drArticol["cod_grupa"].ToString().Trim() == string.Empty || DtGestiuni.AsEnumerable().Where(a => a["COD_GESTIUNE"].ToString().Trim() == codGestiuneImplicita).Count() == 0)
+                // The article is refused when no group up to the top has a location, when it has
+                // no group at all, or when the location that was found is not in DtGestiuni. An
+                // empty location code matches no row in DtGestiuni, so this branch is also taken
+                // when nothing was found.
+                if (codGrupa.Trim() == string.Empty || drArticol["cod_grupa"].ToString().Trim() == string.Empty || DtGestiuni.AsEnumerable().Where(a => a["COD_GESTIUNE"].ToString().Trim() == codGestiuneImplicita).Count() == 0)
                 {
                     if (!exceptieComponentaPFA)
                     {
@@ -216,9 +216,10 @@ public partial class Page_Comanda_Tableta : ContentPage
 
             try
             {
-                await AdaugaButonArticolComanda(drArticol, addCantitate);
+                if (!await AdaugaButonArticolComanda(drArticol, addCantitate))
+                    return;
                 await ActualizeazaDiscountClient();
-                // Stock is adjusted only after the line has been added. If adding the line throws,
+                // Stock is adjusted only after the line has been added. If adding the line fails,
                 // stock is left as it was and the error is shown.
                 await ActualizeazaStoc(drArticol, addCantitate);
                 entryCantitateAdaugare.Text = 1m.ToString("0.000");

@@ -274,7 +274,7 @@ namespace RentaRia.Pages
         /// when needed. The article buttons are disabled while this runs so repeated taps cannot
         /// add lines in parallel.
         /// </summary>
-        private async Task AdaugaButonArticolComanda(DataRow drArticol, decimal cantitate)
+        private async Task<bool> AdaugaButonArticolComanda(DataRow drArticol, decimal cantitate)
         {
             gridArticole.IsEnabled = false;
 
@@ -398,7 +398,7 @@ namespace RentaRia.Pages
 
                 // The order exists in the database only after the first article. Monitoring is
                 // restarted once it is created so the event name uses the new order id. A failure
-                // here leaves the article buttons disabled.
+                // here adds nothing, and the caller turns the article buttons back on.
                 if (isComandaCreata == false) //INSEAMNA CA E PRIMA DATA CAND EDITEZI COMANDA
                 {
                     try
@@ -416,7 +416,7 @@ namespace RentaRia.Pages
                             + Global.GetFullErrorMessage(ex),
                             EDialogButtons.Accept,
                             "Eroare");
-                        return;
+                        return false;
                     }
                 }
 
@@ -434,7 +434,7 @@ namespace RentaRia.Pages
                 DataRow? dr = CreeazaRowArticol(drArticol, null, cantitate, IndexComandaSelectata, true);
                 if (dr == null)
                 {
-                    return;
+                    return false;
                 }
 
                 gridArticol.SetValue(AttachedProperties.DataRowProperty, dr);
@@ -456,6 +456,7 @@ namespace RentaRia.Pages
             }
 
             gridArticole.IsEnabled = true;
+            return true;
         }
         private void RefreshComenziMasaAsync()
         {

@@ -94,6 +94,23 @@ sealed class HostSession
     public static FbConnection Database() =>
         new(Global.GetFirebirdConnectionString("127.0.0.1", Global.GetDatabasePath(InstallFolder)));
 
+    /// <summary>
+    /// Runs the test with Ciorba de legume (102) in a new group 1.1 under Ciorbe si supe, with no
+    /// stock location of its own or of its group; the seed is put back after.
+    /// </summary>
+    public static void WithArticleInSubgroup(Action test)
+    {
+        Scalar("insert into articole_grupe (cod, denumire, cod_gestiune, denumire_gestiune, buttoncolor, bordercolor, forecolor) " +
+            "select '1.1', 'Ciorbe de post', '', '', buttoncolor, bordercolor, forecolor from articole_grupe where cod = '1'");
+        Scalar("update articole set cod_grupa = '1.1', cod_gestiune = '', denumire_gestiune = '' where cod = '102'");
+        try { test(); }
+        finally
+        {
+            Scalar("update articole set cod_grupa = '1', cod_gestiune = '1', denumire_gestiune = 'Bucatarie' where cod = '102'");
+            Scalar("delete from articole_grupe where cod = '1.1'");
+        }
+    }
+
     public static object Scalar(string sql, params (string Name, object Value)[] parameters)
     {
         using var connection = Database();

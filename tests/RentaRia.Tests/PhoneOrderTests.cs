@@ -93,6 +93,16 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void An_article_without_a_stock_location_takes_its_parent_group_s_and_keeps_it() => HostSession.WithArticleInSubgroup(() =>
+    {
+        var output = Run(Add("Ciorba de legume"));
+
+        Assert.DoesNotContain("Lipsa gestiune!", output);
+        Assert.Equal("1", Line("cod_gestiune", "Ciorba de legume"));
+        Assert.Equal("1 Bucatarie", HostSession.Scalar("select cod_gestiune || ' ' || denumire_gestiune from articole where cod = '102'"));
+    });
+
+    [Fact]
     public void The_article_picker_searches_within_a_stock_location_and_group()
     {
         var output = Run("tap Masa 1", "tap Adauga articol", "tap #buttonGestiuni", "tap Bucatarie",

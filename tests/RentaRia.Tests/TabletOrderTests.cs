@@ -65,6 +65,16 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void An_article_without_a_stock_location_takes_its_parent_group_s() => WithTables(() => HostSession.WithArticleInSubgroup(() =>
+    {
+        var output = OnMasa3(Waiter, "tap Ciorba de legume");
+
+        Assert.DoesNotContain("Configurati gestiunea", output);
+        Assert.Equal("1", Line("102", "cod_gestiune"));
+        Assert.Equal("1 Bucatarie", HostSession.Scalar("select cod_gestiune || ' ' || denumire_gestiune from articole where cod = '102'"));
+    }));
+
+    [Fact]
     public void A_quantity_that_is_not_a_number_is_refused_and_a_negative_one_adds_one() => WithTables(() =>
     {
         var output = OnMasa3(Waiter, "type #entryCantitateAdaugare abc", "tap Ciorba de burta", "tap Accept",
