@@ -240,9 +240,10 @@ public partial class Page_Comanda : ContentPage
             DataRow drArticolExistent = null;
             Grid gridArticolExistent = null;
 
-            // currentChildren defaults to the list length, which appends at the end. It is
-            // overwritten by the list position of a zero-quantity placeholder removed below.
-            int currentChildren = stacklayoutTPComandaCurenta.Children.Count;
+            // currentChildren is a list position counted from 1, as the grids store it. It defaults
+            // to one past the last item, which appends at the end, and is overwritten by the list
+            // position of a zero-quantity placeholder removed below.
+            int currentChildren = stacklayoutTPComandaCurenta.Children.Count + 1;
 
             foreach (var gridArticolDestinatie in stacklayoutTPComandaCurenta.Children)
             {
@@ -377,14 +378,13 @@ public partial class Page_Comanda : ContentPage
                     drArticolMutat["cantitate"] = 1;
 
                     var grid = GetGridArticolComanda(drArticolMutat, Convert.ToDecimal(drArticolMutat["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture), "ArticoleComanda");
-                    // The stored list position is one less than the index the grid is inserted at.
-                    // The zero-quantity branch below stores the index and inserts one lower, so
-                    // the two are offset in opposite directions.
-                    grid.SetValue(AttachedProperties.ListPositionProperty, currentChildren - 1);
+                    // The list position counts from 1, so the grid goes in one index lower, as in
+                    // the zero-quantity branch below.
+                    grid.SetValue(AttachedProperties.ListPositionProperty, currentChildren);
 
                     cantitateExacta = 1;
 
-                    stacklayoutTPComandaCurenta.Children.Insert(currentChildren, grid);
+                    stacklayoutTPComandaCurenta.Children.Insert(currentChildren - 1, grid);
 
                     dr["cantitate"] = Convert.ToDecimal(dr["cantitate"].ToString().Replace(",", "."), CultureInfo.InvariantCulture) - 1;
 

@@ -29,7 +29,7 @@ public partial class Page_Comanda_Tableta : ContentPage
                 IncarcaArticoleMasa();
                 SwitchUIGeneral(true);
             }
-            if (res == EDialogResult.NU)
+            else if (res == EDialogResult.NU)
             {
                 if (_viewTransferaProduse != null)
                 {
@@ -188,9 +188,20 @@ public partial class Page_Comanda_Tableta : ContentPage
             cmd.Parameters.Add("@denumire_locatie", FbDbType.VarChar).Value = denumireSpatiuServire;
             cmd.Parameters.Add("@id", FbDbType.Integer).Value = Convert.ToInt32(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"]);
 
-            Functions.OpenConnection(cmd);
-            cmd.ExecuteNonQuery();
-            Functions.CloseConnection(cmd);
+            try
+            {
+                Functions.OpenConnection(cmd);
+                cmd.ExecuteNonQuery();
+            }
+            catch (Exception ex)
+            {
+                await this.ShowPopupAsyncEx("A aparut o eroare la transferul comenzii!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "Eroare");
+                return;
+            }
+            finally
+            {
+                Functions.CloseConnection(cmd);
+            }
 
             Global.IdComanda = drMasa["id_comanda"].ToString().Trim();
             Global.MasaSelectataNume = drMasa["denumire"].ToString();

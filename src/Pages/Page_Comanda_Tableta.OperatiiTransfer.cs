@@ -162,9 +162,9 @@ public partial class Page_Comanda_Tableta : ContentPage
             // This works as a toggle. It enters product-transfer mode only when neither transfer
             // mode is active and leaves it when product transfer is already on. While order
             // transfer is active, nothing happens here.
-            if (!mod_TransferaArticol)
+            if (!mod_TransferaComanda)
             {
-                if (!mod_TransferaComanda)
+                if (!mod_TransferaArticol)
                 {
                     await SwitchUIGeneral(false);
 
@@ -393,7 +393,7 @@ public partial class Page_Comanda_Tableta : ContentPage
         }
 
         ActualizeazaValoareComanda(IndexComandaSelectata);
-        ActualizeazaValoareComanda(transferaArticol_ComandaSelectata);
+        ActualizeazaValoareComanda(DatabaseCacheMasa.DtComenziMasa.Rows.IndexOf(DatabaseCacheMasa.DtComenziMasa.Select("id = " + transferaArticol_ComandaSelectata).First()));
     }
     async Task OperatiiSpeciale_TransferaComanda()
     {

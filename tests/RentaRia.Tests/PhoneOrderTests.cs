@@ -490,6 +490,19 @@ public sealed class PhoneOrderTests : IDisposable
     }
 
     [Fact]
+    public void An_item_moved_up_whole_goes_to_the_end_of_the_current_order()
+    {
+        SeedOrder();
+
+        Run(["tap Masa 1", "tap Operatii speciale", "tap #buttonOSComandaNoua", .. Articles("Bere 0.5l", "Cafea espresso"),
+            "tap Operatii speciale", "tap #buttonOSTransferaProduse", "tap Limonada", "tap Sus", "tap #buttonTPAccepta"]);
+
+        // The lines are saved in the order that the list shows.
+        Assert.Equal("Bere 0.5l, Cafea espresso, Limonada", Masa1("select list(trim(denumire_articol), ', ') from (select d.denumire_articol from comenzi_detalii d " +
+            "join comenzi c on c.id = d.id_comanda where c.cod_masa = @masa order by d.id)").ToString());
+    }
+
+    [Fact]
     public void Declining_to_save_an_item_transfer_keeps_both_orders_as_they_were()
     {
         SeedOrder();

@@ -577,6 +577,20 @@ public class TabletOrderTests
     });
 
     [Fact]
+    public void Product_transfer_tapped_again_closes_and_saving_on_leaving_saves_and_closes() => WithTables(() =>
+    {
+        string[] transfer = ["tap Operatii speciale", "tap Transfera produse"];
+        var output = OnMasa3(Waiter, [
+            "type #entryCantitateAdaugare 2", "tap Ciorba de burta", "tap Operatii speciale", "tap Comanda noua", "tap Bere 0.5l",
+            "tap #buttonPickerComanda", "tap Comanda 1 - 36.00", .. transfer, .. transfer,
+            .. transfer, "tap Ciorba de burta", "tap arrowright.png", "tap #buttonTransferRenunta", "tap Da"]);
+
+        Assert.DoesNotContain("#stacklayoutTransferaProduse", output.After("tap Transfera produse", 2));
+        Assert.DoesNotContain("#stacklayoutTransferaProduse", output.After("tap Da"));
+        Assert.Equal("18.00 30.00", Db("select list(total, ' ') from (select total from comenzi where cod_masa = @masa order by id)"));
+    });
+
+    [Fact]
     public void Transfer_one_of_the_orders_to_another_table() => WithTables(() =>
     {
         var output = OnMasa3(Waiter,
