@@ -291,8 +291,9 @@ public partial class Page_Comanda : ContentPage
 
                     fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
                     {
-                        // Only a count of exactly 1 is treated as a print.
-                        if (ex.Counts == 1)
+                        // Only a count of exactly 1 is treated as a print. The event comes on the
+                        // client's own thread, so the cache and the snackbar are handled on the UI's.
+                        if (ex.Counts == 1) MainThread.BeginInvokeOnMainThread(() =>
                         {
                             DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["b_tiparit"] = 1;
                             var cancellationTokenSource = new CancellationTokenSource();
@@ -311,7 +312,7 @@ public partial class Page_Comanda : ContentPage
                             var snackbar = Snackbar.Make(text, null, actionButtonText, duration, snackbarOptions);
 
                             snackbar.Show(cancellationTokenSource.Token);
-                        }
+                        });
                     };
 
                     // The connection is opened before the events are queued, because QueueEvents

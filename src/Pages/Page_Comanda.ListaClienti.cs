@@ -152,7 +152,7 @@ public partial class Page_Comanda : ContentPage
                         command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = discountRow["pret_tva"];
                         command.Parameters.Add("@valoare", FbDbType.Numeric).Value = discountRow["valoare"];
                         command.Parameters.Add("@total", FbDbType.Numeric).Value = discountRow["total"];
-                        command.Parameters.Add("@denumire_articol", FbDbType.Numeric).Value = discountRow["denumire_articol"];
+                        command.Parameters.Add("@denumire_articol", FbDbType.VarChar).Value = discountRow["denumire_articol"];
                         command.Parameters.Add("@id_leg", FbDbType.Integer).Value = discountRow["id_leg"];
                         command.Parameters.Add("@p_discount", FbDbType.Numeric).Value = discountRow["p_discount"];
                         command.Parameters.Add("@id", FbDbType.Integer).Value = discountRow["id"];
@@ -212,7 +212,7 @@ public partial class Page_Comanda : ContentPage
                         command.Parameters.Add("@pret_tva", FbDbType.Numeric).Value = discountRow["pret_tva"];
                         command.Parameters.Add("@valoare", FbDbType.Numeric).Value = discountRow["valoare"];
                         command.Parameters.Add("@total", FbDbType.Numeric).Value = discountRow["total"];
-                        command.Parameters.Add("@denumire_articol", FbDbType.Numeric).Value = discountRow["denumire_articol"];
+                        command.Parameters.Add("@denumire_articol", FbDbType.VarChar).Value = discountRow["denumire_articol"];
                         command.Parameters.Add("@id", FbDbType.Integer).Value = discountRow["id"];
 
                         Functions.OpenConnection(command);

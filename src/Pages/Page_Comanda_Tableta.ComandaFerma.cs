@@ -348,9 +348,9 @@ public partial class Page_Comanda_Tableta
                             }
                         }
 
-                        // Each served item opens and closes its own connection. A failed UPDATE is
-                        // only written to the console, while the in-memory row and the label
-                        // colour have already changed, so screen and database can then differ.
+                        // Each served item opens and closes its own connection. A failed UPDATE shows
+                        // the error and stops before the success message, as on the phone; the
+                        // in-memory row and the label colour have already changed by then.
                         FbConnection con = Global.GetFirebirdConnection();
                         FbCommand command = con.CreateCommand();
 
@@ -367,7 +367,8 @@ public partial class Page_Comanda_Tableta
                         }
                         catch (Exception ex)
                         {
-                            System.Console.WriteLine(ex);
+                            await this.ShowPopupAsyncEx("A aparut o eroare la servirea comenzii!" + Environment.NewLine + Global.GetFullErrorMessage(ex), EDialogButtons.Accept, "Eroare");
+                            return;
                         }
                         finally
                         {

@@ -222,9 +222,12 @@ namespace RentaRia.Pages
                     _viewIncasare.EntryIncasareValoareCEC.Text = "0.00";
                 }
 
+                // The selected index can point past the last cached order. The method then stops
+                // before any row lookup uses that index, as on the phone.
                 if (DatabaseCacheMasa.DtComenziMasa.Rows.Count - 1 < IndexComandaSelectata)
                 {
-                    _dataComenziMasa.Clear();
+                    _dataComenziMasa?.Clear();
+                    return;
                 }
 
                 // Card, vouchers and cheque cannot give change, so together they may not exceed
@@ -237,33 +240,11 @@ namespace RentaRia.Pages
                 }
                 else
                 {
-                    // The cache row, the flags and the UI are all changed before the database
-                    // write. If the write fails, the screen stays locked while the database keeps
-                    // the previous state.
-                    DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["stare_comanda"] = "I";
-
-                    SwitchUIMod(false, _viewIncasare.StacklayoutIncasare);
-                    mod_Incasare = false;
-
-                    comandaIncasata = true;
-
-                    buttonComandaFerma.IsEnabled = false;
-                    buttonComandaFerma.Opacity = .4;
-                    buttonComandaFerma.TextColor = Colors.Black;
-
-                    buttonComandaServita.IsEnabled = false;
-                    buttonComandaServita.Opacity = .4;
-                    buttonComandaServita.TextColor = Colors.White;
-
-                    gridArticole.IsEnabled = false;
-
-                    boxviewIncasare.IsVisible = false;
-
                     try
                     {
                         FirebirdSql.Data.FirebirdClient.FbCommand fBcomanda = Global.GetCommand();
                         fBcomanda.CommandText = "UPDATE comenzi set stare_comanda = @stare_comanda, tip_doc = @tip_doc where id = @id";
-                        fBcomanda.Parameters.Add("@stare_comanda", FirebirdSql.Data.FirebirdClient.FbDbType.Char).Value = Convert.ToChar(DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["stare_comanda"]);
+                        fBcomanda.Parameters.Add("@stare_comanda", FirebirdSql.Data.FirebirdClient.FbDbType.Char).Value = Convert.ToChar("I");
                         fBcomanda.Parameters.Add("@tip_doc", FirebirdSql.Data.FirebirdClient.FbDbType.Char).Value = Convert.ToChar("B");
                         // The id is passed as trimmed text into an Integer parameter.
                         fBcomanda.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Value = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["id"].ToString().Trim();
@@ -367,7 +348,27 @@ namespace RentaRia.Pages
                         return;
                     }
 
-                    // Reached only if all the writes succeeded.
+                    // Reached only if all the writes succeeded. The cache row, the flags and the UI
+                    // change only then, so a failed write leaves the order open and the panel up.
+                    DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata]["stare_comanda"] = "I";
+
+                    SwitchUIMod(false, _viewIncasare.StacklayoutIncasare);
+                    mod_Incasare = false;
+
+                    comandaIncasata = true;
+
+                    buttonComandaFerma.IsEnabled = false;
+                    buttonComandaFerma.Opacity = .4;
+                    buttonComandaFerma.TextColor = Colors.Black;
+
+                    buttonComandaServita.IsEnabled = false;
+                    buttonComandaServita.Opacity = .4;
+                    buttonComandaServita.TextColor = Colors.White;
+
+                    gridArticole.IsEnabled = false;
+
+                    boxviewIncasare.IsVisible = false;
+
                     await ValideazaComandaFermaAsync(false, false);
                 }
             }

@@ -82,12 +82,13 @@ public partial class Page_Comanda_Tableta : ContentPage
                         DataRow drComandaBon = DatabaseCacheMasa.DtComenziMasa.Rows[IndexComandaSelectata];
                         fbEvent_TiparireBon.RemoteEventCounts += (s, ex) =>
                         {
-                            // The handler acts only when the event count is exactly 1.
-                            if (ex.Counts == 1)
+                            // The handler acts only when the event count is exactly 1. The event comes
+                            // on the client's own thread, so the row and the alert are handled on the UI's.
+                            if (ex.Counts == 1) MainThread.BeginInvokeOnMainThread(() =>
                             {
                                 drComandaBon["b_tiparit"] = 1;
                                 DisplayAlert("", Environment.NewLine + "Bonul a fost tiparit cu succes!", "OK");
-                            }
+                            });
                         };
                         fbEvent_TiparireBon.Open();
                         // The id is trimmed so the event name has no padding and matches the name

@@ -338,20 +338,20 @@ public partial class Page_Rapoarte : ContentPage
 
         if (ModTabel == ModRapoarte.SituatieComenzi)
         {
-            // The database read runs on a worker thread so the page stays responsive. The code
-            // after the await runs back on the UI thread, which is what lets it add views to the
-            // stacks.
-            DataTable dtComenzi = await Task.Run(() =>
-            {
-                DataTable data = IncarcaSituatieComenzi();
-                return data;
-            });
-
-            // The try covers only building the row views. If it catches an error, it shows the
-            // popup and returns before the totals line is added, so gridTotal stays empty instead
-            // of showing a total for a partial table.
+            // The try covers the database read and building the row views. If it catches an
+            // error, it shows the popup and returns before the totals line is added, so gridTotal
+            // stays empty instead of showing a total for a partial table.
             try
             {
+                // The database read runs on a worker thread so the page stays responsive. The code
+                // after the await runs back on the UI thread, which is what lets it add views to
+                // the stacks.
+                DataTable dtComenzi = await Task.Run(() =>
+                {
+                    DataTable data = IncarcaSituatieComenzi();
+                    return data;
+                });
+
                 if (dtComenzi.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtComenzi.Rows.Count; i++)
@@ -393,14 +393,14 @@ public partial class Page_Rapoarte : ContentPage
         // the two blocks runs.
         if (ModTabel == ModRapoarte.Incasari)
         {
-            DataTable dtComenzi = await Task.Run(() =>
-            {
-                DataTable data = IncarcaIncasari();
-                return data;
-            });
-
             try
             {
+                DataTable dtComenzi = await Task.Run(() =>
+                {
+                    DataTable data = IncarcaIncasari();
+                    return data;
+                });
+
                 if (dtComenzi.Rows.Count > 0)
                 {
                     for (int i = 0; i < dtComenzi.Rows.Count; i++)
